@@ -135,6 +135,7 @@ public class Game : MonoBehaviour
 		GameObject uiManagerGo = GameObject.Find("UIManager");
 		// Create eventSystem before uiManager because it depends on it for passing off inputs
 		uiManager = uiManagerGo.GetComponent<UIManager>();
+		uiManager.initialize();
 		
 		// Persistent components
 		assetManager 	    = GetComponent<AssetManager>();

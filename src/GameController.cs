@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
+using static UnityEngine.Object;
 
 using LitJson;
 
@@ -1303,7 +1304,7 @@ public class GameController : Controller
 		// Adjust the invoking gear's rotation so it feels better visually with the key's scale and celebration
 		if (weBeatPuzzle && invoker.iAmRotating)
 		{
-			float z = invoker.transformRoot.localEulerAngles.z;
+			float z = invoker.transformRoot.transform.localEulerAngles.z;
 			
 			// Near zero degrees the gear is already at a turn boundary, so it stops at once
 			// instead of spinning a full extra turn. The window is one degree on either side of

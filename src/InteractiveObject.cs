@@ -1,10 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-using Common;
-using Common.Curriculum;
-using Common.Systems;
-using Common.Systems.ExpressionEvaluate;
 
 /// <summary>
 /// Base for game objects with a string-keyed state machine. Each state holds enter, update and exit

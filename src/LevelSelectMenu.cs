@@ -225,7 +225,7 @@ public class LevelSelectMenu : UIComponent
 		}
 		else
 		{
-			this._controller.onLevelSelectHidden();
+			this._controller.onLevelSelectHidden(null, null);
 		}
 		base.destroy ();
 	}

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// </summary>
 public class LoadBar : UIComponent
 {
-	UIManager.ShadowedText _loadbarText = null;
+	UIManager.ShadowedText _loadbarText;
 	UIComponent _loadDoneText = null;
 	UIComponent _loadbarBG = null;
 	UIComponent _loadbarFB = null;

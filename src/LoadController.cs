@@ -305,7 +305,7 @@ public class LoadController : Controller
 					};
 
 					// if we are compatible with cloud storage, then see if there is a save
-					if(Game.instance.persistence.saveOption == Persistence.SaveOption.Device || Game.instance.persistence.saveOption == Persistence.SaveOption.Server_BP)
+					if(Game.instance.persistence.saveOption == Persistence.SaveOption.Server_Local || Game.instance.persistence.saveOption == Persistence.SaveOption.Server_BP)
 					{
 						// see if this local save is newer than the cloud save
 						Game.instance.persistence.syncFromServer(onSyncToServerDone);

@@ -7,6 +7,15 @@ public class UIManager : MonoBehaviour {
 	public delegate Vector2 AnchorFunc();
 	public delegate void AspectRatioListener(float oldRatio, float newRatio);
 
+	// Anchor names for the create methods; None leaves an object unanchored.
+	public static class ScreenSide {
+		public const string None = "";
+		public const string Left = "left";
+		public const string Right = "right";
+		public const string Top = "top";
+		public const string Center = "center";
+	}
+
 	private Dictionary<string, Dictionary<string, AnchorFunc>> _anchors;
 
 	//menus
@@ -545,7 +554,7 @@ public class UIManager : MonoBehaviour {
 		return obj;
 	}
 
-	public UIComponent createEmptyUIObject(GameObject parent, string xAnchor, string yAnchor, Vector2 size, Vector2 offset) {
+	public UIComponent createEmptyUIObject(GameObject parent, string xAnchor = "", string yAnchor = "", Vector2 size = default(Vector2), Vector2 offset = default(Vector2)) {
 		// RectTransform must be added first, because later size and anchor calls cast the
 		// transform to RectTransform.
 		GameObject emptyUIObj = new GameObject();
