@@ -3,6 +3,7 @@
 // loop with commands from standard input (see README.md).
 //   --integration None|TallaRex|OpenEd|RaldeRa   --save Server_Local|Server_GL|Server_BP
 //   --server URL   the platform server (stubs/Server); default: none
+//   --screenshotMode true|false   Game.screenshotMode (the S key saves a screenshot); default: false
 using System;
 using System.IO;
 using UnityEngine;
@@ -15,6 +16,7 @@ public static class Program
 	static Game.IntegrationState integration = Game.IntegrationState.None;
 	static Persistence.SaveOption save = Persistence.SaveOption.Server_Local;
 	static string server = "";
+	static bool screenshotMode = false;
 
 	public static int Main(string[] args)
 	{
@@ -23,6 +25,7 @@ public static class Program
 				case "--integration": integration = (Game.IntegrationState)Enum.Parse(typeof(Game.IntegrationState), args[i + 1]); break;
 				case "--save": save = (Persistence.SaveOption)Enum.Parse(typeof(Persistence.SaveOption), args[i + 1]); break;
 				case "--server": server = args[i + 1].TrimEnd('/'); break;
+				case "--screenshotMode": screenshotMode = bool.Parse(args[i + 1]); break;
 				default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
 			}
 		}
@@ -49,7 +52,9 @@ public static class Program
 		UIManager uiManager = ui.AddComponent<UIManager>();
 		uiManager.mainmenuPrefab = Prefab("mainmenu", typeof(MainMenu), "background", "starburst@0,60", "green_wuzzit@-400,-40", "orange_wuzzit@400,-40", "settings_button:button@-480,-270", "trophy_button:button@480,-270", "play_button:button@0,-220");
 		uiManager.trophymenuPrefab = Prefab("trophymenu", typeof(TrophyMenu), "background", "card_scrollview:scroll", "card_scrollview/scrollview_node");
-		uiManager.stageselectmenuPrefab = Prefab("stageselectmenu", typeof(StageSelectMenu), "card_scrollview:scroll", "card_scrollview/scrollview_node");
+		uiManager.stageselectmenuPrefab = Prefab("stageselectmenu", typeof(StageSelectMenu), "card_scrollview:scroll", "card_scrollview/scrollview_node@-570,0");
+		// the cards are laid out from the content's left edge, which sits at the view's left edge
+		((RectTransform)uiManager.stageselectmenuPrefab.transform.Find("card_scrollview/scrollview_node")).pivot = new Vector2(0f, 0.5f);
 		uiManager.levelselectmenuPrefab = Prefab("levelselectmenu", typeof(LevelSelectMenu));
 		uiManager.gearuiPrefab = Prefab("gearui", typeof(GearUI));
 		uiManager.equalSansFontPrefab = new Font { name = "EqualSans" };
@@ -85,8 +90,9 @@ public static class Program
 		g.baseCanvasWidth = 1140;
 		g.baseCanvasHeight = 720;
 		g.integrationState = integration;
+		g.screenshotMode = screenshotMode;
 
-		new GameObject("GLJSClient").AddComponent<GLJSClient>();
+		new GameObject("GLJSClient").AddComponent<GLJSClient>().loggingOn = true;
 		new GameObject("OpenEdClient").AddComponent<OpenEdClient>().clientID = "app_1";
 		GameObject bp = new GameObject("RaldeRaClient", typeof(REST));
 		RaldeRaClient bpClient = bp.AddComponent<RaldeRaClient>();
@@ -98,7 +104,7 @@ public static class Program
 
 	// A prefab (an inactive object that outlives scene loads, as an asset does): a root with RectTransform and the screen's component, anchored at the
 	// centre, and the named children (Image and UIComponent; ":button" adds a Button,
-	// ":scroll" a ScrollRect; "@x,y" places it) that the screen looks up.
+	// ":scroll" a ScrollRect, whose content is its child; "@x,y" places it) that the screen looks up.
 	static GameObject Prefab(string name, Type screen, params string[] children)
 	{
 		GameObject root = new GameObject(name, typeof(RectTransform));
@@ -117,6 +123,8 @@ public static class Program
 			GameObject child = new GameObject(parts[0].Substring(slash + 1), typeof(RectTransform), typeof(Image), typeof(UIComponent));
 			child.transform.SetParent(slash >= 0 ? made[parts[0].Substring(0, slash)] : root.transform);
 			made[parts[0]] = child.transform;
+			if (child.transform.parent.GetComponent<ScrollRect>() != null)
+				child.transform.parent.GetComponent<ScrollRect>().content = child.transform as RectTransform;
 			if (at.Length > 1) {
 				string[] xy = at[1].Split(',');
 				child.transform.localPosition = new Vector3(float.Parse(xy[0]), float.Parse(xy[1]), 0);

@@ -22,6 +22,7 @@ public class GameController : Controller
 	public int previousScore;
 	public int previousStars;
 
+	private QuestManager.QuestListener _questListener;
 	private UIComponent _gearUINode;
 	
 	private UIComponent _bgNode;
@@ -150,7 +151,9 @@ public class GameController : Controller
 				}
 			}
 		};
-		Game.instance.questManager.addListener(l);
+		// This controller serves every level, so its listener is added once.
+		if (_questListener == null)
+			Game.instance.questManager.addListener(_questListener = l);
 
 		loadPuzzle(stageID, levelID);
 		
@@ -853,7 +856,7 @@ public class GameController : Controller
 
 		Game.instance.nornemexReporter.trackLog("so7", "current_stage_id", Game.instance.currentStageID);
 		Game.instance.nornemexReporter.trackLog("so7", "current_level_index", curPuzzle);
-		Game.instance.nornemexReporter.trackLog("so7", "current_moves", starsForCurrentMoves.ToString());
+		Game.instance.nornemexReporter.trackLog("so7", "current_moves", currentMoves.ToString());
 
 		// How long did it take for the user to finish the puzzle?
 		_timeToFinishPuzzle = Time.realtimeSinceStartup - _puzzleStartTime;

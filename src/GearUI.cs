@@ -522,6 +522,8 @@ public class GearUI : UIComponent
 			gameController.setPauseState(true);
 		}
 
+        // Active before the lookups: GameObject.Find sees active objects only.
+        _trophyPopUp.ui.gameObject.SetActive(true);
         // Swap new image
         GameObject go = GameObject.Find(_trophyPopUp.ui.absoluteNamePath + "/trophy_img");
         if (go != null)
@@ -915,6 +917,8 @@ public class GearUI : UIComponent
                 onHidden(onHidden);
         };
 
+        // Active before the lookup: GameObject.Find sees active objects only.
+        _infoPopUp.ui.gameObject.SetActive(true);
         UIComponent infoOKBtn = GameObject.Find(_infoPopUp.ui.absoluteNamePath + "/ok_button").GetComponent<UIComponent>();
         // Old listeners are removed because this popup is reused, and each show wires in a new
         // onHidden.
@@ -1570,8 +1574,8 @@ public class GearUI : UIComponent
 
     public void updatePointsImmediate(int updatedPoints)
     {
-        // Sets only the label, not _currPoints or _endPoints; if those differ from each other,
-        // Update will overwrite this text on the next unpaused frame.
+        // Sets the label and the count-up state, so the next count-up starts from this value.
+        _currPoints = _endPoints = updatedPoints;
         _pointsText.GetComponent<Text>().text = updatedPoints.ToString();
     }
 

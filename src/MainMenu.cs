@@ -264,6 +264,24 @@ public class MainMenu : UIComponent
             }
         }
 
+        else if (Game.instance.integrationState == Game.IntegrationState.RaldeRa)
+        {
+            if (!Game.instance.bpClient.loggedin)
+            {
+                widget = Game.instance.uiManager.createCustomUI(
+                    gameObject,
+                    string.Empty,
+                    string.Empty,
+                    string.Empty,
+                    new Rect(0, 0, 0, 0),
+                    Vector2.zero,
+                    new Vector2(0.5f, 0.5f),
+                    Vector2.zero,
+                    typeof(RaldeRaLoginWidget));
+                widget.name = "raldera_widget";
+            }
+        }
+
         if (widget != null)
         {
             // A login can change which player data is loaded, so the play-button flash is worked
@@ -592,11 +610,11 @@ public class MainMenu : UIComponent
         Vector2 onOffset = new Vector2(131.0f, -5.0f);
         Vector2 offOffset = new Vector2(65.0f, -5.0f);
 
-        UIComponent musicSbase = GameObject.Find(_settingsPopUp.ui.absoluteNamePath + "/music_slider_base").GetComponent<UIComponent>();
-        UIComponent musicKnob = GameObject.Find(musicSbase.absoluteNamePath + "/knob").GetComponent<UIComponent>();
+        UIComponent musicSbase = _settingsPopUp.ui.transform.Find("music_slider_base").GetComponent<UIComponent>();
+        UIComponent musicKnob = musicSbase.transform.Find("knob").GetComponent<UIComponent>();
 
-        UIComponent soundSbase = GameObject.Find(_settingsPopUp.ui.absoluteNamePath + "/sound_slider_base").GetComponent<UIComponent>();
-        UIComponent soundKnob = GameObject.Find(soundSbase.absoluteNamePath + "/knob").GetComponent<UIComponent>();
+        UIComponent soundSbase = _settingsPopUp.ui.transform.Find("sound_slider_base").GetComponent<UIComponent>();
+        UIComponent soundKnob = soundSbase.transform.Find("knob").GetComponent<UIComponent>();
 
         bool musicMuted = !bool.Parse(playerData["musicOn"].ToString());
         bool soundMuted = !bool.Parse(playerData["soundOn"].ToString());

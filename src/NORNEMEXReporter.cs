@@ -612,8 +612,8 @@ public class NORNEMEXReporter
         if(stageData.ContainsKey(levelID))
         {
             JsonData includedLocalFileData = Game.instance.assetManager.getJsonData("Data/puzzledata.json");
-            // The level index from the log is used as a zero-based array index into the bundled
-            // puzzle data.
+            // The level index from the log is one-based, like the save's level keys; the bundled
+            // puzzle data's levels array is zero-based.
             JsonData allLevelData = includedLocalFileData[stageID]["levels"][int.Parse(levelID)];
             int threeStarRate = int.Parse(allLevelData["starRates"]["threeStars"].ToString());
             // Strictly fewer moves than the three-star target is needed; matching the target

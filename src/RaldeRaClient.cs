@@ -98,7 +98,7 @@ public class RaldeRaClient : MonoBehaviour
                             if (Utils.doesJsonContainsKey(jsonObj, "EntryID")) {
                                 _playerID   = jsonObj["EntryID"].ToString();
                             }
-                            if (onDataLoaded != null) { onDataLoaded(newPlayerBase64); }
+                            if (onDataLoaded != null) { onDataLoaded(newPlayerDataJSON); }
                         });
                     }
                 });
@@ -125,6 +125,9 @@ public class RaldeRaClient : MonoBehaviour
             for (int i = 0; i < jsonArray.Length; i++) {
                 Debug.Log("Reply array index: " + jsonArray[i]);
                 JsonData jsonObj        = JsonMapper.ToObject(jsonArray[i]);
+                if (Utils.doesJsonContainsKey(jsonObj, "EntryID")) {
+                    _playerID           = jsonObj["EntryID"].ToString();
+                }
                 if (Utils.doesJsonContainsKey(jsonObj, "data")) {
                     dataStr = jsonObj["data"].ToString();
                     if (dataStr != null) {
@@ -171,7 +174,7 @@ public class RaldeRaClient : MonoBehaviour
         Hashtable postData      = Utils.Hash("data", Utils.Base64Encode(sessionJSON));
 
         // The URL uses _playerID, which by this point holds the session entry ID from
-        // createPlayerSession.
+        // getPlayerSession or createPlayerSession.
         _restAPI.doPost(endpoint+"/api/players-game-sessions/"+_playerID, postData, delegate(object reply) {
         }, delegate(object reply) {
         });

@@ -53,5 +53,10 @@ public class RaldeRaLoginWidget : PlatformLoginWidget
         _loginShade = Game.instance.uiManager.createScreenShade(gameObject);
         // Dims everything behind it with 60% black.
         _loginShade.GetComponent<Image>().color = new Color(0, 0, 0, 0.6f);
+
+        Game.instance.persistence.syncFromServer(delegate {
+            Game.instance.persistence.syncGameStateFromPersistence();
+            hide();
+        });
     }
 }

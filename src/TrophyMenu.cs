@@ -31,6 +31,7 @@ public class TrophyMenu : UIComponent
     string[] _dataIndices;
 
     Utils.AnonFunction _onDeviceBackPressed;
+    Utils.AnonFunction _hidePopupFromBackButton;
 
     protected override void Awake()
     {
@@ -379,7 +380,7 @@ public class TrophyMenu : UIComponent
 
         _trophyPopUp.addCloseButton(delegate
             {
-                hideTrophyPopUp();
+                _hidePopupFromBackButton(_hidePopupFromBackButton);
             }
         );
 
@@ -425,15 +426,15 @@ public class TrophyMenu : UIComponent
 
     void showTrophyPopUp(QuestManager.Quest quest)
     {
-        // This higher-priority listener removes itself when used, so the device back button closes
-        // the pop-up once instead of leaving the menu.
-        Utils.AnonFunction hidePopupFromBackButton = ((self) =>
+        // This higher-priority listener (the close button runs it too) removes itself when used, so
+        // the device back button closes the pop-up once instead of leaving the menu.
+        _hidePopupFromBackButton = ((self) =>
         {
             Game.instance.backButtonLocked = true;
             Game.instance.removeBackButtonListener(self);
             hideTrophyPopUp();
         });
-        Game.instance.addBackButtonListener(hidePopupFromBackButton, Game.BackButtonPriority.High);
+        Game.instance.addBackButtonListener(_hidePopupFromBackButton, Game.BackButtonPriority.High);
 
         // The back button stays locked until the slide-in finishes. The move-done callback below
         // unlocks it.

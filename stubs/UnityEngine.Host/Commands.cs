@@ -193,8 +193,8 @@ namespace UnityEngine.Host
 			Player.Step();
 		}
 
-		// Finds the object and puts the pointer at its centre; notes when another object is drawn
-		// on top there.
+		// Finds the object and puts the pointer at its centre; notes when that is off the screen or
+		// when another object is drawn on top there.
 		private static GameObject pointAt(string command, string nameOrPath, TextWriter output)
 		{
 			GameObject go = find(command, nameOrPath, output);
@@ -205,7 +205,11 @@ namespace UnityEngine.Host
 			Vector2 centre = PointerRaycast.Center(go);
 			InputState.SetMousePosition(centre.x, centre.y);
 			GameObject top = PointerRaycast.Top(centre);
-			if(!isInside(top, go))
+			if(centre.x < 0f || centre.y < 0f || centre.x >= Screen.width || centre.y >= Screen.height)
+			{
+				output.WriteLine("note: " + command + ": '" + nameOrPath + "' is off the screen (scroll it into view)");
+			}
+			else if(!isInside(top, go))
 			{
 				output.WriteLine("note: " + command + ": the pointer at '" + nameOrPath + "' lands on "
 					+ (top == null ? "nothing" : "'" + Show.PathOf(top) + "'"));

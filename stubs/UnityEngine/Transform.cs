@@ -106,6 +106,19 @@ namespace UnityEngine
 			}
 		}
 
+		// The child at the path under this transform ('/' between names), active or not; null if none.
+		public Transform Find(string n)
+		{
+			Transform t = this;
+			foreach(string part in n.Split('/')) {
+				t = t._children.Find(c => c._gameObject != null && c._gameObject.name == part);
+				if(t == null) {
+					return null;
+				}
+			}
+			return t;
+		}
+
 		public void SetAsFirstSibling()
 		{
 			SetSiblingIndex(0);

@@ -1,0 +1,158 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+// The TallaRex platform (GLJSClient's own simulation), its learning reports and the analytics of
+// a won level.
+public class PlatformGLTests
+{
+	const string Login = "wait 5; type username_input alice; type password_input secret; click login_button; ";
+	// One clockwise circle around the pressed gear (sectors 1, 0, 6 .. 2, 1 of GearButton).
+	const string Circle = "move 56 -20; move 20 -56; move -20 -56; move -56 -20; move -56 20; move -20 56; move 30 52; ";
+
+	static string[] screens(string output)
+	{
+		return output.Split("\nUIManager\n").Skip(1).ToArray();
+	}
+
+	[Fact]
+	public void TallaRexLoginShowsItsStepsLoadsThePlatformSaveAndCloses()
+	{
+		string output = new GameRun().run(Login + "wait 0.5; show; wait 1; show; wait 1; show; wait 3; show; click play_button; wait 3; show",
+			"--integration TallaRex --save Server_GL");
+		string[] shown = screens(output);
+		Assert.Contains("login_text \"CONNECTING...\"", shown[0]);
+		Assert.Contains("login_text \"LOGGING IN...\"", shown[1]);
+		Assert.Contains("login_text \"LOGIN SUCCESS!\"", shown[2]);
+		Assert.DoesNotContain("tallarex_widget", shown[3]);
+		Assert.DoesNotContain("shade", shown[3]);
+		// The platform's save: level 1 of the Botany Lab at three stars and 1000 points.
+		Assert.Contains("star_tally_text \"3/27\"", shown[4]);
+		Assert.Contains("point_total_text \"1,000\"", shown[4]);
+		Assert.DoesNotContain("Exception", output);
+	}
+
+	[Fact]
+	public void WinningALevelAndLeavingOneUnfinishedLogTheReports()
+	{
+		// Level 2 won with one wind of two turns; the platform's save already counts 187 multi-turn winds.
+		string trophies = string.Concat(Enumerable.Repeat("click ok_button; wait 1; ", 14));
+		string output = new GameRun().run(Login + "wait 6; click play_button; wait 3; click botany_card; wait 3; click levelslot_2; wait 6; "
+			+ "down gear_two_node/transform_root/bg; " + Circle + Circle + "up; wait 10; " + trophies
+			+ "wait 8; click next_button; wait 6; click ok_button; wait 2; click pause_button; wait 2; click exit_button; wait 3",
+			"--integration TallaRex --save Server_GL");
+		Assert.Matches(new Regex("Event Name: Efficiency_Stars_ForLevel\n\\{[^\n]*\"puzzle_2\":3"), output);
+		Assert.Matches(new Regex("Event Name: Efficiency_MultRot1\n\\{[^\n]*\"count\":188"), output);
+		Assert.Matches(new Regex("Event Name: Efficiency_NegRot1\n\\{[^\n]*\"count\":40"), output);
+		Assert.Matches(new Regex("Event Name: Efficiency_ForLevel\n\\{[^\n]*\"level\":\"puzzle_3\""), output);
+		Assert.DoesNotContain("Exception", output);
+	}
+
+	[Fact]
+	public void EveryWonLevelSendsPuzzleCompleteToAnalytics()
+	{
+		string output = new GameRun().run("wait 5; click play_button; wait 3; click botany_card; wait 3; click levelslot_1; wait 6; click close_button; wait 3; "
+			+ "down gear_two_node/transform_root/bg; " + Circle + "up; wait 10");
+		Match sent = Regex.Match(output, "GoogleAnalyticsV3 event: category=Log action=Puzzle Complete label=(\\{[^\n]*\\})");
+		Assert.True(sent.Success, output);
+		Assert.Contains("\"level\":\"Botany Lab Puzzle 1\"", sent.Groups[1].Value);
+		Assert.Matches("\"time_to_turn_gear\":\"[0-9.]+ seconds\"", sent.Groups[1].Value);
+		Assert.Matches("\"time_to_finish\":\"[0-9.]+ seconds\"", sent.Groups[1].Value);
+	}
+
+	// The reporter with the game's puzzle data, the platform client and the given level_data.
+	static NORNEMEXReporter reporter(Hashtable levelData)
+	{
+		string dir = AppContext.BaseDirectory;
+		while(!Directory.Exists(Path.Combine(dir, "Assets", "AssetBundles")))
+		{
+			dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+		}
+		Game game = TestScene.Build();
+		game.assetManager.loadType = AssetManager.LoadType.Server;
+		game.serverConfig.baseURL = "file://" + Path.Combine(dir, "Assets") + "/";
+		game.serverConfig.assetURI = "";
+		game.skuProfile = game.gameObject.AddComponent<SKUProfile>();
+		game.skuProfile.gameDataURI = "Data/puzzledata.json";
+		AssetBundle data = null;
+		game.assetManager.loadBundle("AssetBundles/data.unity3d", delegate(AssetBundle bundle) { data = bundle; });
+		TestScene.StepUntil(() => data != null);
+		game.assetManager.addJSONDataToCache(data);
+		game.integrationState = Game.IntegrationState.TallaRex;
+		game.glJSClient = new GameObject("GLJSClient").AddComponent<GLJSClient>();
+		game.glJSClient.loggingOn = true;
+		game.nornemexReporter = new NORNEMEXReporter();
+		game.nornemexReporter.initialize();
+		game.persistence.saveDataToServer("level_data", levelData);
+		return game.nornemexReporter;
+	}
+
+	// level_data with the first count levels of the three stages won with one star.
+	static Hashtable wonLevels(int count)
+	{
+		Hashtable stages = new Hashtable();
+		int[] sizes = { 9, 8, 8 };
+		for(int s = 0; s < 3; s++)
+		{
+			Hashtable stage = Utils.Hash("unlockedLevel", "1");
+			for(int l = 1; l <= sizes[s] && count > 0; l++, count--)
+			{
+				stage[l.ToString()] = Utils.Hash("score", "1000", "stars", "1", "moves", "5");
+			}
+			stages["stage_" + (s + 1)] = stage;
+		}
+		return stages;
+	}
+
+	[Fact]
+	public void WatchOutOneRisesAtNineAndTwentyFiveLevelsWithoutBackwardTurns()
+	{
+		NORNEMEXReporter reports = reporter(wonLevels(8));
+		reports.doSingleReport("wo1");
+		Assert.Equal("0", reports.getReportValue("wo1", "watchout_counter").ToString());
+
+		Game.instance.persistence.saveDataToServer("level_data", wonLevels(9));
+		reports.doSingleReport("wo1");
+		Assert.Equal("1", reports.getReportValue("wo1", "watchout_counter").ToString());
+
+		// A player who turns backwards is no cause for the watch-out.
+		Game.instance.persistence.saveDataToServer("level_data", wonLevels(25));
+		reports.trackReport("wo1", "negative_rot_count", 1);
+		reports.doSingleReport("wo1");
+		Assert.Equal("1", reports.getReportValue("wo1", "watchout_counter").ToString());
+
+		reports.trackReport("wo1", "negative_rot_count", 0);
+		reports.doSingleReport("wo1");
+		Assert.Equal("2", reports.getReportValue("wo1", "watchout_counter").ToString());
+	}
+
+	[Fact]
+	public void ShoutOutSevenNeedsFewerMovesThanTheLevelsThreeStarTarget()
+	{
+		// Botany Lab puzzle 5 (one-based) has a three-star target of 2 moves; puzzle 6 has 3.
+		NORNEMEXReporter reports = reporter(wonLevels(5));
+		reports.trackLog("so7", "current_stage_id", "stage_1");
+		reports.trackLog("so7", "current_level_index", "5");
+		TextWriter console = Console.Out;
+		StringWriter printed = new StringWriter();
+		Console.SetOut(printed);
+		try
+		{
+			reports.trackLog("so7", "current_moves", "2");
+			reports.doSingleReport("so7");
+			Assert.DoesNotContain("Event Name: so7", printed.ToString());
+
+			reports.trackLog("so7", "current_moves", "1");
+			reports.doSingleReport("so7");
+			Assert.Contains("Event Name: so7", printed.ToString());
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+	}
+}

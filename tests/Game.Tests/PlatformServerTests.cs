@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using LitJson;
+using StandInServer;
+using UnityEngine;
+using Xunit;
+
+// The platform jobs against the stand-in server (stubs/Server), started here on a free port:
+// the OpenEd login and the RaldeRa cloud save.
+public class PlatformServerTests
+{
+	string _url;
+
+	PlatformServer startServer(string loggedIn)
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		_url = "http://127.0.0.1:" + port;
+		return new PlatformServer(port, loggedIn);
+	}
+
+	// The screens that `show` printed, in order.
+	static string[] screens(string output)
+	{
+		return output.Split("\nUIManager\n").Skip(1).ToArray();
+	}
+
+	[Fact]
+	public void OpenEdLoginWithANameClosesTheWidgetAndTheMenuIsUsable()
+	{
+		using(startServer(null))
+		{
+			string output = new GameRun().run("wait 5; click login_button; wait 2; show; type username_input alice; click login_button; wait 3; click play_button; wait 2; show", "--integration OpenEd --server " + _url);
+			string[] shown = screens(output);
+
+			Assert.Contains("opened_widget", shown[0]);
+			Assert.DoesNotContain("alpha 0.6", shown[0]);
+			Assert.Contains("attempt this username - alice", output);
+			Assert.DoesNotContain("opened_widget", shown[1]);
+			Assert.Contains("botany_card [button]", shown[1]);
+			Assert.DoesNotContain("Exception", output);
+		}
+	}
+
+	[Fact]
+	public void OpenEdErrorReplyDoesNotLogIn()
+	{
+		using(startServer(null))
+		{
+			Game game = TestScene.Build();
+			game.serverConfig.bqAPIEndPoint = _url + "/";
+			game.bqServer = new GameObject("BQServer", typeof(REST)).AddComponent<BQServer>();
+			game.openEdClient = new GameObject("OpenEdClient").AddComponent<OpenEdClient>();
+			game.openEdClient.clientID = "app_1";
+			bool loggedIn = false;
+			StringWriter log = new StringWriter();
+			TextWriter stdout = Console.Out;
+			Console.SetOut(log);
+			try
+			{
+				game.openEdClient.silentLogin("", delegate(Utils.AnonFunction self) { loggedIn = true; });
+				TestScene.StepUntil(() => log.ToString().Contains("Silent login failed"));
+			}
+			finally
+			{
+				Console.SetOut(stdout);
+			}
+
+			Assert.Contains("Silent login failed", log.ToString());
+			Assert.False(loggedIn);
+		}
+	}
+
+	[Fact]
+	public void RaldeRaSessionIsCreatedUpdatedAndFoundAgainAfterARestart()
+	{
+		using(startServer("42"))
+		{
+			GameRun game = new GameRun();
+			string options = "--integration RaldeRa --save Server_BP --server " + _url;
+			string first = game.run("wait 6; show", options);
+			Assert.Contains("play_button [button]", first);
+			Assert.DoesNotContain("raldera_widget", first);
+
+			// A save made after a restart goes to the session found at the start.
+			string second = game.run("wait 6; click settings_button; wait 2; click music_slider_base; wait 1", options);
+			string third = game.run("wait 6; show", options);
+			Assert.Contains("play_button [button]", third);
+			Assert.DoesNotContain("Exception", first + second + third);
+
+			string session = third.Split('\n').First(line => line.StartsWith("Reply array index: ")).Substring("Reply array index: ".Length);
+			JsonData save = JsonMapper.ToObject(Encoding.UTF8.GetString(Convert.FromBase64String(JsonMapper.ToObject(session)["data"].ToString())));
+			Assert.False(bool.Parse(save["player_data"]["musicOn"].ToString()));
+			Assert.Equal("1", save["level_data"]["stage_1"]["unlockedLevel"].ToString());
+		}
+	}
+
+	[Fact]
+	public void RaldeRaPlayerNotLoggedInLogsInThroughTheWidgetAndPlaysWithTheNewPlayerSaveInMemory()
+	{
+		using(startServer(null))
+		{
+			string output = new GameRun().run("wait 6; show; click login_button; wait 2; click settings_button; wait 2; click music_slider_base; wait 1; show", "--integration RaldeRa --save Server_BP --server " + _url);
+			string[] shown = screens(output);
+
+			Assert.Contains("raldera_widget", shown[0]);
+			Assert.DoesNotContain("raldera_widget", shown[1]);
+			Assert.Contains("settings_popup", shown[1]);
+			Assert.Contains("the player wasn't logged in. A GHOST!", output);
+			Assert.DoesNotContain("Reply array index", output);
+			Assert.DoesNotContain("Exception", output);
+		}
+	}
+}

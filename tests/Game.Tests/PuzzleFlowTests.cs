@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// The puzzle flow as a player runs it: tutorial, help, pause, replay, next and exit.
+public class PuzzleFlowTests
+{
+	GameRun _game = new GameRun();
+
+	// A save in the shape the game writes, with stage_1 open up to unlockedLevel; the first wuzzit
+	// is already saved, so a win shows no trophy.
+	void save(string unlockedLevel, string levelTwo = "")
+	{
+		string data = "{\"player_data\":{\"needsFTUE\":\"False\",\"soundOn\":\"true\",\"musicOn\":\"true\",\"quests\":{\"save_first_wuzzit\":"
+			+ "{\"completed\":\"true\",\"objectives\":{\"obj_1\":{\"current\":\"1\"}}}}},\"level_data\":{\"stage_1\":{\"unlockedLevel\":\""
+			+ unlockedLevel + "\"" + levelTwo + "}}}";
+		Directory.CreateDirectory(_game.saveDir);
+		File.WriteAllText(Path.Combine(_game.saveDir, "PlayerPrefs.json"), "{\"persistence\":" + System.Text.Json.JsonSerializer.Serialize(data) + "}");
+	}
+
+	// Each `show`, in order (the text before the first one is left out).
+	string[] run(string level, string commands)
+	{
+		string output = _game.run("wait 5; click play_button; wait 3; click botany_card; wait 4; click " + level + "; wait 4; " + commands);
+		Assert.DoesNotContain("Exception", output);
+		string[] shows = Regex.Split(output, "^UIManager$", RegexOptions.Multiline);
+		return shows[1..];
+	}
+
+	// Presses gear Two, drags the pointer round it `turns` times and releases.
+	static string wind(int turns, int direction)
+	{
+		string commands = "down gear_two_node/transform_root/bg; ";
+		for(int i = 0; i <= 12 * turns + 2; ++i)
+		{
+			double angle = -direction * i * Math.PI / 6;
+			commands += "move " + Math.Round(60 * Math.Cos(angle)) + " " + Math.Round(60 * Math.Sin(angle)) + "; ";
+		}
+		return commands + "up; ";
+	}
+
+	[Fact]
+	public void FirstTutorialShowsTheHandThenBothPopups()
+	{
+		string[] shows = run("levelslot_1", "show; click close_button; wait 2; show; " + wind(1, 1) + "wait 1; show; wait 5; click ok_button; wait 4; show; "
+			+ "click next_button; wait 1; show; click close_button; wait 4; show");
+		Assert.Contains("ftue_popup_one", shows[0]);
+		Assert.Contains("tutorial_shade", shows[1]);
+		Assert.Contains("\"Tap and Turn in a Circle\"", shows[1]);
+		Assert.DoesNotContain("tutorial_shade", shows[2]);
+		Assert.Contains("next_text \"NEXT PUZZLE\"", shows[3]);
+		Assert.Contains("ftue_popup_two", shows[4]);
+		Assert.Contains("test_key_4 sprite=key", shows[5]);
+		Assert.Contains("tutorial_hand_ui", shows[5]);
+	}
+
+	[Fact]
+	public void HelpOpensOverTheBoardAndCloses()
+	{
+		save("2");
+		string[] shows = run("levelslot_2", "click help_button; wait 2; show; click close_button; wait 2; show");
+		Assert.Contains("help_popup sprite=wt_bg2.0_help", shows[0]);
+		Assert.DoesNotContain("help_popup", shows[1]);
+	}
+
+	[Fact]
+	public void PauseFreezesTheBoardAndShowsTheSavedBests()
+	{
+		save("2", ",\"2\":{\"score\":\"1500\",\"stars\":\"1\",\"moves\":\"3\"}");
+		string[] shows = run("levelslot_2", wind(3, -1) + "wait 1.5; key escape; wait 3; show; wait 3; show; "
+			+ "click continue_button; wait 6; show; click pause_button; wait 2; show");
+		Assert.Contains("pause_points_label \"1,500\"", shows[0]);
+		Assert.Contains("pause_moves_label \"3\"", shows[0]);
+		Assert.Contains("pointer_text \"61\"", shows[0]);
+		Assert.Contains("pointer_text \"61\"", shows[1]);
+		Assert.DoesNotContain("pause_popup", shows[2]);
+		Assert.Contains("pointer_text \"53\"", shows[2]);
+		Assert.Contains("pause_popup", shows[3]);
+	}
+
+	[Fact]
+	public void ReplayStartsTheSamePuzzleAgain()
+	{
+		save("2");
+		string[] shows = run("levelslot_2", wind(1, -1) + "wait 3; show; click pause_button; wait 2; click replay_button; wait 2; show; "
+			+ wind(1, 1) + "wait 6; click replay_button; wait 2; show; " + wind(1, 1) + "wait 6; show");
+		Assert.Contains("moves_text \"1\"", shows[0]);
+		foreach(string show in new[] { shows[1], shows[2] })
+		{
+			Assert.Contains("pointer_text \"0\"", show);
+			Assert.Contains("points_text \"0\"", show);
+			Assert.Contains("moves_text \"0\"", show);
+			Assert.Contains("test_key_4 sprite=key", show);
+		}
+		Assert.Contains("points_text \"1,000\"", shows[3]);
+	}
+
+	[Fact]
+	public void NextLoadsTheNextPuzzleFromWinAndFromPause()
+	{
+		save("2");
+		string[] shows = run("levelslot_2", wind(1, 1) + "wait 6; click next_button; wait 5; show; click ok_button; wait 2; "
+			+ "click pause_button; wait 2; click next_button; wait 5; show");
+		Assert.Contains("test_key_10 sprite=key", shows[0]);
+		Assert.Contains("\"Botany Lab\\nPuzzle 3\"", shows[0]);
+		Assert.Contains("bonus_1_56 sprite=bonus_1", shows[1]);
+		Assert.Contains("\\u0022unlockedLevel\\u0022:\\u00224\\u0022", File.ReadAllText(Path.Combine(_game.saveDir, "PlayerPrefs.json")));
+	}
+
+	[Fact]
+	public void ExitGoesBackToLevelSelect()
+	{
+		save("2");
+		string[] shows = run("levelslot_2", "click pause_button; wait 2; click exit_button; wait 4; show; click levelslot_2; wait 4; "
+			+ "key escape; wait 2; key escape; wait 4; show; click levelslot_2; wait 4; " + wind(1, 1) + "wait 6; click exit_button; wait 4; show");
+		foreach(string show in shows)
+		{
+			Assert.Contains("levelslot_2 [button]", show);
+			Assert.DoesNotContain("scene_node", show);
+		}
+	}
+}
