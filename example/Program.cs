@@ -61,6 +61,7 @@ public static class Program
 		uiManager.obelixProFontPrefab = new Font { name = "ObelixPro" };
 		uiManager.helveticaFontPrefab = new Font { name = "Helvetica" };
 		uiManager.playFlashMat = new Material { name = "PlayFlash" };
+		uiManager.grayScaleMat = new Material { name = "GrayScale" };
 
 		GameObject game = new GameObject("Game");
 		game.AddComponent<AssetManager>().loadType = AssetManager.LoadType.Local;

@@ -407,8 +407,8 @@ public class NORNEMEXReporter
 
             Hashtable multRot1Data = Utils.Hash(
                                    "user_id", Game.instance.glJSClient.userID,
-                                   "count", reportData.ContainsKey("mult_negative_rot_count") ?
-                                            int.Parse(reportData["mult_negative_rot_count"].ToString()) : 0
+                                   "count", reportData.ContainsKey("multiple_rot_count") ?
+                                            int.Parse(reportData["multiple_rot_count"].ToString()) : 0
                                   );
             Game.instance.glJSClient.saveTelemEvent("Efficiency_MultRot1", multRot1Data);
         }
@@ -614,7 +614,7 @@ public class NORNEMEXReporter
             JsonData includedLocalFileData = Game.instance.assetManager.getJsonData("Data/puzzledata.json");
             // The level index from the log is one-based, like the save's level keys; the bundled
             // puzzle data's levels array is zero-based.
-            JsonData allLevelData = includedLocalFileData[stageID]["levels"][int.Parse(levelID)];
+            JsonData allLevelData = includedLocalFileData[stageID]["levels"][int.Parse(levelID) - 1];
             int threeStarRate = int.Parse(allLevelData["starRates"]["threeStars"].ToString());
             // Strictly fewer moves than the three-star target is needed; matching the target
             // exactly does not count.
