@@ -7,12 +7,6 @@ public class MenuTests
 {
 	const string Menu = "wait 5; ";
 
-	// The screens printed by each `show` of a run, in order.
-	static string[] shows(string output)
-	{
-		return output.Split("\nUIManager\n").Skip(1).ToArray();
-	}
-
 	// A save in the shape the game writes: stage_1 levels 1-4 at 3 stars (12 stars, so stage_2 is
 	// in the save), unlockedLevel 5, the first quest completed.
 	static GameRun withSave()
@@ -22,15 +16,14 @@ public class MenuTests
 			+ "\"3\":{\"score\":\"3000\",\"stars\":\"3\",\"moves\":\"4\"},\"4\":{\"score\":\"4000\",\"stars\":\"3\",\"moves\":\"4\"}";
 		string data = "{\"player_data\":{\"musicOn\":\"true\",\"soundOn\":\"true\",\"needsFTUE\":\"false\",\"quests\":{\"save_first_wuzzit\":{\"completed\":\"true\",\"objectives\":{\"obj_1\":{\"current\":1}}}}},"
 			+ "\"level_data\":{\"stage_1\":{\"unlockedLevel\":\"5\"," + levels + "},\"stage_2\":{\"unlockedLevel\":\"1\"}}}";
-		Directory.CreateDirectory(game.saveDir);
-		File.WriteAllText(Path.Combine(game.saveDir, "PlayerPrefs.json"), "{\"persistence\":" + System.Text.Json.JsonSerializer.Serialize(data) + "}");
+		game.save(data);
 		return game;
 	}
 
 	[Fact]
 	public void StageSelectShowsStarsAndLockedStagesOpenTheLockPopUp()
 	{
-		string[] s = shows(new GameRun().run(Menu + "click play_button; wait 2; show; down botany_card; move -700 0; up; click invention_card; wait 1; show; "
+		string[] s = GameRun.shows(new GameRun().run(Menu + "click play_button; wait 2; show; down botany_card; move -700 0; up; click invention_card; wait 1; show; "
 			+ "click ok_button; wait 1; down invention_card; move -700 0; up; click future_card; wait 1; show; key escape; wait 1; show"));
 		Assert.Contains("star_tally_text \"0/27\"", s[0]);
 		Assert.Contains("star_lock_text \"12\"", s[0]);
@@ -45,7 +38,7 @@ public class MenuTests
 	[Fact]
 	public void AnUnlockedStageOpensLevelSelectWithSlotsUpToUnlockedLevel()
 	{
-		string[] s = shows(withSave().run(Menu + "click play_button; wait 2; show; click botany_card; wait 2; click levelslot_6; wait 1; show"));
+		string[] s = GameRun.shows(withSave().run(Menu + "click play_button; wait 2; show; click botany_card; wait 2; click levelslot_6; wait 1; show"));
 		Assert.Contains("star_tally_text \"12/27\"", s[0]);
 		Assert.Contains("point_total_text \"10,000\"", s[0]);
 		Assert.Contains("star_lock_text \"24\"", s[0]);
@@ -59,7 +52,7 @@ public class MenuTests
 	[Fact]
 	public void BackGoesFromLevelSelectToStageSelectToTheMainMenu()
 	{
-		string[] s = shows(new GameRun().run(Menu + "click play_button; wait 2; click botany_card; wait 2; key escape; wait 2; show; click back_button; wait 2; show"));
+		string[] s = GameRun.shows(new GameRun().run(Menu + "click play_button; wait 2; click botany_card; wait 2; key escape; wait 2; show; click back_button; wait 2; show"));
 		Assert.Contains("botany_card [button]", s[0]);
 		Assert.DoesNotContain("levelselectmenu", s[0]);
 		Assert.Contains("play_button [button]", s[1]);
@@ -70,7 +63,7 @@ public class MenuTests
 	public void EscapeOnTheMainMenuAsksToQuitAndYesQuits()
 	{
 		string output = new GameRun().run(Menu + "key escape; wait 1; show; click exitgame_popup/close_button; wait 1; show; key escape; wait 1; click ok_button; wait 1; show");
-		string[] s = shows(output);
+		string[] s = GameRun.shows(output);
 		Assert.Contains("Are you sure you want to exit the game?", s[0]);
 		Assert.DoesNotContain("exitgame_popup", s[1]);
 		Assert.Equal(2, s.Length);
@@ -81,19 +74,19 @@ public class MenuTests
 	{
 		GameRun game = new GameRun();
 		game.run(Menu + "click settings_button; wait 1; click music_slider_base; wait 1; click sound_slider_base; wait 1");
-		string save = File.ReadAllText(Path.Combine(game.saveDir, "PlayerPrefs.json"));
-		Assert.Contains("musicOn\\u0022:\\u0022False", save);
-		Assert.Contains("soundOn\\u0022:\\u0022False", save);
+		string save = game.saved();
+		Assert.Contains("musicOn\":\"False", save);
+		Assert.Contains("soundOn\":\"False", save);
 		game.run(Menu + "click settings_button; wait 1; click music_slider_base; wait 1");
-		save = File.ReadAllText(Path.Combine(game.saveDir, "PlayerPrefs.json"));
-		Assert.Contains("musicOn\\u0022:\\u0022True", save);
-		Assert.Contains("soundOn\\u0022:\\u0022False", save);
+		save = game.saved();
+		Assert.Contains("musicOn\":\"True", save);
+		Assert.Contains("soundOn\":\"False", save);
 	}
 
 	[Fact]
 	public void CreditsOpenFromSettingsAndBackUnwindsOnePopUpAtATime()
 	{
-		string[] s = shows(new GameRun().run(Menu + "click settings_button; wait 1; click credits_button; wait 1; show; down credits_scrollview; move 0 200; up; "
+		string[] s = GameRun.shows(new GameRun().run(Menu + "click settings_button; wait 1; click credits_button; wait 1; show; down credits_scrollview; move 0 200; up; "
 			+ "key escape; wait 1; show; key escape; wait 1; show; key escape; wait 1; show"));
 		Assert.Contains("credits_layer_three", s[0]);
 		Assert.DoesNotContain("settings_popup", s[0]);
@@ -107,14 +100,14 @@ public class MenuTests
 	public void ResetCancelKeepsProgressAndContinueWipesIt()
 	{
 		GameRun game = withSave();
-		string[] s = shows(game.run(Menu + "click settings_button; wait 1; click reset_button; wait 1; key escape; wait 1; show; click reset_button; wait 1; "
+		string[] s = GameRun.shows(game.run(Menu + "click settings_button; wait 1; click reset_button; wait 1; key escape; wait 1; show; click reset_button; wait 1; "
 			+ "click continue_button; wait 2; show; click ok_button; wait 1; click settings_popup/close_button; wait 1; click play_button; wait 2; show"));
 		Assert.Contains("settings_popup", s[0]);
 		Assert.Contains("GAME RESET", s[1]);
 		Assert.Contains("star_tally_text \"0/27\"", s[2]);
 		Assert.Contains("star_lock_text \"12\"", s[2]);
-		string save = File.ReadAllText(Path.Combine(game.saveDir, "PlayerPrefs.json"));
-		Assert.Contains("needsFTUE\\u0022:\\u0022true", save);
+		string save = game.saved();
+		Assert.Contains("needsFTUE\":\"true", save);
 		Assert.DoesNotContain("stage_2", save);
 		Assert.DoesNotContain("Exception", string.Join("", s));
 	}
@@ -123,7 +116,7 @@ public class MenuTests
 	public void TrophyRoomCardsOpenTheirPopUpAndCloseThenBackLeave()
 	{
 		string output = withSave().run(Menu + "click trophy_button; wait 2; show; click trophycard_1/card_bg; wait 1; show; click trophy_popup/close_button; wait 1; key escape; wait 2; show");
-		string[] s = shows(output);
+		string[] s = GameRun.shows(output);
 		Assert.Equal(18, s[0].Split("card_bg [button]").Length - 1);
 		Assert.Equal(17, s[0].Split("lock_icon sprite=trophyroom_lockicon").Length - 1);
 		Assert.Contains("trophy_popup", s[1]);
@@ -136,7 +129,7 @@ public class MenuTests
 	{
 		string output = new GameRun().run(Menu + "click play_button; wait 2; screen 570 360; wait 1; click back_button; wait 2; show");
 		Assert.DoesNotContain("off the screen", output);
-		Assert.Contains("play_button [button]", shows(output)[0]);
+		Assert.Contains("play_button [button]", GameRun.shows(output)[0]);
 	}
 
 	[Fact]

@@ -1,6 +1,6 @@
 using System;
-using System.Collections;
 using System.IO;
+using System.Collections;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -67,15 +67,8 @@ public class PlatformGLTests
 	// The reporter with the game's puzzle data, the platform client and the given level_data.
 	static NORNEMEXReporter reporter(Hashtable levelData)
 	{
-		string dir = AppContext.BaseDirectory;
-		while(!Directory.Exists(Path.Combine(dir, "Assets", "AssetBundles")))
-		{
-			dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-		}
 		Game game = TestScene.Build();
-		game.assetManager.loadType = AssetManager.LoadType.Server;
-		game.serverConfig.baseURL = "file://" + Path.Combine(dir, "Assets") + "/";
-		game.serverConfig.assetURI = "";
+		game.assetManager.loadType = AssetManager.LoadType.Local;
 		game.skuProfile = game.gameObject.AddComponent<SKUProfile>();
 		game.skuProfile.gameDataURI = "Data/puzzledata.json";
 		AssetBundle data = null;

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 // The puzzle flow as a player runs it: tutorial, help, pause, replay, next and exit.
@@ -15,8 +13,7 @@ public class PuzzleFlowTests
 		string data = "{\"player_data\":{\"needsFTUE\":\"False\",\"soundOn\":\"true\",\"musicOn\":\"true\",\"quests\":{\"save_first_wuzzit\":"
 			+ "{\"completed\":\"true\",\"objectives\":{\"obj_1\":{\"current\":\"1\"}}}}},\"level_data\":{\"stage_1\":{\"unlockedLevel\":\""
 			+ unlockedLevel + "\"" + levelTwo + "}}}";
-		Directory.CreateDirectory(_game.saveDir);
-		File.WriteAllText(Path.Combine(_game.saveDir, "PlayerPrefs.json"), "{\"persistence\":" + System.Text.Json.JsonSerializer.Serialize(data) + "}");
+		_game.save(data);
 	}
 
 	// Each `show`, in order (the text before the first one is left out).
@@ -24,8 +21,7 @@ public class PuzzleFlowTests
 	{
 		string output = _game.run("wait 5; click play_button; wait 3; click botany_card; wait 4; click " + level + "; wait 4; " + commands);
 		Assert.DoesNotContain("Exception", output);
-		string[] shows = Regex.Split(output, "^UIManager$", RegexOptions.Multiline);
-		return shows[1..];
+		return GameRun.shows(output);
 	}
 
 	// Presses gear Two, drags the pointer round it `turns` times and releases.
@@ -105,7 +101,7 @@ public class PuzzleFlowTests
 		Assert.Contains("test_key_10 sprite=key", shows[0]);
 		Assert.Contains("\"Botany Lab\\nPuzzle 3\"", shows[0]);
 		Assert.Contains("bonus_1_56 sprite=bonus_1", shows[1]);
-		Assert.Contains("\\u0022unlockedLevel\\u0022:\\u00224\\u0022", File.ReadAllText(Path.Combine(_game.saveDir, "PlayerPrefs.json")));
+		Assert.Contains("\"unlockedLevel\":\"4\"", _game.saved());
 	}
 
 	[Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -20,8 +19,7 @@ public class PuzzleTests
 		{
 			data += ",\"" + i + "\":{\"score\":\"1000\",\"stars\":\"3\",\"moves\":\"1\"}";
 		}
-		Directory.CreateDirectory(_game.saveDir);
-		File.WriteAllText(Path.Combine(_game.saveDir, "PlayerPrefs.json"), "{\"persistence\":" + JsonSerializer.Serialize(data + "}}}") + "}");
+		_game.save(data + "}}}");
 	}
 
 	// Each `show` after entering Puzzle 4 from level select, in order.
@@ -30,13 +28,12 @@ public class PuzzleTests
 		string output = _game.run("wait 5; click play_button; wait 3; click botany_card; wait 4; click levelslot_4; wait 4; " + commands);
 		Assert.DoesNotContain("Exception", output);
 		Assert.DoesNotContain("error:", output);
-		return Regex.Split(output, "^UIManager$", RegexOptions.Multiline)[1..];
+		return GameRun.shows(output);
 	}
 
 	JsonElement saved(string data)
 	{
-		string prefs = JsonDocument.Parse(File.ReadAllText(Path.Combine(_game.saveDir, "PlayerPrefs.json"))).RootElement.GetProperty("persistence").GetString();
-		return JsonDocument.Parse(prefs).RootElement.GetProperty(data);
+		return JsonDocument.Parse(_game.saved()).RootElement.GetProperty(data);
 	}
 
 	// Presses the gear, drags the pointer round it `turns` times (clockwise when positive) at

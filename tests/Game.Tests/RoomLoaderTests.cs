@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine.Host;
 using Xunit;
 
@@ -11,16 +10,9 @@ public class RoomLoaderTests
 
 	public RoomLoaderTests()
 	{
-		// The room bundles are read from the game's own Assets folder.
-		string dir = AppContext.BaseDirectory;
-		while(!Directory.Exists(Path.Combine(dir, "Assets", "AssetBundles")))
-		{
-			dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-		}
+		// The room bundles are read from the game's own Assets folder, copied beside the tests.
 		Game game = TestScene.Build();
-		game.assetManager.loadType = AssetManager.LoadType.Server;
-		game.serverConfig.baseURL = "file://" + Path.Combine(dir, "Assets") + "/";
-		game.serverConfig.assetURI = "";
+		game.assetManager.loadType = AssetManager.LoadType.Local;
 	}
 
 	void Load(string[] bundles)

@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 public class StartTests
@@ -12,8 +11,7 @@ public class StartTests
 		Assert.Contains("play_button [button]", first);
 		Assert.Contains("settings_button [button]", first);
 		Assert.Contains("trophy_button [button]", first);
-		string save = File.ReadAllText(Path.Combine(game.saveDir, "PlayerPrefs.json"));
-		Assert.Contains("needsFTUE", save);
+		Assert.Contains("needsFTUE", game.saved());
 
 		string second = game.run("wait 5; show");
 		Assert.Contains("Subsequent load", second);
