@@ -505,8 +505,8 @@ public class SmallGear : Gear
 					if(_stoppingAtEndOfTurn)
 					{
 						// The tooltip text is parsed as an int, so it must hold a plain integer at
-						// this point.
-						_tooltipText.GetComponent<Text>().text = (int.Parse(_tooltipText.GetComponent<Text>().text) - 1).ToString();
+						// this point; its sign is the direction, so the count moves toward 0.
+						_tooltipText.GetComponent<Text>().text = (int.Parse(_tooltipText.GetComponent<Text>().text) - (_rotDir == "clockwise" ? 1 : -1)).ToString();
 						_iAmRotating = false;
 					}
 					else

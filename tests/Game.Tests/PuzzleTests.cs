@@ -134,6 +134,8 @@ public class PuzzleTests
 		Assert.Contains("best_moves_text \"2\"", shows[2]);
 		Assert.Contains("earned_points_text \"2,500\"", shows[2]);
 		Assert.Contains("particle_celebration_instance", shows[2]);
+		// The winning counter-clockwise turn counts down to 0.
+		assertTooltip("gear_four", "0", shows[2]);
 
 		JsonElement levels = saved("level_data");
 		JsonElement stage1 = levels.GetProperty("stage_1");
