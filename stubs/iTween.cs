@@ -4,8 +4,8 @@
 // then it sends the "oncomplete" message by name to "oncompletetarget" (else the tweened object)
 // and removes itself. Keys read: time, easeType ("linear", "easeOutQuint"; others run linear),
 // islocal, x, y, scale, rotation, alpha, oncomplete, oncompletetarget; loopType is always "none"
-// and is not read. FadeTo sets the alpha of the object's own Image, Text and RawImage colours
-// (not its children's: the game fades each object itself); MoveTo moves localPosition when islocal
+// and is not read. FadeTo sets the alpha of the Image, Text and RawImage colours of the object and
+// its children (iTween's "includechildren", true by default); MoveTo moves localPosition when islocal
 // is true, else position; ScaleTo and RotateTo change localScale and localEulerAngles (turning
 // through every angle between, not the shortest way). A new tween of the same kind on an
 // object replaces the running one, whose oncomplete is then not sent; tweens of different kinds run
@@ -116,9 +116,7 @@ public class iTween : MonoBehaviour
 			break;
 		case Kind.Fade:
 			graphics = new List<Graphic>();
-			addGraphic(GetComponent<Image>());
-			addGraphic(GetComponent<Text>());
-			addGraphic(GetComponent<RawImage>());
+			graphics.AddRange(GetComponentsInChildren<Graphic>());
 			fromAlphas = new List<float>();
 			foreach (Graphic graphic in graphics)
 				fromAlphas.Add(graphic.color.a);
@@ -201,12 +199,6 @@ public class iTween : MonoBehaviour
 				found.Add(tween);
 		}
 		return found;
-	}
-
-	private void addGraphic(Graphic graphic)
-	{
-		if (graphic != null)
-			graphics.Add(graphic);
 	}
 
 	private static Vector3 lerp(Vector3 a, Vector3 b, float e)
