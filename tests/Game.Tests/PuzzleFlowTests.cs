@@ -24,22 +24,16 @@ public class PuzzleFlowTests
 		return GameRun.shows(output);
 	}
 
-	// Presses gear Two, drags the pointer round it `turns` times and releases.
-	static string wind(int turns, int direction)
+	// Winds gear Two `turns` times (clockwise when positive).
+	static string wind(int turns)
 	{
-		string commands = "down gear_two_node/transform_root/bg; ";
-		for(int i = 0; i <= 12 * turns + 2; ++i)
-		{
-			double angle = -direction * i * Math.PI / 6;
-			commands += "move " + Math.Round(60 * Math.Cos(angle)) + " " + Math.Round(60 * Math.Sin(angle)) + "; ";
-		}
-		return commands + "up; ";
+		return PuzzleTests.wind("gear_two", turns);
 	}
 
 	[Fact]
 	public void FirstTutorialShowsTheHandThenBothPopups()
 	{
-		string[] shows = run("levelslot_1", "show; click close_button; wait 2; show; " + wind(1, 1) + "wait 1; show; wait 5; click ok_button; wait 4; show; "
+		string[] shows = run("levelslot_1", "show; click close_button; wait 2; show; " + wind(1) + "wait 1; show; wait 5; click ok_button; wait 4; show; "
 			+ "click next_button; wait 1; show; click close_button; wait 4; show");
 		Assert.Contains("ftue_popup_one", shows[0]);
 		Assert.Contains("tutorial_shade", shows[1]);
@@ -64,7 +58,7 @@ public class PuzzleFlowTests
 	public void PauseFreezesTheBoardAndShowsTheSavedBests()
 	{
 		save("2", ",\"2\":{\"score\":\"1500\",\"stars\":\"1\",\"moves\":\"3\"}");
-		string[] shows = run("levelslot_2", wind(3, -1) + "wait 1.5; key escape; wait 3; show; wait 3; show; "
+		string[] shows = run("levelslot_2", wind(-3) + "wait 1.5; key escape; wait 3; show; wait 3; show; "
 			+ "click continue_button; wait 6; show; click pause_button; wait 2; show");
 		Assert.Contains("pause_points_label \"1,500\"", shows[0]);
 		Assert.Contains("pause_moves_label \"3\"", shows[0]);
@@ -79,8 +73,8 @@ public class PuzzleFlowTests
 	public void ReplayStartsTheSamePuzzleAgain()
 	{
 		save("2");
-		string[] shows = run("levelslot_2", wind(1, -1) + "wait 3; show; click pause_button; wait 2; click replay_button; wait 2; show; "
-			+ wind(1, 1) + "wait 6; click replay_button; wait 2; show; " + wind(1, 1) + "wait 6; show");
+		string[] shows = run("levelslot_2", wind(-1) + "wait 3; show; click pause_button; wait 2; click replay_button; wait 2; show; "
+			+ wind(1) + "wait 6; click replay_button; wait 2; show; " + wind(1) + "wait 6; show");
 		Assert.Contains("moves_text \"1\"", shows[0]);
 		foreach(string show in new[] { shows[1], shows[2] })
 		{
@@ -96,7 +90,7 @@ public class PuzzleFlowTests
 	public void NextLoadsTheNextPuzzleFromWinAndFromPause()
 	{
 		save("2");
-		string[] shows = run("levelslot_2", wind(1, 1) + "wait 6; click next_button; wait 5; show; click ok_button; wait 2; "
+		string[] shows = run("levelslot_2", wind(1) + "wait 6; click next_button; wait 5; show; click ok_button; wait 2; "
 			+ "click pause_button; wait 2; click next_button; wait 5; show");
 		Assert.Contains("test_key_10 sprite=key", shows[0]);
 		Assert.Contains("\"Botany Lab\\nPuzzle 3\"", shows[0]);
@@ -109,7 +103,7 @@ public class PuzzleFlowTests
 	{
 		save("2");
 		string[] shows = run("levelslot_2", "click pause_button; wait 2; click exit_button; wait 4; show; click levelslot_2; wait 4; "
-			+ "key escape; wait 2; key escape; wait 4; show; click levelslot_2; wait 4; " + wind(1, 1) + "wait 6; click exit_button; wait 4; show");
+			+ "key escape; wait 2; key escape; wait 4; show; click levelslot_2; wait 4; " + wind(1) + "wait 6; click exit_button; wait 4; show");
 		foreach(string show in shows)
 		{
 			Assert.Contains("levelslot_2 [button]", show);
