@@ -59,12 +59,13 @@ public class QuestManager
 
 	/// <summary>
 	/// A quest is complete when every objective has reached its target. "complete" is sent once,
-	/// when the quest gets there; its counters keep counting afterwards.
+	/// when a call that updates the quest gets it there; its counters keep counting afterwards.
 	/// </summary>
 	public void perform(string verb, string noun, int amount, Quest.UpdateType type)
 	{
 		foreach(Quest quest in _quests.Values)
 		{
+			bool matched = false;
 			bool complete = true;
 			foreach(string objID in quest.data["objectives"].Keys)
 			{
@@ -72,11 +73,12 @@ public class QuestManager
 				if(objective["verb"].ToString() == verb && objective["noun"].ToString() == noun)
 				{
 					quest.current[objID] = (type == Quest.UpdateType.Increment) ? quest.current[objID] + amount : amount;
+					matched = true;
 				}
 				complete = complete && quest.current[objID] >= int.Parse(objective["target"].ToString());
 			}
 
-			if(complete && !quest.completed)
+			if(matched && complete && !quest.completed)
 			{
 				quest.completed = true;
 				for(int i = 0; i < _listeners.Count; ++i)

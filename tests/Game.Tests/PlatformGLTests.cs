@@ -40,9 +40,8 @@ public class PlatformGLTests
 	public void WinningALevelAndLeavingOneUnfinishedLogTheReports()
 	{
 		// Level 2 won with one wind of two turns; the platform's save already counts 187 multi-turn winds.
-		string trophies = string.Concat(Enumerable.Repeat("click ok_button; wait 1; ", 14));
 		string output = new GameRun().run(Login + "wait 6; click play_button; wait 3; click botany_card; wait 3; click levelslot_2; wait 6; "
-			+ "down gear_two_node/transform_root/bg; " + Circle + Circle + "up; wait 10; " + trophies
+			+ "down gear_two_node/transform_root/bg; " + Circle + Circle + "up; wait 10; "
 			+ "wait 8; click next_button; wait 6; click ok_button; wait 2; click pause_button; wait 2; click exit_button; wait 3",
 			"--integration TallaRex --save Server_GL");
 		Assert.Matches(new Regex("Event Name: Efficiency_Stars_ForLevel\n\\{[^\n]*\"puzzle_2\":3"), output);

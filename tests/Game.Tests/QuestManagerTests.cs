@@ -41,6 +41,16 @@ public class QuestManagerTests
 	}
 
 	[Fact]
+	public void OnlyAQuestThatTheCallUpdatesCompletes()
+	{
+		// A platform save can hold a counter at its target on a quest that isn't completed.
+		_quests.sync(JsonMapper.ToObject("{\"save_two\":{\"completed\":\"false\",\"accepted\":\"true\",\"objectives\":{\"obj_1\":{\"current\":2}}}}"));
+		_quests.perform("have", "star", 1, QuestManager.Quest.UpdateType.Assign);
+		Assert.Empty(_events);
+		Assert.False(_quests.getQuest("save_two").completed);
+	}
+
+	[Fact]
 	public void IncrementAddsAndAssignSets()
 	{
 		_quests.perform("save", "wuzzit", 1, QuestManager.Quest.UpdateType.Increment);
