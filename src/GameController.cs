@@ -813,11 +813,11 @@ public class GameController : Controller
 			previousStars = levelData.ContainsKey("stars") ? int.Parse(levelData["stars"].ToString()) : 0;
 		}
 
-		// The previous values are read before they are overwritten, so the goal popup can compare
-		// this run with the last one. Values are stored as strings.
-		levelData["score"] = currentPoints.ToString();
-		levelData["stars"] = starsForCurrentMoves.ToString();
-		levelData["moves"] = currentMoves.ToString();
+		// The previous bests are read before a better run replaces them, so the win popup can
+		// compare this run with them. Values are stored as strings.
+		if (currentPoints > previousScore) levelData["score"] = currentPoints.ToString();
+		if (starsForCurrentMoves > previousStars) levelData["stars"] = starsForCurrentMoves.ToString();
+		if (previousMoves == 0 || currentMoves < previousMoves) levelData["moves"] = currentMoves.ToString();
 
 		Game.instance.persistence.saveDataToServer("level_data", hashi);
 

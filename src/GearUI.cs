@@ -1412,6 +1412,8 @@ public class GearUI : UIComponent
 
         UnityEngine.UI.Image bestMoveBadgeIMG = GameObject.Find(_winPopUp.ui.absoluteNamePath + "/best_moves_badge").GetComponent<UnityEngine.UI.Image>();
         UnityEngine.UI.Image bestPointsBadgeIMG = GameObject.Find(_winPopUp.ui.absoluteNamePath + "/best_points_badge").GetComponent<UnityEngine.UI.Image>();
+        // The popup is reused within a visit, so an earlier win's badges are cleared first.
+        bestMoveBadgeIMG.enabled = bestPointsBadgeIMG.enabled = false;
 
         // Setup badges
         bool unlockNewBestMovesBadge = gameController.previousMoves == 0 || gameController.previousMoves > gameController.currentMoves;

@@ -147,4 +147,20 @@ public class PuzzleTests
 		Assert.Equal("1", levels.GetProperty("stage_2").GetProperty("unlockedLevel").GetString());
 		Assert.Equal("true", saved("player_data").GetProperty("quests").GetProperty("collect_special_item").GetProperty("completed").GetString());
 	}
+
+	[Fact]
+	public void AWorseReplayKeepsTheSavedBestAndShowsNoNewBestBadge()
+	{
+		string[] shows = run("click ok_button; wait 1; " + wind("gear_one", -3) + "wait 8; click ok_button; wait 2; " + wind("gear_four", -1)
+			+ "wait 6; click ok_button; wait 6; show; click replay_button; wait 3; " + wind("gear_four", 1) + "wait 4; " + wind("gear_four", -1)
+			+ "wait 4; " + wind("gear_one", -3) + "wait 8; " + wind("gear_four", -1) + "wait 10; show");
+		Assert.Contains("best_moves_badge sprite", shows[0]);
+		Assert.Contains("current_moves_text \"4\"", shows[1]);
+		Assert.Contains("best_moves_text \"2\"", shows[1]);
+		Assert.DoesNotContain("best_moves_badge sprite", shows[1]);
+		Assert.DoesNotContain("best_points_badge sprite", shows[1]);
+		JsonElement level = saved("level_data").GetProperty("stage_1").GetProperty("4");
+		Assert.Equal("3", level.GetProperty("stars").GetString());
+		Assert.Equal("2", level.GetProperty("moves").GetString());
+	}
 }
