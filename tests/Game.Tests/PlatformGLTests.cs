@@ -48,6 +48,8 @@ public class PlatformGLTests
 		Assert.Matches(new Regex("Event Name: Efficiency_MultRot1\n\\{[^\n]*\"count\":188"), output);
 		Assert.Matches(new Regex("Event Name: Efficiency_NegRot1\n\\{[^\n]*\"count\":40"), output);
 		Assert.Matches(new Regex("Event Name: Efficiency_ForLevel\n\\{[^\n]*\"level\":\"puzzle_3\""), output);
+		// One move beats the level's three-star target of 2: a shout-out.
+		Assert.Contains("Event Name: so7", output);
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -125,7 +127,7 @@ public class PlatformGLTests
 	[Fact]
 	public void ShoutOutSevenNeedsFewerMovesThanTheLevelsThreeStarTarget()
 	{
-		// Botany Lab puzzle 5 (one-based) has a three-star target of 2 moves; puzzle 6 has 3.
+		// Botany Lab puzzle 5 (one-based) has a three-star target of 3 moves; puzzle 6 has 4.
 		NORNEMEXReporter reports = reporter(wonLevels(5));
 		reports.trackLog("so7", "current_stage_id", "stage_1");
 		reports.trackLog("so7", "current_level_index", "5");
@@ -134,11 +136,11 @@ public class PlatformGLTests
 		Console.SetOut(printed);
 		try
 		{
-			reports.trackLog("so7", "current_moves", "2");
+			reports.trackLog("so7", "current_moves", "3");
 			reports.doSingleReport("so7");
 			Assert.DoesNotContain("Event Name: so7", printed.ToString());
 
-			reports.trackLog("so7", "current_moves", "1");
+			reports.trackLog("so7", "current_moves", "2");
 			reports.doSingleReport("so7");
 			Assert.Contains("Event Name: so7", printed.ToString());
 		}

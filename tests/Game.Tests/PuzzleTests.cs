@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // The puzzle jobs as a player runs them, on stage_1 Puzzle 4 (gear One: 3 teeth, gear Four: 7;
-// obstacle at tooth 16, key at 49, bonus_1 at 56; 3 stars up to 2 moves).
+// obstacle at tooth 16, key at 49, bonus_1 at 56; 3 stars up to 3 moves).
 public class PuzzleTests
 {
 	GameRun _game = new GameRun();
@@ -63,7 +63,7 @@ public class PuzzleTests
 			"gear_one_node_tooth_label \"3\"", "gear_four_node_tooth_label \"7\"", "pointer_text \"0\"", "points_text \"0\"", "moves_text \"0\"",
 			"uikey_silhouette_0", "pause_button [button]", "info_button [button]", "help_button [button]",
 			"info_puzzle_label \"Botany Lab\\nPuzzle 4\"", "key_0 sprite=key", "item sprite=bonus_1", "points \"+1500\"", "points \"-300\"",
-			"two_star_move_text \"4 moves\\nor fewer\"", "three_star_move_text \"2 moves\\nor fewer\"" })
+			"two_star_move_text \"4 moves\\nor fewer\"", "three_star_move_text \"3 moves\\nor fewer\"" })
 		{
 			Assert.Contains(part, shows[0]);
 		}
