@@ -403,7 +403,7 @@ public class NORNEMEXReporter
         // The per-level events are sent only when per-level multiplication data was logged.
         if (multTurnForLevel != null) {
             multTurnForLevel["user_id"] = Game.instance.glJSClient.userID;
-            Game.instance.glJSClient.saveTelemEvent("Efficiency_MultRot_ForLevel", logParams);
+            Game.instance.glJSClient.saveTelemEvent("Efficiency_MultRot_ForLevel", multTurnForLevel);
 
             Hashtable multRot1Data = Utils.Hash(
                                    "user_id", Game.instance.glJSClient.userID,

@@ -46,6 +46,8 @@ public class PlatformGLTests
 			"--integration TallaRex --save Server_GL");
 		Assert.Matches(new Regex("Event Name: Efficiency_Stars_ForLevel\n\\{[^\n]*\"puzzle_2\":3"), output);
 		Assert.Matches(new Regex("Event Name: Efficiency_MultRot1\n\\{[^\n]*\"count\":188"), output);
+		// The per-level table itself, as its twin Efficiency_NegRot_ForLevel sends it.
+		Assert.Matches(new Regex("Event Name: Efficiency_MultRot_ForLevel\n\\{[^{\n]*\"puzzle_2\":1[,}]"), output);
 		Assert.Matches(new Regex("Event Name: Efficiency_NegRot1\n\\{[^\n]*\"count\":40"), output);
 		Assert.Matches(new Regex("Event Name: Efficiency_ForLevel\n\\{[^\n]*\"level\":\"puzzle_3\""), output);
 		// One move beats the level's three-star target of 2: a shout-out.
