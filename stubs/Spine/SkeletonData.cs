@@ -64,9 +64,6 @@ namespace Spine
 		private SkeletonData data;
 		private Skin skin;
 
-		public SkeletonData Data { get { return data; } }
-		public Skin Skin { get { return skin; } }
-
 		public Skeleton(SkeletonData data)
 		{
 			this.data = data;

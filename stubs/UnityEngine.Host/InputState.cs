@@ -62,11 +62,6 @@ namespace UnityEngine.Host
 			_keyUpFrame[key] = nextFrame();
 		}
 
-		public static void SetTouches(Touch[] touches)
-		{
-			_touches = touches ?? new Touch[0];
-		}
-
 		// Back to no input: pointer off screen, nothing held.
 		public static void Reset()
 		{

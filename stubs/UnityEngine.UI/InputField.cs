@@ -8,15 +8,7 @@ namespace UnityEngine.UI
 		public enum ContentType
 		{
 			Standard,
-			Autocorrected,
-			IntegerNumber,
-			DecimalNumber,
-			Alphanumeric,
-			Name,
-			EmailAddress,
-			Password,
-			Pin,
-			Custom
+			Password
 		}
 
 		private string _text = string.Empty;

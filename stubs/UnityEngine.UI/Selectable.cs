@@ -10,10 +10,7 @@ namespace UnityEngine.UI
 	{
 		public enum Transition
 		{
-			None,
-			ColorTint,
-			SpriteSwap,
-			Animation
+			ColorTint
 		}
 
 		public bool interactable { get; set; } = true;

@@ -49,9 +49,6 @@ namespace UnityEngine.Host
 		/// <summary>Raised by Reset, after the stand-in engine is cleared, for other stand-ins to clear theirs.</summary>
 		public static event Action Resetting;
 
-		/// <summary>Frames run so far (Time.time = Frame * 0.02).</summary>
-		public static long Frame { get { return frame; } }
-
 		/// <summary>The number of the frame being run: counted up at the start of each Step, kept between Steps.</summary>
 		public static int FrameCount { get; private set; }
 
@@ -188,18 +185,6 @@ namespace UnityEngine.Host
 			return go.components.FindAll(c => Object.IsAlive(c)).ToArray();
 		}
 
-		/// <summary>The screen-pixel rectangle covered by a RectTransform (from its world corners).</summary>
-		public static Rect ScreenRect(RectTransform rt)
-		{
-			Vector3[] c = new Vector3[4];
-			rt.GetWorldCorners(c);
-			float minX = Math.Min(Math.Min(c[0].x, c[1].x), Math.Min(c[2].x, c[3].x));
-			float maxX = Math.Max(Math.Max(c[0].x, c[1].x), Math.Max(c[2].x, c[3].x));
-			float minY = Math.Min(Math.Min(c[0].y, c[1].y), Math.Min(c[2].y, c[3].y));
-			float maxY = Math.Max(Math.Max(c[0].y, c[1].y), Math.Max(c[2].y, c[3].y));
-			return new Rect(minX, minY, maxX - minX, maxY - minY);
-		}
-
 		// ------------------------------------------------------------------ objects
 
 		internal static void Register(GameObject go)
@@ -230,7 +215,7 @@ namespace UnityEngine.Host
 				return go._transform;
 			}
 			foreach(RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-				foreach(Type needed in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 }) {
+				foreach(Type needed in new Type[] { req.m_Type0, req.m_Type1 }) {
 					if(needed != null && go.GetComponent(needed) == null) {
 						AddComponent(go, needed, runAwake);
 					}
