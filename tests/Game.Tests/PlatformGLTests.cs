@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections;
-using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -11,20 +10,13 @@ using Xunit;
 public class PlatformGLTests
 {
 	const string Login = "wait 5; type username_input alice; type password_input secret; click login_button; ";
-	// One clockwise circle around the pressed gear (sectors 1, 0, 6 .. 2, 1 of GearButton).
-	const string Circle = "move 56 -20; move 20 -56; move -20 -56; move -56 -20; move -56 20; move -20 56; move 30 52; ";
-
-	static string[] screens(string output)
-	{
-		return output.Split("\nUIManager\n").Skip(1).ToArray();
-	}
 
 	[Fact]
 	public void TallaRexLoginShowsItsStepsLoadsThePlatformSaveAndCloses()
 	{
 		string output = new GameRun().run(Login + "wait 0.5; show; wait 1; show; wait 1; show; wait 3; show; click play_button; wait 3; show",
 			"--integration TallaRex --save Server_GL");
-		string[] shown = screens(output);
+		string[] shown = GameRun.shows(output);
 		Assert.Contains("login_text \"CONNECTING...\"", shown[0]);
 		Assert.Contains("login_text \"LOGGING IN...\"", shown[1]);
 		Assert.Contains("login_text \"LOGIN SUCCESS!\"", shown[2]);
@@ -41,7 +33,7 @@ public class PlatformGLTests
 	{
 		// Level 2 won with one wind of two turns; the platform's save already counts 187 multi-turn winds.
 		string output = new GameRun().run(Login + "wait 6; click play_button; wait 3; click botany_card; wait 3; click levelslot_2; wait 6; "
-			+ "down gear_two_node/transform_root/bg; " + Circle + Circle + "up; wait 10; "
+			+ PuzzleTests.wind("gear_two", 2) + "wait 10; "
 			+ "wait 8; click next_button; wait 6; click ok_button; wait 2; click pause_button; wait 2; click exit_button; wait 3",
 			"--integration TallaRex --save Server_GL");
 		Assert.Matches(new Regex("Event Name: Efficiency_Stars_ForLevel\n\\{[^\n]*\"puzzle_2\":3"), output);
@@ -59,7 +51,7 @@ public class PlatformGLTests
 	public void EveryWonLevelSendsPuzzleCompleteToAnalytics()
 	{
 		string output = new GameRun().run("wait 5; click play_button; wait 3; click botany_card; wait 3; click levelslot_1; wait 6; click close_button; wait 3; "
-			+ "down gear_two_node/transform_root/bg; " + Circle + "up; wait 10");
+			+ PuzzleTests.wind("gear_two", 1) + "wait 10");
 		Match sent = Regex.Match(output, "GoogleAnalyticsV3 event: category=Log action=Puzzle Complete label=(\\{[^\n]*\\})");
 		Assert.True(sent.Success, output);
 		Assert.Contains("\"level\":\"Botany Lab Puzzle 1\"", sent.Groups[1].Value);

@@ -25,19 +25,13 @@ public class PlatformServerTests
 		return new PlatformServer(port, loggedIn);
 	}
 
-	// The screens that `show` printed, in order.
-	static string[] screens(string output)
-	{
-		return output.Split("\nUIManager\n").Skip(1).ToArray();
-	}
-
 	[Fact]
 	public void OpenEdLoginWithANameClosesTheWidgetAndTheMenuIsUsable()
 	{
 		using(startServer(null))
 		{
 			string output = new GameRun().run("wait 5; click login_button; wait 2; show; type username_input alice; click login_button; wait 3; click play_button; wait 2; show", "--integration OpenEd --server " + _url);
-			string[] shown = screens(output);
+			string[] shown = GameRun.shows(output);
 
 			Assert.Contains("opened_widget", shown[0]);
 			Assert.DoesNotContain("alpha 0.6", shown[0]);
@@ -107,7 +101,7 @@ public class PlatformServerTests
 		using(startServer(null))
 		{
 			string output = new GameRun().run("wait 6; show; click login_button; wait 2; click settings_button; wait 2; click music_slider_base; wait 1; show", "--integration RaldeRa --save Server_BP --server " + _url);
-			string[] shown = screens(output);
+			string[] shown = GameRun.shows(output);
 
 			Assert.Contains("raldera_widget", shown[0]);
 			Assert.DoesNotContain("raldera_widget", shown[1]);
