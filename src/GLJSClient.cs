@@ -186,9 +186,10 @@ public class GLJSClient : MonoBehaviour
 		if(Game.instance.integrationState != Game.IntegrationState.TallaRex)
 			return;
 		
-		// Calls back before returning, unlike connect and login. The fake user data does not go
-		// through onGetUserInfoSuccess, so userID and userData stay unset.
-		onDataLoaded(FakeGLResponse.getFakeUserData());
+		// Calls back before returning, unlike connect and login. The fake user data goes through
+		// onGetUserInfoSuccess, as the platform's reply would.
+		_onInfoLoaded = onDataLoaded;
+		onGetUserInfoSuccess(FakeGLResponse.getFakeUserData());
 	}
 	
 	/// <summary>

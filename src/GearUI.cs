@@ -1447,6 +1447,7 @@ public class GearUI : UIComponent
 
     public void hideWinPopUp(Utils.AnonFunction onHideDone = null)
     {
+        _manageWinSlides = false;
         setGrayscaleBelowPopUp(_winPopUp.ui, false);
         gameController.changeStageGrayState(false);
 

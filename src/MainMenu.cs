@@ -222,7 +222,8 @@ public class MainMenu : UIComponent
     /// <summary>
     /// Returns null when no login is needed: either no school-platform integration is active, or
     /// the client is already connected, logged in or inited. Otherwise it builds the widget that
-    /// matches the active platform.
+    /// matches the active platform; RaldeRa's not on the automatic return to level select, whose
+    /// shade the widget's would replace.
     /// </summary>
     private UIComponent getCurrentLoginWidget()
     {
@@ -266,7 +267,7 @@ public class MainMenu : UIComponent
 
         else if (Game.instance.integrationState == Game.IntegrationState.RaldeRa)
         {
-            if (!Game.instance.bpClient.loggedin)
+            if (!Game.instance.bpClient.loggedin && !_controller.autobackToLevelSelect)
             {
                 widget = Game.instance.uiManager.createCustomUI(
                     gameObject,

@@ -185,8 +185,8 @@ public class NORNEMEXReporter
     public void incrementReportVal(string reportID, string actionKey, int incrementVal)
     {
         object val = getReportValue(reportID, actionKey);
-        // A missing counter starts from 1, not 0, so the first increment of 1 stores 2.
-        int prevVal = val == null ? 1 : (int.Parse(val.ToString()));
+        // A missing counter starts from 0.
+        int prevVal = val == null ? 0 : (int.Parse(val.ToString()));
         prevVal += incrementVal;
         trackReport(reportID, actionKey, prevVal);
     }
@@ -209,9 +209,9 @@ public class NORNEMEXReporter
     public void incrementLogVal(string reportID, string logKey, object incrementVal)
     {
         object val = getLogVal(reportID, logKey);
-        // Same rule as incrementReportVal: a missing value counts as 1, so the first increment of
-        // 1 stores 2. incrementVal must be a boxed int or the cast throws.
-        int prevVal = val == null ? 1 : (int.Parse(val.ToString()));
+        // Same rule as incrementReportVal: a missing value counts as 0. incrementVal must be a
+        // boxed int or the cast throws.
+        int prevVal = val == null ? 0 : (int.Parse(val.ToString()));
         prevVal += (int)incrementVal;
         trackLog(reportID, logKey, prevVal);
     }

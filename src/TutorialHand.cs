@@ -179,7 +179,7 @@ public class TutorialHand : UIComponent {
 	}
 
 	/// <summary>
-	/// Fades in every dot over 1 s. Only the last dot's fade has a completion callback, and that
+	/// Fades in every dot, the hand and the winds-left counter over 1 s. Only the last dot's fade has a completion callback, and that
 	/// callback starts the winding. When inFTUE is true it also builds the tip popup and scales it
 	/// up from 0.1.
 	/// </summary>
@@ -225,6 +225,8 @@ public class TutorialHand : UIComponent {
 				iTween.FadeTo(_circleTrace[i].offCircle.gameObject, iTween.Hash("alpha", 1f, "easeType", "linear", "loopType", "none", "time", 1f, "islocal", true));
 			}
 		}
+		iTween.FadeTo(_hand.hand.gameObject, iTween.Hash("alpha", 1f, "easeType", "linear", "loopType", "none", "time", 1f, "islocal", true));
+		iTween.FadeTo(_windsLeftText.shadow.gameObject, iTween.Hash("alpha", 1f, "easeType", "linear", "loopType", "none", "time", 1f, "islocal", true));
 	}
 
 	private void startHandWinding() {

@@ -257,7 +257,7 @@ public class UIManager : MonoBehaviour {
 		                                            _canvas.pixelRect.height * 0.5f);
 
 		//reposition everything based on anchors
-		UIComponent[] components = GetComponentsInChildren<UIComponent>();
+		UIComponent[] components = GetComponentsInChildren<UIComponent>(true);
 		for(int i = 0; i < components.Length; ++i) {
 
 			Vector2 basePosititon = Vector2.zero;

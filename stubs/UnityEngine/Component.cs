@@ -35,9 +35,9 @@ namespace UnityEngine
 			return _gameObject.GetComponent<T>();
 		}
 
-		public T[] GetComponentsInChildren<T>()
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
-			return _gameObject.GetComponentsInChildren<T>();
+			return _gameObject.GetComponentsInChildren<T>(includeInactive);
 		}
 
 		// Called by the stand-in right after the component is attached (before Awake), so a

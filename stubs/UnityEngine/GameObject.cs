@@ -97,19 +97,19 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		// Components on this object and its descendants that are active in the hierarchy,
-		// this object first, depth first in child order.
+		// Components on this object and its descendants that are active in the hierarchy (or all
+		// of them with includeInactive), this object first, depth first in child order.
 		public Component[] GetComponentsInChildren(Type type)
 		{
 			List<Component> found = new List<Component>();
-			CollectInChildren(this, c => type.IsInstanceOfType(c), found);
+			CollectInChildren(this, c => type.IsInstanceOfType(c), found, false);
 			return found.ToArray();
 		}
 
-		public T[] GetComponentsInChildren<T>()
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			List<Component> found = new List<Component>();
-			CollectInChildren(this, c => c is T, found);
+			CollectInChildren(this, c => c is T, found, includeInactive);
 			T[] result = new T[found.Count];
 			for(int i = 0; i < found.Count; i++) {
 				result[i] = (T)(object)found[i];
@@ -117,9 +117,9 @@ namespace UnityEngine
 			return result;
 		}
 
-		private static void CollectInChildren(GameObject go, Predicate<Component> match, List<Component> found)
+		private static void CollectInChildren(GameObject go, Predicate<Component> match, List<Component> found, bool includeInactive)
 		{
-			if(!go.activeInHierarchy) {
+			if(!includeInactive && !go.activeInHierarchy) {
 				return;
 			}
 			foreach(Component c in go.components) {
@@ -128,7 +128,7 @@ namespace UnityEngine
 				}
 			}
 			foreach(Transform child in go._transform._children.ToArray()) {
-				CollectInChildren(child._gameObject, match, found);
+				CollectInChildren(child._gameObject, match, found, includeInactive);
 			}
 		}
 

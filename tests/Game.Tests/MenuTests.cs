@@ -127,7 +127,7 @@ public class MenuTests
 	[Fact]
 	public void TheUIRefitsToANewScreenSize()
 	{
-		string output = new GameRun().run(Menu + "click play_button; wait 2; screen 570 360; wait 1; click back_button; wait 2; show");
+		string output = new GameRun().run(Menu + "screen 2280 720; wait 1; click play_button; wait 2; screen 1140 720; wait 1; click back_button; wait 2; click title; show");
 		Assert.DoesNotContain("off the screen", output);
 		Assert.Contains("play_button [button]", GameRun.shows(output)[0]);
 	}

@@ -20,6 +20,7 @@ public class PlatformGLTests
 		Assert.Contains("login_text \"CONNECTING...\"", shown[0]);
 		Assert.Contains("login_text \"LOGGING IN...\"", shown[1]);
 		Assert.Contains("login_text \"LOGIN SUCCESS!\"", shown[2]);
+		Assert.Contains("Event Name: logged_in\n{\"user_id\":\"7316\"}", output);
 		Assert.DoesNotContain("tallarex_widget", shown[3]);
 		Assert.DoesNotContain("shade", shown[3]);
 		// The platform's save: level 1 of the Botany Lab at three stars and 1000 points.
@@ -44,6 +45,7 @@ public class PlatformGLTests
 		Assert.Matches(new Regex("Event Name: Efficiency_ForLevel\n\\{[^\n]*\"level\":\"puzzle_3\""), output);
 		// One move beats the level's three-star target of 2: a shout-out.
 		Assert.Contains("Event Name: so7", output);
+		Assert.DoesNotContain("\"user_id\":\"\"", output);
 		Assert.DoesNotContain("Exception", output);
 	}
 
@@ -107,9 +109,10 @@ public class PlatformGLTests
 		reports.doSingleReport("wo1");
 		Assert.Equal("1", reports.getReportValue("wo1", "watchout_counter").ToString());
 
-		// A player who turns backwards is no cause for the watch-out.
+		// A player who turns backwards is no cause for the watch-out; the count starts at 0.
 		Game.instance.persistence.saveDataToServer("level_data", wonLevels(25));
-		reports.trackReport("wo1", "negative_rot_count", 1);
+		reports.incrementReportVal("wo1", "negative_rot_count", 1);
+		Assert.Equal("1", reports.getReportValue("wo1", "negative_rot_count").ToString());
 		reports.doSingleReport("wo1");
 		Assert.Equal("1", reports.getReportValue("wo1", "watchout_counter").ToString());
 

@@ -37,6 +37,8 @@ public class PuzzleFlowTests
 			+ "click next_button; wait 1; show; click close_button; wait 4; show");
 		Assert.Contains("ftue_popup_one", shows[0]);
 		Assert.Contains("tutorial_shade", shows[1]);
+		Assert.Contains("hand sprite=tutorial_hand\n", shows[1]);
+		Assert.Contains("winds_left \"1\"\n", shows[1]);
 		Assert.Contains("\"Tap and Turn in a Circle\"", shows[1]);
 		Assert.DoesNotContain("tutorial_shade", shows[2]);
 		Assert.Contains("next_text \"NEXT PUZZLE\"", shows[3]);
@@ -74,7 +76,7 @@ public class PuzzleFlowTests
 	{
 		save("2");
 		string[] shows = run("levelslot_2", wind(-1) + "wait 3; show; click pause_button; wait 2; click replay_button; wait 2; show; "
-			+ wind(1) + "wait 6; click replay_button; wait 2; show; " + wind(1) + "wait 6; show");
+			+ wind(1) + "wait 3; click replay_button; wait 2; show; " + wind(1) + "wait 6; show");
 		Assert.Contains("moves_text \"1\"", shows[0]);
 		foreach(string show in new[] { shows[1], shows[2] })
 		{
