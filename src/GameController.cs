@@ -17,7 +17,7 @@ public class GameController : Controller
 	public int currentMoves;
 	public int currentPoints;
 
-	// These values are to remember the previous play through of a game for the goal popup
+	// These values hold the level's saved bests for the goal popup
 	public int previousMoves;
 	public int previousScore;
 	public int previousStars;
@@ -153,7 +153,10 @@ public class GameController : Controller
 		};
 		// This controller serves every level, so its listener is added once.
 		if (_questListener == null)
-			Game.instance.questManager.addListener(_questListener = l);
+		{
+			_questListener = l;
+			Game.instance.questManager.addListener(l);
+		}
 
 		loadPuzzle(stageID, levelID);
 		

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-
 /// <summary>
 /// Base for game objects with a string-keyed state machine. Each state holds enter, update and exit
 /// delegates plus a physicsState flag.

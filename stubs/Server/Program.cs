@@ -2,9 +2,9 @@
 // backend ("BQ", reached through BQServer) and the RaldeRa portal (RaldeRaClient). It answers only
 // what those clients call, on 127.0.0.1, and keeps the sessions in memory while it runs.
 //   --port N            the port to listen on (default 8080)
-//   --logged-in ID      the portal's logged-in player (its EntryID); without it nobody is logged in
-//   --player-type TYPE  that player's type (default student)
-//   --secret KEY        the key signed requests are signed with (default: a random one per run)
+//   --logged-in ID      the portal's logged-in player (its EntryID, a student); without it nobody
+//                       is logged in
+// Signed requests are signed with a random key made for each run.
 // Point the game at it with: example --server http://127.0.0.1:N
 using System;
 using System.Collections.Generic;
@@ -26,15 +26,13 @@ namespace StandInServer
 
 		readonly HttpListener _listener = new HttpListener();
 		readonly List<Session> _sessions = new List<Session>();
-		readonly string _loggedIn, _playerType;
-		readonly byte[] _secret;
+		readonly string _loggedIn;
+		readonly byte[] _secret = RandomNumberGenerator.GetBytes(32);
 		int _nextEntryID = 1;
 
-		public PlatformServer(int port, string loggedIn, string playerType = "student", string secret = null)
+		public PlatformServer(int port, string loggedIn)
 		{
 			_loggedIn = loggedIn;
-			_playerType = playerType;
-			_secret = secret != null ? Encoding.UTF8.GetBytes(secret) : RandomNumberGenerator.GetBytes(32);
 			_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			_listener.Start();
 			Task.Run(Serve);
@@ -75,7 +73,7 @@ namespace StandInServer
 				return new Dictionary<string, string> { { "signed_request", Sign(username, appID) } };
 			}
 			if (method == "GET" && path == "/api/players/logged-in")
-				return _loggedIn == null ? new Dictionary<string, string>() : new Dictionary<string, string> { { "EntryID", _loggedIn }, { "player_type", _playerType } };
+				return _loggedIn == null ? new Dictionary<string, string>() : new Dictionary<string, string> { { "EntryID", _loggedIn }, { "player_type", "student" } };
 			if (method == "GET" && path == sessions)
 				return _sessions.FindAll(s => s.player_id == fields["player_id"] && s.game_id == fields["game_id"]).ConvertAll(s => new { s.EntryID, s.data });
 			if (method == "POST" && path == sessions && _loggedIn != null && fields["game_id"] != null && fields["data"] != null) {
@@ -109,17 +107,15 @@ namespace StandInServer
 		public static void Main(string[] args)
 		{
 			int port = 8080;
-			string loggedIn = null, playerType = "student", secret = null;
+			string loggedIn = null;
 			for (int i = 0; i + 1 < args.Length; i += 2) {
 				switch (args[i]) {
 					case "--port": port = int.Parse(args[i + 1]); break;
 					case "--logged-in": loggedIn = args[i + 1]; break;
-					case "--player-type": playerType = args[i + 1]; break;
-					case "--secret": secret = args[i + 1]; break;
 					default: Console.Error.WriteLine("unknown option " + args[i]); return;
 				}
 			}
-			using (new PlatformServer(port, loggedIn, playerType, secret)) {
+			using (new PlatformServer(port, loggedIn)) {
 				Console.WriteLine("listening on http://127.0.0.1:" + port + (loggedIn == null ? ", nobody logged in" : ", player " + loggedIn + " logged in"));
 				Thread.Sleep(Timeout.Infinite);
 			}

@@ -1,6 +1,6 @@
 // Stand-in for the spine-csharp runtime data types (the Spine animation runtime can't be had
 // here): SkeletonData holds the skins named in a skeleton's JSON, in file order; Skin is a name;
-// Skeleton keeps the skin set on it; ExposedList exposes its Items array. No bones, slots,
+// Skeleton takes a skin and, drawing nothing, does nothing with it; ExposedList exposes its Items array. No bones, slots,
 // attachments or animations are read, and nothing is posed or drawn.
 using System.Collections;
 using System.Collections.Generic;
@@ -61,17 +61,12 @@ namespace Spine
 
 	public class Skeleton
 	{
-		private SkeletonData data;
-		private Skin skin;
-
 		public Skeleton(SkeletonData data)
 		{
-			this.data = data;
 		}
 
 		public void SetSkin(Skin newSkin)
 		{
-			skin = newSkin;
 		}
 	}
 }

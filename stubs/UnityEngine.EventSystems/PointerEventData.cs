@@ -8,9 +8,7 @@ namespace UnityEngine.EventSystems
 		public Vector2 position;
 		public Vector2 pressPosition;
 		public Vector2 delta;
-		public GameObject pointerEnter;
 		public GameObject pointerPress;
-		public GameObject rawPointerPress;
 		public GameObject pointerDrag;
 		public bool eligibleForClick;
 		public bool dragging;
@@ -44,18 +42,8 @@ namespace UnityEngine.EventSystems
 		void OnPointerClick(PointerEventData eventData);
 	}
 
-	public interface IBeginDragHandler : IEventSystemHandler
-	{
-		void OnBeginDrag(PointerEventData eventData);
-	}
-
 	public interface IDragHandler : IEventSystemHandler
 	{
 		void OnDrag(PointerEventData eventData);
-	}
-
-	public interface IEndDragHandler : IEventSystemHandler
-	{
-		void OnEndDrag(PointerEventData eventData);
 	}
 }

@@ -9,7 +9,7 @@ namespace UnityEngine.EventSystems
 	internal static class PointerRaycast
 	{
 		// The topmost object under the point: among active objects below a Canvas whose enabled
-		// Graphic has raycastTarget on and whose rect holds the point, the one drawn last (parents
+		// Graphic's rect holds the point, the one drawn last (parents
 		// before children, earlier siblings before later ones). An ICanvasRaycastFilter on the object
 		// or a parent (IgnoreMouseClicks, Mask) can refuse the hit.
 		internal static GameObject Top(Vector2 screenPoint)
@@ -49,8 +49,7 @@ namespace UnityEngine.EventSystems
 			if(underCanvas)
 			{
 				Graphic graphic = go.GetComponent<Graphic>();
-				if(graphic != null && graphic.enabled && graphic.raycastTarget
-					&& Contains(t as RectTransform, screenPoint) && PassesFilters(t, screenPoint))
+				if(graphic != null && graphic.enabled && Contains(t as RectTransform, screenPoint) && PassesFilters(t, screenPoint))
 				{
 					top = go;
 				}

@@ -68,7 +68,6 @@ namespace UnityEngine.EventSystems
 			{
 				chain.Add(t.gameObject);
 			}
-			_data.pointerEnter = hit;
 			foreach(GameObject old in _hovered)
 			{
 				if(old != null && !chain.Contains(old))
@@ -92,7 +91,6 @@ namespace UnityEngine.EventSystems
 			_data.dragging = false;
 			_data.delta = Vector2.zero;
 			_data.pressPosition = _data.position;
-			_data.rawPointerPress = hit;
 			_data.pointerPress = null;
 			_data.pointerDrag = null;
 			if(hit == null)
@@ -118,7 +116,6 @@ namespace UnityEngine.EventSystems
 			}
 			if(!_data.dragging && (_data.position - _data.pressPosition).sqrMagnitude >= _dragThreshold * _dragThreshold)
 			{
-				PointerRaycast.Execute<IBeginDragHandler>(_data.pointerDrag, h => h.OnBeginDrag(_data));
 				_data.dragging = true;
 				if(_data.pointerPress != _data.pointerDrag)
 				{
@@ -142,12 +139,7 @@ namespace UnityEngine.EventSystems
 			{
 				PointerRaycast.Execute<IPointerClickHandler>(pressed, h => h.OnPointerClick(_data));
 			}
-			if(_data.dragging)
-			{
-				PointerRaycast.Execute<IEndDragHandler>(_data.pointerDrag, h => h.OnEndDrag(_data));
-			}
 			_data.pointerPress = null;
-			_data.rawPointerPress = null;
 			_data.pointerDrag = null;
 			_data.dragging = false;
 			_data.eligibleForClick = false;

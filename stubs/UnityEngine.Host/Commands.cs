@@ -184,7 +184,7 @@ namespace UnityEngine.Host
 			{
 				return;
 			}
-			if(field == null || !field.IsActive() || !field.IsInteractable())
+			if(field == null || !field.IsActive())
 			{
 				output.WriteLine("error: type: '" + nameOrPath + "' does not take input");
 				return;

@@ -2,7 +2,7 @@
 // one line per active object, indented two spaces a level:
 //   NAME "TEXT" [button] sprite=SPRITE (alpha A)
 // "TEXT" is its enabled Text's text (line breaks as \n); [button] marks a Button ([button disabled]
-// or [button not interactable] when it can't be clicked); sprite= names its enabled Image's sprite
+// when it can't be clicked); sprite= names its enabled Image's sprite
 // (none when it has none); (alpha A) shows a see-through Text or Image.
 using System.Globalization;
 using System.IO;
@@ -62,7 +62,7 @@ namespace UnityEngine.Host
 			Button button = go.GetComponent<Button>();
 			if(button != null)
 			{
-				line += !button.enabled ? " [button disabled]" : (!button.IsInteractable() ? " [button not interactable]" : " [button]");
+				line += !button.enabled ? " [button disabled]" : " [button]";
 			}
 			Image image = go.GetComponent<Image>();
 			if(image != null && image.enabled)

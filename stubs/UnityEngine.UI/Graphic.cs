@@ -17,9 +17,6 @@ namespace UnityEngine.UI
 
 		// The material set on the graphic; null means the default UI material.
 		public Material material { get; set; }
-
-		// Whether the pointer hit test sees this graphic.
-		public bool raycastTarget { get; set; } = true;
 	}
 
 	public class Image : Graphic

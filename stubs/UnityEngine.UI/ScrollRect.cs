@@ -16,14 +16,11 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+	public class ScrollRect : UIBehaviour, IDragHandler
 	{
 		public RectTransform content { get; set; }
 		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
-
-		public virtual void OnBeginDrag(PointerEventData eventData)
-		{}
 
 		public virtual void OnDrag(PointerEventData eventData)
 		{
@@ -41,9 +38,6 @@ namespace UnityEngine.UI
 			Vector3 p = content.position;
 			content.position = new Vector3(p.x + dx, p.y + dy, p.z);
 		}
-
-		public virtual void OnEndDrag(PointerEventData eventData)
-		{}
 
 		// The move along one axis that keeps content [min, max] covering the view [vMin, vMax];
 		// content no larger than the view does not move.

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UI Selectable and Button (no renderer): a Button fires onClick
-// on a pointer click when it is interactable and enabled and its object is active. The pointer
+// on a pointer click when it is enabled and its object is active. The pointer
 // handlers are public virtual so SmallGear.GearButton can override them.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -13,7 +13,6 @@ namespace UnityEngine.UI
 			ColorTint
 		}
 
-		public bool interactable { get; set; } = true;
 		public Transition transition { get; set; } = Transition.ColorTint;
 		public Graphic targetGraphic { get; set; }
 
@@ -21,11 +20,6 @@ namespace UnityEngine.UI
 		{
 			get { return targetGraphic as Image; }
 			set { targetGraphic = value; }
-		}
-
-		public virtual bool IsInteractable()
-		{
-			return interactable;
 		}
 
 		public virtual void OnPointerEnter(PointerEventData eventData)
@@ -56,7 +50,7 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if(!IsActive() || !IsInteractable())
+			if(!IsActive())
 			{
 				return;
 			}

@@ -91,8 +91,6 @@ namespace UnityEngine
 	public sealed class Sprite : Object
 	{
 		private Texture2D _texture;
-		internal Rect rect;
-		internal Vector2 pivot;
 
 		private Sprite()
 		{
@@ -105,8 +103,6 @@ namespace UnityEngine
 		{
 			Sprite s = new Sprite();
 			s._texture = texture;
-			s.rect = rect;
-			s.pivot = pivot;
 			s.name = texture != null ? texture.name : "";
 			return s;
 		}

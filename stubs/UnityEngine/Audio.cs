@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's AudioClip and AudioSource: no sound is played. A clip knows its
-// name and length (read from a WAV header; other formats give 0); a source keeps its clip, loop,
-// volume and whether it is playing or paused.
+// name and length (read from a WAV header; other formats give 0); a source keeps its clip, loop
+// and volume, and its Play, Pause, UnPause and Stop do nothing.
 using System;
 
 namespace UnityEngine
@@ -54,33 +54,24 @@ namespace UnityEngine
 
 	public sealed class AudioSource : Behaviour
 	{
-		internal bool playing;
-		internal bool paused;
-
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public float volume { get; set; } = 1f;
 
 		public void Play()
 		{
-			playing = true;
-			paused = false;
 		}
 
 		public void Pause()
 		{
-			paused = true;
 		}
 
 		public void UnPause()
 		{
-			paused = false;
 		}
 
 		public void Stop()
 		{
-			playing = false;
-			paused = false;
 		}
 
 		public void PlayOneShot(AudioClip clip)

@@ -1,14 +1,13 @@
 // Stand-in for the Unity engine's WWW, WWWForm, AssetBundle, Resources and PlayerPrefs.
 // WWW reads file:// URLs from disk at once and http(s):// URLs (GET, or POST of a WWWForm)
-// through HttpClient in the background (UnityEngine.Host.Player waits for pending downloads before each frame, so runs
-// repeat); LoadFromCacheOrDownload keeps no cache (the version is ignored). An asset bundle is a
-// folder named like "data.unity3d" (or, over http, a zip of such a folder); its assets are its
-// files, typed by extension. Resources load from Application.dataPath/Resources. PlayerPrefs
-// keep strings in a JSON file in Application.persistentDataPath.
+// through HttpClient in the background (UnityEngine.Host.Player waits for pending downloads
+// before each frame, so runs repeat); LoadFromCacheOrDownload keeps no cache (the version is
+// ignored). An asset bundle is a folder named like "data.unity3d"; its assets are its files,
+// typed by extension. Resources load from Application.dataPath/Resources. PlayerPrefs keep
+// strings in a JSON file in Application.persistentDataPath.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
 using System.Text.Json;
@@ -137,9 +136,6 @@ namespace UnityEngine
 					if(_directory != null) {
 						_bundle = AssetBundle.FromDirectory(_directory);
 					}
-					else if(_bytes != null && _bytes.Length > 4 && _bytes[0] == 'P' && _bytes[1] == 'K') {
-						_bundle = AssetBundle.FromZip(FileName(), _bytes);
-					}
 				}
 				return _bundle;
 			}
@@ -190,26 +186,6 @@ namespace UnityEngine
 				string rel = Path.GetRelativePath(directory, file).Replace('\\', '/');
 				string path = file;
 				bundle._files["assets/" + rel.ToLowerInvariant()] = () => File.ReadAllBytes(path);
-			}
-			return bundle;
-		}
-
-		internal static AssetBundle FromZip(string name, byte[] zip)
-		{
-			AssetBundle bundle = new AssetBundle();
-			bundle.name = name;
-			using(ZipArchive archive = new ZipArchive(new MemoryStream(zip), ZipArchiveMode.Read)) {
-				foreach(ZipArchiveEntry entry in archive.Entries) {
-					if(entry.FullName.EndsWith("/")) {
-						continue;
-					}
-					MemoryStream ms = new MemoryStream();
-					using(Stream s = entry.Open()) {
-						s.CopyTo(ms);
-					}
-					byte[] data = ms.ToArray();
-					bundle._files["assets/" + entry.FullName.Replace('\\', '/').ToLowerInvariant()] = () => data;
-				}
 			}
 			return bundle;
 		}

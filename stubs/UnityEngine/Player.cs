@@ -37,15 +37,6 @@ namespace UnityEngine.Host
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested;
 
-		/// <summary>Exceptions thrown by game code inside messages and coroutines (also printed to stderr).</summary>
-		public static readonly List<Exception> Exceptions = new List<Exception>();
-
-		/// <summary>Raised at the start of each Step, before Start/Update.</summary>
-		public static event Action FrameStarted;
-
-		/// <summary>Raised at the very end of each Step (after destroys, loads and the time advance).</summary>
-		public static event Action FrameEnded;
-
 		/// <summary>Raised by Reset, after the stand-in engine is cleared, for other stand-ins to clear theirs.</summary>
 		public static event Action Resetting;
 
@@ -64,10 +55,6 @@ namespace UnityEngine.Host
 		{
 			WaitForDownloads();
 			FrameCount++;
-			Action started = FrameStarted;
-			if(started != null) {
-				started();
-			}
 
 			RunStarts();
 			foreach(MonoBehaviour mb in Behaviours()) {
@@ -116,7 +103,7 @@ namespace UnityEngine.Host
 		/// <summary>
 		/// Forgets every object (no OnDestroy), pending destroys, loads, coroutines and downloads;
 		/// time back to 0, screen back to 1140x720, PlayerPrefs re-read from disk, QuitRequested
-		/// and Exceptions cleared. SceneLoader is kept. For tests that run in one process.
+		/// cleared. SceneLoader is kept. For tests that run in one process.
 		/// </summary>
 		public static void Reset()
 		{
@@ -139,7 +126,6 @@ namespace UnityEngine.Host
 			frame = 0;
 			FrameCount = 0;
 			QuitRequested = false;
-			Exceptions.Clear();
 			Screen._width = 1140;
 			Screen._height = 720;
 			PlayerPrefs.Forget();
@@ -520,10 +506,6 @@ namespace UnityEngine.Host
 			}
 			frame++;
 			LiveObjects();
-			Action ended = FrameEnded;
-			if(ended != null) {
-				ended();
-			}
 		}
 
 		// ------------------------------------------------------------------ coroutines and downloads
@@ -649,7 +631,6 @@ namespace UnityEngine.Host
 
 		internal static void LogException(Exception e)
 		{
-			Exceptions.Add(e);
 			Console.Error.WriteLine(e.ToString());
 		}
 

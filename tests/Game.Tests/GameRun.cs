@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using Xunit;
 
 // Runs the start (example/) as the player does: a fresh process with its options, a save folder
 // of its own and commands on standard input; gives back what it printed.
@@ -34,6 +35,35 @@ public class GameRun
 	{
 		Directory.CreateDirectory(saveDir);
 		File.WriteAllText(prefs, "{\"persistence\":" + JsonSerializer.Serialize(data) + "}");
+	}
+
+	// A save in the shape the game writes: no first-time tutorial, the first wuzzit saved, stage_1
+	// open up to unlockedLevel with the given levels (from won), then any other stages.
+	public void save(int unlockedLevel, string levels = "", string stages = "")
+	{
+		save("{\"player_data\":{\"needsFTUE\":\"false\",\"soundOn\":\"true\",\"musicOn\":\"true\",\"quests\":{\"save_first_wuzzit\":"
+			+ "{\"completed\":\"true\",\"objectives\":{\"obj_1\":{\"current\":\"1\"}}}}},\"level_data\":{\"stage_1\":{\"unlockedLevel\":\""
+			+ unlockedLevel + "\"" + levels + "}" + stages + "}}");
+	}
+
+	// Levels first to last of a stage, each won with the given score, stars and moves.
+	public static string won(int first, int last, int score, int stars, int moves)
+	{
+		string levels = "";
+		for(int i = first; i <= last; ++i)
+		{
+			levels += ",\"" + i + "\":{\"score\":\"" + score + "\",\"stars\":\"" + stars + "\",\"moves\":\"" + moves + "\"}";
+		}
+		return levels;
+	}
+
+	// Plays from the start into a Botany Lab level slot, then the commands; gives back each `show`.
+	public string[] play(string levelSlot, string commands)
+	{
+		string output = run("wait 5; click play_button; wait 3; click botany_card; wait 4; click " + levelSlot + "; wait 4; " + commands);
+		Assert.DoesNotContain("Exception", output);
+		Assert.DoesNotContain("error:", output);
+		return shows(output);
 	}
 
 	// The save's JSON as the game last wrote it.

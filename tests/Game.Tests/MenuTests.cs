@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using Xunit;
 
 // The menu jobs (issue 5), each run through the start as a player runs it.
@@ -7,16 +6,11 @@ public class MenuTests
 {
 	const string Menu = "wait 5; ";
 
-	// A save in the shape the game writes: stage_1 levels 1-4 at 3 stars (12 stars, so stage_2 is
-	// in the save), unlockedLevel 5, the first quest completed.
+	// Levels 1-4 of stage_1 won at 3 stars (12 stars, so stage_2 is in the save), unlockedLevel 5.
 	static GameRun withSave()
 	{
 		GameRun game = new GameRun();
-		string levels = "\"1\":{\"score\":\"1000\",\"stars\":\"3\",\"moves\":\"4\"},\"2\":{\"score\":\"2000\",\"stars\":\"3\",\"moves\":\"4\"},"
-			+ "\"3\":{\"score\":\"3000\",\"stars\":\"3\",\"moves\":\"4\"},\"4\":{\"score\":\"4000\",\"stars\":\"3\",\"moves\":\"4\"}";
-		string data = "{\"player_data\":{\"musicOn\":\"true\",\"soundOn\":\"true\",\"needsFTUE\":\"false\",\"quests\":{\"save_first_wuzzit\":{\"completed\":\"true\",\"objectives\":{\"obj_1\":{\"current\":1}}}}},"
-			+ "\"level_data\":{\"stage_1\":{\"unlockedLevel\":\"5\"," + levels + "},\"stage_2\":{\"unlockedLevel\":\"1\"}}}";
-		game.save(data);
+		game.save(5, GameRun.won(1, 4, 1000, 3, 4), ",\"stage_2\":{\"unlockedLevel\":\"1\"}");
 		return game;
 	}
 
@@ -40,7 +34,7 @@ public class MenuTests
 	{
 		string[] s = GameRun.shows(withSave().run(Menu + "click play_button; wait 2; show; click botany_card; wait 2; click levelslot_6; wait 1; show"));
 		Assert.Contains("star_tally_text \"12/27\"", s[0]);
-		Assert.Contains("point_total_text \"10,000\"", s[0]);
+		Assert.Contains("point_total_text \"4,000\"", s[0]);
 		Assert.Contains("star_lock_text \"24\"", s[0]);
 		Assert.DoesNotContain("star_lock_text \"12\"", s[0]);
 		Assert.Equal(4, s[1].Split("stars sprite=stars_3").Length - 1);

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Collections;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -128,22 +126,10 @@ public class PlatformGLTests
 		NORNEMEXReporter reports = reporter(wonLevels(5));
 		reports.trackLog("so7", "current_stage_id", "stage_1");
 		reports.trackLog("so7", "current_level_index", "5");
-		TextWriter console = Console.Out;
-		StringWriter printed = new StringWriter();
-		Console.SetOut(printed);
-		try
-		{
-			reports.trackLog("so7", "current_moves", "3");
-			reports.doSingleReport("so7");
-			Assert.DoesNotContain("Event Name: so7", printed.ToString());
+		reports.trackLog("so7", "current_moves", "3");
+		Assert.DoesNotContain("Event Name: so7", TestScene.Printed(() => reports.doSingleReport("so7")));
 
-			reports.trackLog("so7", "current_moves", "2");
-			reports.doSingleReport("so7");
-			Assert.Contains("Event Name: so7", printed.ToString());
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
+		reports.trackLog("so7", "current_moves", "2");
+		Assert.Contains("Event Name: so7", TestScene.Printed(() => reports.doSingleReport("so7")));
 	}
 }

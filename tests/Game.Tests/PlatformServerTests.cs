@@ -1,8 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using LitJson;
 using StandInServer;
@@ -17,10 +14,7 @@ public class PlatformServerTests
 
 	PlatformServer startServer(string loggedIn)
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		int port = TestScene.FreePort();
 		_url = "http://127.0.0.1:" + port;
 		return new PlatformServer(port, loggedIn);
 	}
@@ -53,20 +47,13 @@ public class PlatformServerTests
 			game.openEdClient = new GameObject("OpenEdClient").AddComponent<OpenEdClient>();
 			game.openEdClient.clientID = "app_1";
 			bool loggedIn = false;
-			StringWriter log = new StringWriter();
-			TextWriter stdout = Console.Out;
-			Console.SetOut(log);
-			try
+			string log = TestScene.Printed(() =>
 			{
 				game.openEdClient.silentLogin("", delegate(Utils.AnonFunction self) { loggedIn = true; });
-				TestScene.StepUntil(() => log.ToString().Contains("Silent login failed"));
-			}
-			finally
-			{
-				Console.SetOut(stdout);
-			}
+				TestScene.StepUntil(() => loggedIn);
+			});
 
-			Assert.Contains("Silent login failed", log.ToString());
+			Assert.Contains("Silent login failed", log);
 			Assert.False(loggedIn);
 		}
 	}

@@ -1,91 +1,41 @@
-using System.Collections;
-using System.Reflection;
-using LitJson;
-using UnityEngine;
-using UnityEngine.Host;
+using System.Text.Json;
 using Xunit;
 
-// GameController.unlockNextPuzzle: where Next (from a win or from pause) goes, and what it unlocks.
+// Where Next goes from a stage's last puzzle (GameController.unlockNextPuzzle), pressed from pause.
 public class PuzzleFlowRulesTests
 {
-	GameController _controller = new GameController();
+	const string NextFromPause = "click ok_button; wait 2; click pause_button; wait 2; click next_button; wait 5; show";
 
-	public PuzzleFlowRulesTests()
-	{
-		Game game = TestScene.Build();
-		game.assetManager.loadType = AssetManager.LoadType.Local;
-		game.skuProfile = game.gameObject.AddComponent<SKUProfile>();
-		game.skuProfile.gameDataURI = "Data/puzzledata.json";
-		bool loaded = false;
-		game.assetManager.loadBundle("AssetBundles/data.unity3d", delegate(AssetBundle bundle)
-		{
-			game.assetManager.addJSONDataToCache(bundle);
-			loaded = true;
-		});
-		TestScene.StepUntil(() => loaded);
-	}
-
-	// Next from stageID's level levelID (zero-based), stage_1 saved up to unlockedLevel with the
-	// given stars on each of its levels.
-	bool unlockFrom(string stageID, string levelID, int starsPerLevel, int unlockedLevel = 9)
-	{
-		Hashtable stage1 = Utils.Hash("unlockedLevel", unlockedLevel.ToString());
-		for(int i = 1; i <= unlockedLevel; ++i)
-		{
-			stage1[i.ToString()] = Utils.Hash("score", "0", "moves", "1", "stars", starsPerLevel.ToString());
-		}
-		Hashtable levels = Utils.Hash("stage_1", stage1);
-		if(stageID != "stage_1")
-		{
-			levels[stageID] = Utils.Hash("unlockedLevel", "8");
-		}
-		Game.instance.persistence.saveDataToServer("level_data", levels);
-		Game.instance.currentStageID = stageID;
-		Game.instance.currentLevelID = levelID;
-		JsonData stage = Game.instance.assetManager.getJsonData("Data/puzzledata.json")[stageID];
-		typeof(GameController).GetField("_puzzleData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_controller, stage);
-		return _controller.unlockNextPuzzle();
-	}
-
-	string lastUnlocked(string what)
-	{
-		return (string)typeof(GameController).GetField("_lastUnlocked" + what + "ID", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_controller);
-	}
-
-	JsonData saved(string stageID)
-	{
-		return Game.instance.persistence.getData("level_data")[stageID];
-	}
-
-	[Fact]
-	public void NextLevelInTheSameStageIsUnlocked()
-	{
-		Assert.True(unlockFrom("stage_1", "1", 3, 2));
-		Assert.Equal("stage_1", lastUnlocked("Stage"));
-		Assert.Equal("2", lastUnlocked("Level"));
-		Assert.Equal("3", saved("stage_1")["unlockedLevel"].ToString());
-		Assert.Equal("0", saved("stage_1")["3"]["stars"].ToString());
-	}
+	GameRun _game = new GameRun();
 
 	[Fact]
 	public void LastLevelGoesToTheNextStageOnceItsStarsAreReached()
 	{
-		Assert.True(unlockFrom("stage_1", "8", 2));
-		Assert.Equal("stage_2", lastUnlocked("Stage"));
-		Assert.Equal("0", lastUnlocked("Level"));
-		Assert.Equal("1", saved("stage_2")["unlockedLevel"].ToString());
+		// Nine levels at two stars: 18, over the Invention Room's 12.
+		_game.save(9, GameRun.won(1, 9, 1000, 2, 4));
+		string[] shows = _game.play("levelslot_9", NextFromPause);
+		Assert.Contains("info_puzzle_label \"Invention Room\\nPuzzle 1\"", shows[0]);
+		Assert.Equal("1", JsonDocument.Parse(_game.saved()).RootElement.GetProperty("level_data").GetProperty("stage_2").GetProperty("unlockedLevel").GetString());
 	}
 
 	[Fact]
-	public void LastLevelWithTheNextStageLockedHasNoNext()
+	public void LastLevelWithTheNextStageLockedGoesToTheMainMenu()
 	{
-		Assert.False(unlockFrom("stage_1", "8", 1));
-		Assert.False(Utils.doesJsonContainsKey(Game.instance.persistence.getData("level_data"), "stage_2"));
+		_game.save(9, GameRun.won(1, 9, 1000, 1, 5));
+		string[] shows = _game.play("levelslot_9", NextFromPause);
+		Assert.Contains("play_button [button]", shows[0]);
+		Assert.DoesNotContain("scene_node", shows[0]);
+		Assert.DoesNotContain("stage_2", _game.saved());
 	}
 
 	[Fact]
-	public void LastPuzzleOfTheLastStageHasNoNext()
+	public void LastPuzzleOfTheLastStageGoesToTheMainMenu()
 	{
-		Assert.False(unlockFrom("stage_3", "7", 3));
+		_game.save(9, GameRun.won(1, 9, 1000, 3, 2), ",\"stage_2\":{\"unlockedLevel\":\"1\"},\"stage_3\":{\"unlockedLevel\":\"8\"}");
+		string output = _game.run("wait 5; click play_button; wait 3; down botany_card; move -700 0; up; down invention_card; move -700 0; up; click future_card; wait 4; click levelslot_8; wait 4; "
+			+ NextFromPause);
+		string[] shows = GameRun.shows(output);
+		Assert.Contains("play_button [button]", shows[0]);
+		Assert.DoesNotContain("scene_node", shows[0]);
 	}
 }

@@ -1,28 +1,9 @@
-using System;
 using Xunit;
 
 // The puzzle flow as a player runs it: tutorial, help, pause, replay, next and exit.
 public class PuzzleFlowTests
 {
 	GameRun _game = new GameRun();
-
-	// A save in the shape the game writes, with stage_1 open up to unlockedLevel; the first wuzzit
-	// is already saved, so a win shows no trophy.
-	void save(string unlockedLevel, string levelTwo = "")
-	{
-		string data = "{\"player_data\":{\"needsFTUE\":\"False\",\"soundOn\":\"true\",\"musicOn\":\"true\",\"quests\":{\"save_first_wuzzit\":"
-			+ "{\"completed\":\"true\",\"objectives\":{\"obj_1\":{\"current\":\"1\"}}}}},\"level_data\":{\"stage_1\":{\"unlockedLevel\":\""
-			+ unlockedLevel + "\"" + levelTwo + "}}}";
-		_game.save(data);
-	}
-
-	// Each `show`, in order (the text before the first one is left out).
-	string[] run(string level, string commands)
-	{
-		string output = _game.run("wait 5; click play_button; wait 3; click botany_card; wait 4; click " + level + "; wait 4; " + commands);
-		Assert.DoesNotContain("Exception", output);
-		return GameRun.shows(output);
-	}
 
 	// Winds gear Two `turns` times (clockwise when positive).
 	static string wind(int turns)
@@ -33,7 +14,7 @@ public class PuzzleFlowTests
 	[Fact]
 	public void FirstTutorialShowsTheHandThenBothPopups()
 	{
-		string[] shows = run("levelslot_1", "show; click close_button; wait 2; show; " + wind(1) + "wait 1; show; wait 5; click ok_button; wait 4; show; "
+		string[] shows = _game.play("levelslot_1", "show; click close_button; wait 2; show; " + wind(1) + "wait 1; show; wait 5; click ok_button; wait 4; show; "
 			+ "click next_button; wait 1; show; click close_button; wait 4; show");
 		Assert.Contains("ftue_popup_one", shows[0]);
 		Assert.Contains("tutorial_shade", shows[1]);
@@ -50,8 +31,8 @@ public class PuzzleFlowTests
 	[Fact]
 	public void HelpOpensOverTheBoardAndCloses()
 	{
-		save("2");
-		string[] shows = run("levelslot_2", "click help_button; wait 2; show; click close_button; wait 2; show");
+		_game.save(2);
+		string[] shows = _game.play("levelslot_2", "click help_button; wait 2; show; click close_button; wait 2; show");
 		Assert.Contains("help_popup sprite=wt_bg2.0_help", shows[0]);
 		Assert.DoesNotContain("help_popup", shows[1]);
 	}
@@ -59,8 +40,8 @@ public class PuzzleFlowTests
 	[Fact]
 	public void PauseFreezesTheBoardAndShowsTheSavedBests()
 	{
-		save("2", ",\"2\":{\"score\":\"1500\",\"stars\":\"1\",\"moves\":\"3\"}");
-		string[] shows = run("levelslot_2", wind(-3) + "wait 1.5; key escape; wait 3; show; wait 3; show; "
+		_game.save(2, GameRun.won(2, 2, 1500, 1, 3));
+		string[] shows = _game.play("levelslot_2", wind(-3) + "wait 1.5; key escape; wait 3; show; wait 3; show; "
 			+ "click continue_button; wait 6; show; click pause_button; wait 2; show");
 		Assert.Contains("pause_points_label \"1,500\"", shows[0]);
 		Assert.Contains("pause_moves_label \"3\"", shows[0]);
@@ -74,25 +55,25 @@ public class PuzzleFlowTests
 	[Fact]
 	public void ReplayStartsTheSamePuzzleAgain()
 	{
-		save("2");
-		string[] shows = run("levelslot_2", wind(-1) + "wait 3; show; click pause_button; wait 2; click replay_button; wait 2; show; "
+		_game.save(2);
+		string[] shows = _game.play("levelslot_2", wind(-1) + "wait 3; show; click pause_button; wait 2; click replay_button; wait 2; show; "
 			+ wind(1) + "wait 3; click replay_button; wait 2; show; " + wind(1) + "wait 6; show");
 		Assert.Contains("moves_text \"1\"", shows[0]);
 		foreach(string show in new[] { shows[1], shows[2] })
 		{
 			Assert.Contains("pointer_text \"0\"", show);
-			Assert.Contains("points_text \"0\"", show);
+			Assert.Contains(" points_text \"0\"", show);
 			Assert.Contains("moves_text \"0\"", show);
 			Assert.Contains("test_key_4 sprite=key", show);
 		}
-		Assert.Contains("points_text \"1,000\"", shows[3]);
+		Assert.Contains(" points_text \"1,000\"", shows[3]);
 	}
 
 	[Fact]
 	public void NextLoadsTheNextPuzzleFromWinAndFromPause()
 	{
-		save("2");
-		string[] shows = run("levelslot_2", wind(1) + "wait 6; click next_button; wait 5; show; click ok_button; wait 2; "
+		_game.save(2);
+		string[] shows = _game.play("levelslot_2", wind(1) + "wait 6; click next_button; wait 5; show; click ok_button; wait 2; "
 			+ "click pause_button; wait 2; click next_button; wait 5; show");
 		Assert.Contains("test_key_10 sprite=key", shows[0]);
 		Assert.Contains("\"Botany Lab\\nPuzzle 3\"", shows[0]);
@@ -103,8 +84,8 @@ public class PuzzleFlowTests
 	[Fact]
 	public void ExitGoesBackToLevelSelect()
 	{
-		save("2");
-		string[] shows = run("levelslot_2", "click pause_button; wait 2; click exit_button; wait 4; show; click levelslot_2; wait 4; "
+		_game.save(2);
+		string[] shows = _game.play("levelslot_2", "click pause_button; wait 2; click exit_button; wait 4; show; click levelslot_2; wait 4; "
 			+ "key escape; wait 2; key escape; wait 4; show; click levelslot_2; wait 4; " + wind(1) + "wait 6; click exit_button; wait 4; show");
 		foreach(string show in shows)
 		{

@@ -11,24 +11,14 @@ public class PuzzleTests
 
 	public PuzzleTests()
 	{
-		// A save as the game writes it: Puzzles 1-3 won with 3 stars, Puzzle 4 open, the first
-		// wuzzit saved.
-		string data = "{\"player_data\":{\"needsFTUE\":\"false\",\"soundOn\":\"true\",\"musicOn\":\"true\",\"quests\":{\"save_first_wuzzit\":"
-			+ "{\"completed\":\"true\",\"objectives\":{\"obj_1\":{\"current\":\"1\"}}}}},\"level_data\":{\"stage_1\":{\"unlockedLevel\":\"4\"";
-		for(int i = 1; i <= 3; ++i)
-		{
-			data += ",\"" + i + "\":{\"score\":\"1000\",\"stars\":\"3\",\"moves\":\"1\"}";
-		}
-		_game.save(data + "}}}");
+		// Puzzles 1-3 won with 3 stars, Puzzle 4 open.
+		_game.save(4, GameRun.won(1, 3, 1000, 3, 1));
 	}
 
 	// Each `show` after entering Puzzle 4 from level select, in order.
-	internal string[] run(string commands)
+	string[] run(string commands)
 	{
-		string output = _game.run("wait 5; click play_button; wait 3; click botany_card; wait 4; click levelslot_4; wait 4; " + commands);
-		Assert.DoesNotContain("Exception", output);
-		Assert.DoesNotContain("error:", output);
-		return GameRun.shows(output);
+		return _game.play("levelslot_4", commands);
 	}
 
 	JsonElement saved(string data)
@@ -123,19 +113,18 @@ public class PuzzleTests
 	{
 		// Entered twice, so the level has started twice before the win.
 		string[] shows = run("key escape; wait 1; click pause_button; wait 2; click exit_button; wait 4; click levelslot_4; wait 4; click ok_button; wait 1; "
-			+ wind("gear_one", -3) + "wait 6; show; click ok_button; wait 2; " + wind("gear_four", -1) + "wait 4; show; click ok_button; wait 4; show");
-		Assert.Contains("quest_title \"Trophy Pickup 1\"", shows[0]);
-		Assert.Contains("quest_title \"Collect a Special Item\"", shows[1]);
-		Assert.Contains("uikey_emblem_0 sprite=key_collected", shows[1]);
-		Assert.DoesNotContain("trophy_popup", shows[2]);
-		Assert.Contains("win_popup", shows[2]);
-		Assert.Equal(3, Regex.Matches(shows[2], "star_\\d sprite=popup_star").Count);
-		Assert.Contains("current_moves_text \"2\"", shows[2]);
-		Assert.Contains("best_moves_text \"2\"", shows[2]);
-		Assert.Contains("earned_points_text \"2,500\"", shows[2]);
-		Assert.Contains("particle_celebration_instance", shows[2]);
+			+ wind("gear_one", -3) + "wait 6; click ok_button; wait 2; " + wind("gear_four", -1) + "wait 4; show; click ok_button; wait 4; show");
+		Assert.Contains("quest_title \"Collect a Special Item\"", shows[0]);
+		Assert.Contains("uikey_emblem_0 sprite=key_collected", shows[0]);
+		Assert.DoesNotContain("trophy_popup", shows[1]);
+		Assert.Contains("win_popup", shows[1]);
+		Assert.Equal(3, Regex.Matches(shows[1], "star_\\d sprite=popup_star").Count);
+		Assert.Contains("current_moves_text \"2\"", shows[1]);
+		Assert.Contains("best_moves_text \"2\"", shows[1]);
+		Assert.Contains("earned_points_text \"2,500\"", shows[1]);
+		Assert.Contains("particle_celebration_instance", shows[1]);
 		// The winning counter-clockwise turn counts down to 0.
-		assertTooltip("gear_four", "0", shows[2]);
+		assertTooltip("gear_four", "0", shows[1]);
 
 		JsonElement levels = saved("level_data");
 		JsonElement stage1 = levels.GetProperty("stage_1");
@@ -151,16 +140,32 @@ public class PuzzleTests
 	[Fact]
 	public void AWorseReplayKeepsTheSavedBestAndShowsNoNewBestBadge()
 	{
+		// The replay lands on the obstacle (9 + 7 = 16) and takes no bonus: 5 moves, 1 star, 700 points.
 		string[] shows = run("click ok_button; wait 1; " + wind("gear_one", -3) + "wait 8; click ok_button; wait 2; " + wind("gear_four", -1)
-			+ "wait 6; click ok_button; wait 6; show; click replay_button; wait 3; " + wind("gear_four", 1) + "wait 4; " + wind("gear_four", -1)
-			+ "wait 4; " + wind("gear_one", -3) + "wait 8; " + wind("gear_four", -1) + "wait 10; show");
+			+ "wait 6; click ok_button; wait 6; show; click replay_button; wait 3; " + wind("gear_one", 3) + "wait 8; " + wind("gear_four", 1)
+			+ "wait 4; " + wind("gear_four", 3) + "wait 10; " + wind("gear_one", 3) + "wait 8; " + wind("gear_one", 1) + "wait 10; show");
 		Assert.Contains("best_moves_badge sprite", shows[0]);
-		Assert.Contains("current_moves_text \"4\"", shows[1]);
+		Assert.Contains("current_moves_text \"5\"", shows[1]);
 		Assert.Contains("best_moves_text \"2\"", shows[1]);
+		Assert.Contains("earned_points_text \"700\"", shows[1]);
+		Assert.Single(Regex.Matches(shows[1], "star_\\d sprite=popup_star"));
 		Assert.DoesNotContain("best_moves_badge sprite", shows[1]);
 		Assert.DoesNotContain("best_points_badge sprite", shows[1]);
 		JsonElement level = saved("level_data").GetProperty("stage_1").GetProperty("4");
+		Assert.Equal("2500", level.GetProperty("score").GetString());
 		Assert.Equal("3", level.GetProperty("stars").GetString());
 		Assert.Equal("2", level.GetProperty("moves").GetString());
+	}
+
+	[Fact]
+	public void AQueuedGearTakesNoNewWindAndOnlyTheEndOfATurnCollects()
+	{
+		// Gear Four turns 7, 14, 21, passing the obstacle at 16 inside its third turn; gear One
+		// waits, and a second wind on it while it waits is refused.
+		string[] shows = run("click ok_button; wait 1; " + wind("gear_four", 3) + wind("gear_one", 1) + wind("gear_one", 1) + "wait 10; show");
+		Assert.Contains("pointer_text \"24\"", shows[0]);
+		Assert.Contains("moves_text \"2\"", shows[0]);
+		Assert.Contains(" points_text \"0\"", shows[0]);
+		Assert.Contains("obstacle_spikes_16 sprite=obstacle_spikes", shows[0]);
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Host;
@@ -20,10 +19,7 @@ public class RESTTests : IDisposable
 	public RESTTests()
 	{
 		Player.Reset();
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		_url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-		probe.Stop();
+		_url = "http://127.0.0.1:" + TestScene.FreePort() + "/";
 		_server.Prefixes.Add(_url);
 		_server.Start();
 		Task.Run(Serve);
