@@ -505,7 +505,6 @@ namespace UnityEngine.Host
 				LoadLevelNow(level);
 			}
 			frame++;
-			LiveObjects();
 		}
 
 		// ------------------------------------------------------------------ coroutines and downloads
