@@ -57,10 +57,16 @@ public class GameRun
 		return levels;
 	}
 
+	// The commands that go from the main menu into a Botany Lab level slot.
+	public static string enter(string levelSlot)
+	{
+		return "click play_button; wait 3; click botany_card; wait 4; click " + levelSlot + "; wait 4; ";
+	}
+
 	// Plays from the start into a Botany Lab level slot, then the commands; gives back each `show`.
 	public string[] play(string levelSlot, string commands)
 	{
-		string output = run("wait 5; click play_button; wait 3; click botany_card; wait 4; click " + levelSlot + "; wait 4; " + commands);
+		string output = run("wait 5; " + enter(levelSlot) + commands);
 		Assert.DoesNotContain("Exception", output);
 		Assert.DoesNotContain("error:", output);
 		return shows(output);

@@ -31,7 +31,7 @@ public class PlatformGLTests
 	public void WinningALevelAndLeavingOneUnfinishedLogTheReports()
 	{
 		// Level 2 won with one wind of two turns; the platform's save already counts 187 multi-turn winds.
-		string output = new GameRun().run(Login + "wait 6; click play_button; wait 3; click botany_card; wait 3; click levelslot_2; wait 6; "
+		string output = new GameRun().run(Login + "wait 6; " + GameRun.enter("levelslot_2")
 			+ PuzzleTests.wind("gear_two", 2) + "wait 10; "
 			+ "wait 8; click next_button; wait 6; click ok_button; wait 2; click pause_button; wait 2; click exit_button; wait 3",
 			"--integration TallaRex --save Server_GL");
@@ -50,7 +50,7 @@ public class PlatformGLTests
 	[Fact]
 	public void EveryWonLevelSendsPuzzleCompleteToAnalytics()
 	{
-		string output = new GameRun().run("wait 5; click play_button; wait 3; click botany_card; wait 3; click levelslot_1; wait 6; click close_button; wait 3; "
+		string output = new GameRun().run("wait 5; " + GameRun.enter("levelslot_1") + "click close_button; wait 3; "
 			+ PuzzleTests.wind("gear_two", 1) + "wait 10");
 		Match sent = Regex.Match(output, "GoogleAnalyticsV3 event: category=Log action=Puzzle Complete label=(\\{[^\n]*\\})");
 		Assert.True(sent.Success, output);

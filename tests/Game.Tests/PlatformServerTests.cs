@@ -90,7 +90,7 @@ public class PlatformServerTests
 			// Then the tutorial's two puzzles, back out to the main menu and on to stage select.
 			string win = PuzzleTests.wind("gear_two", 1) + "wait 6; ";
 			string output = new GameRun().run("wait 6; show; click login_button; wait 2; click settings_button; wait 2; click music_slider_base; wait 1; show; "
-				+ "click settings_popup/close_button; wait 1; click play_button; wait 3; click botany_card; wait 4; click levelslot_1; wait 4; click close_button; wait 2; " + win
+				+ "click settings_popup/close_button; wait 1; " + GameRun.enter("levelslot_1") + "click close_button; wait 2; " + win
 				+ "click ok_button; wait 4; click next_button; wait 1; click close_button; wait 4; " + win + "click exit_button; wait 4; key escape; wait 2; click back_button; wait 2; "
 				+ "click play_button; wait 2; show", "--integration RaldeRa --save Server_BP --server " + _url);
 			string[] shown = GameRun.shows(output);
