@@ -179,9 +179,9 @@ public class TutorialHand : UIComponent {
 	}
 
 	/// <summary>
-	/// Fades in every dot, the hand and the winds-left counter over 1 s. Only the last dot's fade has a completion callback, and that
-	/// callback starts the winding. When inFTUE is true it also builds the tip popup and scales it
-	/// up from 0.1.
+	/// Fades in every dot, the hand and the winds-left counter over 1 s. Only the last dot's fade
+	/// has a completion callback, and that callback starts the winding. When inFTUE is true it also
+	/// builds the tip popup and scales it up from 0.1.
 	/// </summary>
 	public void startAnimation(bool inFTUE) {
 		// Callback after fading in all the trace points
