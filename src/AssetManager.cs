@@ -65,9 +65,9 @@ public class AssetManager : MonoBehaviour {
 	 */
 
 	public LitJson.JsonData getJsonData(string jsonPath) {	
-		// Lower-cased because the keys added from bundles come from GetAllAssetNames, which
-		// returns lower-case names.
-		string newPath = currentAssetURL + jsonPath.ToLower();
+		// Lower-cased unless loadJSON cached the path as given, because the keys added from bundles
+		// come from GetAllAssetNames, which returns lower-case names.
+		string newPath = currentAssetURL + (_jsonCache.ContainsKey(currentAssetURL + jsonPath) ? jsonPath : jsonPath.ToLower());
 		if (!_jsonCache.ContainsKey(newPath)) {
 			return null;
 		}
@@ -211,8 +211,8 @@ public class AssetManager : MonoBehaviour {
 		yield return www;
 
 		// Checked again after the yield because another coroutine may have cached the same URL
-		// while this one waited.
-		if (!_bundleCache.ContainsKey(bundleURL)) {
+		// while this one waited. A failed download is not cached, so a later call tries again.
+		if (www.error == null && !_bundleCache.ContainsKey(bundleURL)) {
 			Debug.Log("Adding this asset bundle URL to the cache: " + bundleURL);
 			_bundleCache.Add(bundleURL, www.assetBundle);
 		}
@@ -220,7 +220,7 @@ public class AssetManager : MonoBehaviour {
 		www.Dispose();
 
 		if (downloadCallback != null) {
-			downloadCallback(_bundleCache[bundleURL]);
+			downloadCallback(_bundleCache.ContainsKey(bundleURL) ? _bundleCache[bundleURL] : null);
 		}
 	}
 
@@ -243,7 +243,7 @@ public class AssetManager : MonoBehaviour {
 			yield break;
 		}
 
-		WWW www = WWW.LoadFromCacheOrDownload(textURL, bundleVersions);
+		WWW www = new WWW(textURL);
 		yield return www;
 
 		if (!_jsonCache.ContainsKey(textURL)) {
@@ -257,10 +257,10 @@ public class AssetManager : MonoBehaviour {
 			}
 		}
 
-		// Passes the raw text as the callback argument, relying on LitJSON's implicit
-		// string-to-JsonData conversion.
+		// JSON gets the parsed data, as on a cache hit; other text goes as the raw text, relying on
+		// LitJSON's implicit string-to-JsonData conversion.
 		if (downloadCallback != null) {
-			downloadCallback(www.text);
+			downloadCallback((textType == AssetType.JSON) ? _jsonCache[textURL] : www.text);
 		}
 
 		www.Dispose();
@@ -283,10 +283,10 @@ public class AssetManager : MonoBehaviour {
 				imageComp.gameObject.SetActive(true);
 			}
 
-			// On a cache hit the callback runs only when an Image was given, unlike the download
-			// path, which passes null.
-			if (imageComp != null && downloadCallback != null) {
-				downloadCallback(imageComp.gameObject);
+			// On a cache hit the callback gets the Image's object, or null when no Image was given,
+			// as on the download path.
+			if (downloadCallback != null) {
+				downloadCallback((imageComp != null) ? imageComp.gameObject : null);
 			}
 
 			yield break;

@@ -40,8 +40,8 @@ public class SoundManager
         // Sounds survive scene loads and must be removed through killSound.
         GameObject.DontDestroyOnLoad(soundObj);
         // Loading may finish later, so the AudioSource is added only in the callback; until then
-        // the object is registered but has no source, and killSound or liveUpdateSoundVolumes
-        // would find none.
+        // the object is registered but has no source, which killSound and liveUpdateSoundVolumes
+        // skip.
         Game.instance.assetManager.loadAudio(soundPath.ToLower(), (AudioClip data) => {
             onSoundAudioDataLoaded(soundObj, playType, soundType, data, doneCallback);
         });
@@ -75,7 +75,7 @@ public class SoundManager
         _instances.Add(soundObj, soundInstance);
 
         // Resources.Load yields null when nothing matches the name, leaving the source without a
-        // clip and making the one-shot path fail on data.length.
+        // clip; a one-shot then ends at once.
         AudioClip data = Resources.Load(soundName) as AudioClip;
         onSoundAudioDataLoaded(soundObj, playType, soundType, data, doneCallback);
 
@@ -125,7 +125,7 @@ public class SoundManager
 
                 // The stored object carries a DestroyInvoker; killSound and destroyOneShotCallback
                 // clear its callback so the timer no longer fires for a sound that is gone.
-                _oneshotCallbacks.Add(sound, Utils.callFunctionAfterTime(data.length, afterPlaySoundCallback));
+                _oneshotCallbacks.Add(sound, Utils.callFunctionAfterTime((data != null) ? data.length : 0, afterPlaySoundCallback));
                 break;
         }
     }
@@ -143,8 +143,11 @@ public class SoundManager
 
             AudioSource source = soundObj.GetComponent<AudioSource>();
             // Only sounds registered in _instances are stopped and destroyed; other objects are
-            // ignored.
-            source.Stop();
+            // ignored. A sound still loading has no source to stop.
+            if (source != null)
+            {
+                source.Stop();
+            }
 
             _instances.Remove(soundObj);
             GameObject.Destroy(soundObj);
@@ -182,7 +185,11 @@ public class SoundManager
             foreach (KeyValuePair<GameObject, SoundInstance> item in _instances)
             {
                 AudioSource source = item.Key.GetComponent<AudioSource>();
-                source.volume = (item.Value.soundType == SoundType.Music) ? musicVolume : soundVolume;
+                // A sound still loading has no source yet; it takes the volume when it is added.
+                if (source != null)
+                {
+                    source.volume = (item.Value.soundType == SoundType.Music) ? musicVolume : soundVolume;
+                }
             }
         }
     }

@@ -243,9 +243,10 @@ public class TallaRexLoginWidget : PlatformLoginWidget
             _loginProgressText.shadow.GetComponent<Text>().text = "LOGGING IN...";
             _loginProgressText.text.GetComponent<Text>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
             // GameObject.Find searches only active objects and returns null for a missing path, so
-            // each input must keep an active child named "text".
+            // the username input must keep an active child named "text". The password's child
+            // shows only the mask, so the typed value comes from its InputField.
             string username = GameObject.Find(_usernameInput.absoluteNamePath + "/text").GetComponent<Text>().text;
-            string password = GameObject.Find(_passwordInput.absoluteNamePath + "/text").GetComponent<Text>().text;
+            string password = _passwordInput.GetComponent<InputField>().text;
             Game.instance.glJSClient.login(username, password, onLoginSuccess, onLoginFail);
         };
         Utils.AnonFunction onConnectionFail = delegate(Utils.AnonFunction self) {
