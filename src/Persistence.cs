@@ -160,8 +160,8 @@ public class Persistence : MonoBehaviour
 
 	public void 							deleteDataFromServer(string dataKey)
 											{
-												// Only the Local and GL options write the clear out;
-												// for the other options the call does nothing.
+												// The Local, GL and BP options write the clear out;
+												// Server_Parse has no client, so the call does nothing.
 												switch(saveOption)
 												{
 												case SaveOption.Server_Local:
@@ -179,6 +179,16 @@ public class Persistence : MonoBehaviour
 													Game.instance.glJSClient.saveGameData( _persistence.ToJson(), 
 													                                       delegate(Utils.AnonFunction self){ Debug.Log("Persistence - GL saveGameData success!"); }, 
 													                                       delegate(Utils.AnonFunction self){ Debug.Log("Persistence - GL saveGameData failed!"); } );
+													break;
+												case SaveOption.Server_BP:
+													if(Utils.doesJsonContainsKey(_persistence, dataKey) == true)
+													{
+														_persistence[dataKey].Clear();
+													}
+													if(Game.instance.bpClient.loggedin == true)
+													{
+														Game.instance.bpClient.updatePlayerSession( _persistence.ToJson(), delegate(object reply){ Debug.Log("Persistence - BP saveGameData success!"); } );
+													}
 													break;
 												}
 											}
