@@ -794,7 +794,9 @@ public class NORNEMEXReporter
         string achievementID = trackingData["achID"] as string;
         Hashtable reportData = (_reporters[achievementID] as Hashtable)["reportParams"] as Hashtable;
 
-        int satisfiedCountCriteriaCount = Utils.getTotalForStage(
+        // getTotalForStage sums the passing levels' stars; the achievement counts the levels.
+        int satisfiedCountCriteriaCount = 0;
+        Utils.getTotalForStage(
                                                     trackingData["stageID"] as string,
                                                     "stars",
                                                     (stageID, levelID, totalType, total) => {
@@ -803,19 +805,19 @@ public class NORNEMEXReporter
                                                         // trackingData.
                                                         achLevelFilter filterFunc = trackingData.ContainsKey("levelFilter") ? trackingData["levelFilter"] as achLevelFilter : null;
                                                         // With no compareType the default is
-                                                        // greater-or-equal, which here means starRate is at
-                                                        // least the level total.
+                                                        // greater-or-equal: the level total is at least
+                                                        // starRate.
                                                         string compareType = trackingData.ContainsKey("compareType") ? trackingData["compareType"] as string : "greater-or-equal";
                                                         bool validLevel = filterFunc == null || filterFunc(int.Parse(levelID));
 
                                                         if(compareType == "equal") {
-                                                            return ((int)trackingData["starRate"] == total) && validLevel;
+                                                            validLevel = ((int)trackingData["starRate"] == total) && validLevel;
                                                         } else {
-                                                            // Note the operand order: a level passes when its
-                                                            // star total is at most starRate, e.g. starRate 2
-                                                            // accepts levels with 0, 1 or 2 stars.
-                                                            return ((int)trackingData["starRate"] >= total) && validLevel;
+                                                            // e.g. starRate 2 accepts levels with 2 or 3 stars.
+                                                            validLevel = (total >= (int)trackingData["starRate"]) && validLevel;
                                                         }
+                                                        if (validLevel) { satisfiedCountCriteriaCount++; }
+                                                        return validLevel;
 
                                                     });
         int prevCount = int.Parse(reportData["achievement_counter"].ToString());

@@ -55,10 +55,10 @@ public class OpenEdClient : MonoBehaviour
 		Utils.callFunctionAfterTime( 1.0f, delegate(Utils.AnonFunction self){ onLoginSuccess(); } );
 	}
 
-	public void silentLogin( string username, Utils.AnonFunction onLogin)
+	public void silentLogin( string username, Utils.AnonFunction onLogin, Utils.AnonFunction onFail = null )
 	{
 		// Asks the game server for a signed request for this username. onLogin only runs when the
-		// reply has no "error" key, so on failure the caller is never called back.
+		// reply has no "error" key; an error reply or a failed call runs onFail instead.
 		Game.instance.bqServer.openedCreateSignedRequest( username,
 													  Game.instance.openEdClient.clientID,  											// sid
 													  delegate(JsonData dataReply)
@@ -75,9 +75,10 @@ public class OpenEdClient : MonoBehaviour
 														  else
 														  {
 															  Debug.LogError("Silent login failed: " + dataReply["error"].ToString());
+															  if(onFail != null){ onFail( onFail ); }
 														  }
 													  },
-													  delegate(Utils.AnonFunction self){ Debug.LogError("OpenEd SignedRequest - internal server error."); } );
+													  delegate(Utils.AnonFunction self){ Debug.LogError("OpenEd SignedRequest - internal server error."); if(onFail != null){ onFail( onFail ); } } );
 	}
 
 	private void onSilentLoginSuccess()

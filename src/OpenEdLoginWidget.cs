@@ -72,8 +72,8 @@ public class OpenEdLoginWidget : PlatformLoginWidget
 		// An empty username does nothing, and no shade or request is created.
 		if(usernameToAttempt != string.Empty)
 		{
-			// The shade stays up until hide destroys the widget; on a failed login nothing removes
-			// it.
+			// The shade stays up until hide destroys the widget, after the login or its failure,
+			// so the menu goes on without the platform.
 			_loginShade = Game.instance.uiManager.createScreenShade( this.gameObject );
 			_loginShade.GetComponent<Image>().color = new Color( 0, 0, 0, 0.6f );
 			UnityEngine.Debug.Log("OpenEdLoginWidget: attempt this username - " + usernameToAttempt);
@@ -82,6 +82,9 @@ public class OpenEdLoginWidget : PlatformLoginWidget
 			// callback.
 			Game.instance.openEdClient.init( delegate(Utils.AnonFunction self) { 
 				Game.instance.openEdClient.silentLogin( usernameToAttempt,
+				                                     	delegate(Utils.AnonFunction selftwo){ 
+																hide(); 
+				                                      	},
 				                                     	delegate(Utils.AnonFunction selftwo){ 
 																hide(); 
 				                                      	} );

@@ -46,7 +46,7 @@ public class RaldeRaClient : MonoBehaviour
         _restAPI = GetComponent<REST>();
     }
 
-    public void isPlayerLoggedIn(Utils.AnonFunction onSuccess)
+    public void isPlayerLoggedIn(Utils.AnonFunction onSuccess, Utils.AnonDataReplyFunction onFail = null)
     {
         _restAPI.doGet(endpoint+"/api/players/logged-in", null, delegate(object reply) {
             JsonData jsonObj = JsonMapper.ToObject(reply as string);
@@ -55,24 +55,32 @@ public class RaldeRaClient : MonoBehaviour
 
             if (Utils.doesJsonContainsKey(jsonObj, "EntryID")) {
                 _playerID   = jsonObj["EntryID"].ToString();
+            } else {
+                _playerID   = null;
             }
 
             if (Utils.doesJsonContainsKey(jsonObj, "player_type")) {
                 _playerType = jsonObj["player_type"].ToString();
             }
 
-            // Runs only on a successful request. On error the caller is never called back.
+            // Runs only on a successful request; on error onFail gets the error.
             if (onSuccess != null) { onSuccess(onSuccess); }
         }, delegate(object reply) {
             Debug.LogError("isPlayerLoggedIn() ERROR: " + reply);
+            if (onFail != null) { onFail(reply); }
         });
     }
 
     public void getPlayerData(Utils.AnonDataReplyFunction onDataLoaded)
     {
+        // A failed request counts as not logged in: the caller gets the empty string, and saves
+        // stay in memory rather than going to a session that was not read.
+        Utils.AnonDataReplyFunction onFail = delegate(object reply) {
+            _loggedIn = false;
+            if (onDataLoaded != null) { onDataLoaded(string.Empty); }
+        };
         isPlayerLoggedIn(delegate(Utils.AnonFunction isLoggedInReply) {
-            // Logged-in status comes only from whether an EntryID was ever received, so a stale ID
-            // from earlier calls counts as logged in.
+            // Logged-in status comes from whether the reply held an EntryID.
             _loggedIn = !string.IsNullOrEmpty(_playerID);
             Debug.Log("RaldeRaClient - is player logged in?: " + _loggedIn);
             if (_loggedIn) {
@@ -99,18 +107,18 @@ public class RaldeRaClient : MonoBehaviour
                                 _playerID   = jsonObj["EntryID"].ToString();
                             }
                             if (onDataLoaded != null) { onDataLoaded(newPlayerDataJSON); }
-                        });
+                        }, onFail);
                     }
-                });
+                }, onFail);
             } else {
                 // An empty string means the player is not logged in, which differs from the null
                 // that a missing session returns.
                 if (onDataLoaded != null) { onDataLoaded(string.Empty); }
             }
-        });
+        }, onFail);
     }
 
-    public void getPlayerSession(Utils.AnonDataReplyFunction sessionSuccess)
+    public void getPlayerSession(Utils.AnonDataReplyFunction sessionSuccess, Utils.AnonDataReplyFunction sessionFail = null)
     {
         Dictionary<string, string> getData = new Dictionary<string, string>();
         getData.Add("player_id", _playerID);
@@ -145,10 +153,11 @@ public class RaldeRaClient : MonoBehaviour
             if (sessionSuccess != null) { sessionSuccess(dataStr); }
         }, delegate(object reply) {
             Debug.LogError("getPlayerSession() ERROR: " + reply);
+            if (sessionFail != null) { sessionFail(reply); }
         });
     }
 
-    public void createPlayerSession(string sessionJSON, Utils.AnonDataReplyFunction updateSuccess)
+    public void createPlayerSession(string sessionJSON, Utils.AnonDataReplyFunction updateSuccess, Utils.AnonDataReplyFunction createFail = null)
     {
         // Unlike updatePlayerSession, no encoding happens here. The caller must pass Base64
         // already.
@@ -166,6 +175,7 @@ public class RaldeRaClient : MonoBehaviour
             if (updateSuccess != null) { updateSuccess(reply); }
         }, delegate(object reply) {
             Debug.LogError("createPlayerSession() ERROR: " + reply);
+            if (createFail != null) { createFail(reply); }
         });
     }
 

@@ -120,6 +120,20 @@ public class PlatformGLTests
 	}
 
 	[Fact]
+	public void AnAchievementCountsTheLevelsWithItsStarsNotTheStars()
+	{
+		// a3 asks for 16 levels of stage 2 at two stars; its 8 levels at two stars make 16 stars.
+		Hashtable stage = Utils.Hash("unlockedLevel", "8");
+		for(int l = 1; l <= 8; l++)
+		{
+			stage[l.ToString()] = Utils.Hash("score", "1000", "stars", "2", "moves", "5");
+		}
+		NORNEMEXReporter reports = reporter(Utils.Hash("stage_2", stage));
+		reports.doSingleReport("a3");
+		Assert.Equal("0", reports.getReportValue("a3", "achievement_counter").ToString());
+	}
+
+	[Fact]
 	public void ShoutOutSevenNeedsFewerMovesThanTheLevelsThreeStarTarget()
 	{
 		// Botany Lab puzzle 5 (one-based) has a three-star target of 3 moves; puzzle 6 has 4.

@@ -46,16 +46,34 @@ public class PlatformServerTests
 			game.bqServer = new GameObject("BQServer", typeof(REST)).AddComponent<BQServer>();
 			game.openEdClient = new GameObject("OpenEdClient").AddComponent<OpenEdClient>();
 			game.openEdClient.clientID = "app_1";
-			bool loggedIn = false;
+			bool loggedIn = false, failed = false;
 			string log = TestScene.Printed(() =>
 			{
-				game.openEdClient.silentLogin("", delegate(Utils.AnonFunction self) { loggedIn = true; });
-				TestScene.StepUntil(() => loggedIn);
+				game.openEdClient.silentLogin("", delegate(Utils.AnonFunction self) { loggedIn = true; }, delegate(Utils.AnonFunction self) { failed = true; });
+				TestScene.StepUntil(() => loggedIn || failed);
 			});
 
 			Assert.Contains("Silent login failed", log);
 			Assert.False(loggedIn);
+			Assert.True(failed);
 		}
+	}
+
+	[Fact]
+	public void WithTheServerDownTheOpenEdLoginAndTheRaldeRaStartGoOnToTheMenu()
+	{
+		string down = " --server http://127.0.0.1:" + TestScene.FreePort();
+		string openEd = new GameRun().run("wait 5; type username_input alice; click login_button; wait 3; click play_button; wait 2; show", "--integration OpenEd" + down);
+		Assert.Contains("OpenEd SignedRequest - internal server error.", openEd);
+		Assert.Contains("botany_card [button]", GameRun.shows(openEd)[0]);
+
+		// The RaldeRa player counts as not logged in: the widget is up and its login closes it.
+		string raldeRa = new GameRun().run("wait 6; show; click login_button; wait 2; click play_button; wait 2; show", "--integration RaldeRa --save Server_BP" + down);
+		string[] shown = GameRun.shows(raldeRa);
+		Assert.Contains("isPlayerLoggedIn() ERROR", raldeRa);
+		Assert.Contains("raldera_widget", shown[0]);
+		Assert.Contains("botany_card [button]", shown[1]);
+		Assert.DoesNotContain("Exception", openEd + raldeRa);
 	}
 
 	[Fact]
