@@ -82,8 +82,8 @@ public class Persistence : MonoBehaviour
 	                    {
 	                    	string sResponse = response as string;
 
-	                    	// An empty response means a new player, who gets default data without
-	                    	// a parse.
+	                    	// An empty response means a player not logged in (or a failed request),
+	                    	// who gets default data without a parse.
 	                    	if(sResponse != string.Empty)
 	                    	{
 	                        	handleDataFromServer( sResponse, 
