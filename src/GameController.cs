@@ -1262,11 +1262,11 @@ public class GameController : Controller
 			int keys = keyCountForPuzzle;
 			int foundKeys = 0;
 			
-			// Only items whose id is exactly "test_key" are counted here, while keyCountForPuzzle
-			// counts items by type "key". The puzzle is won only when those two counts match.
+			// Grabbed items of type "key" are counted here, as keyCountForPuzzle counts them. The
+			// puzzle is won only when those two counts match.
 			for (int i = 0; i < _largeGear.gearItems.Count; i++)
 			{
-				if (_largeGear.gearItems[i].id == "test_key" && _largeGear.gearItems[i].grabbed)
+				if (_largeGear.gearItems[i].type == "key" && _largeGear.gearItems[i].grabbed)
 				{
 					foundKeys++;
 				}

@@ -244,6 +244,10 @@ public class GearUI : UIComponent
 
     public void cleanup()
     {
+        // The main back listener goes with this UI, so no back press can reach it once torn down.
+        Game.instance.removeBackButtonListener(_backButtonListener);
+        _backButtonListener = null;
+
         // Destroy text
         GameObject.Destroy(_movesText.gameObject);
         _movesText = null;
@@ -716,8 +720,6 @@ public class GearUI : UIComponent
             Game.instance.removeBackButtonListener(_pausePopUpBackBtnListener);
             Game.instance.removeBackButtonListener(_backButtonListener);
             _pausePopUpBackBtnListener = _backButtonListener = null;
-
-            Game.instance.soundManager.playSound("Sounds/click_6.wav", SoundManager.PlayType.OneShot, SoundManager.SoundType.Sound, "click");
 
             // Check to see if we're in a puzzle. If so we want to see if we
             // finished it or not and track that accordingly

@@ -198,12 +198,17 @@ public class LargeGear : Gear
 
     public override void cleanup()
     {
-        // Clearing the destroy callback stops the wave timer from calling back into the trapped
-        // character after it is destroyed just below.
+        // Clearing the destroy callbacks stops the wave and action timers from calling back into
+        // the trapped character after it is destroyed just below.
         if (this._wuzzitWaveHandler != null)
         {
             this._wuzzitWaveHandler.GetComponent<DestroyInvoker>().onDestroyCallback = null;
             this._wuzzitWaveHandler = null;
+        }
+        if (this._wuzzitActionHandler != null)
+        {
+            this._wuzzitActionHandler.GetComponent<DestroyInvoker>().onDestroyCallback = null;
+            this._wuzzitActionHandler = null;
         }
 
         if (this._trappedWuzzit != null)
@@ -332,13 +337,14 @@ public class LargeGear : Gear
 
     /// <summary>
     /// Converts an angle in degrees to a tooth index of a 65-tooth gear. For example, 11.08° /
-    /// 5.538 rounds to tooth 2, and -5.54° gives -1, which wraps to 64.
+    /// 5.538 rounds to tooth 2, -5.54° gives -1, which wraps to 64, and 359.99° rounds to 65,
+    /// which wraps to 0.
     /// </summary>
     public int getToothFromRotation(float rotation)
     {
         // The % keeps the sign of the input, so negative angles give negative teeth and are
         // wrapped by the next step.
-        int newTooth = Mathf.RoundToInt((rotation % 360.0f) / (360.0f / 65.0f));
+        int newTooth = Mathf.RoundToInt((rotation % 360.0f) / (360.0f / 65.0f)) % 65;
 
         if (newTooth < 0)
         {

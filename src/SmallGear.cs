@@ -371,6 +371,8 @@ public class SmallGear : Gear
 			
 			float charSoundTime = _turnSound.GetComponent<AudioSource>().clip.length;
 			_turnSoundCallback = Utils.callFunctionAfterTime(charSoundTime - _turnSoundPausePlayback - 0.05f, characterSoundFunc);
+			// The start time moves on by the pause, so a later pause measures only the time played.
+			_turnSoundTime = Time.realtimeSinceStartup - _turnSoundPausePlayback;
 		} 
 		
 		base.unpause();
@@ -595,11 +597,11 @@ public class SmallGear : Gear
 		if(gearDelta < 0)
 		{
 			currDeltaHash = Game.instance.nornemexReporter.getLogVal("wo1", "negative_turn_for_level") as Hashtable;
-			// A missing table or a missing entry starts a new table holding only this puzzle's
-			// count of 1.
+			// A missing table starts a new one, and a missing entry starts this puzzle's count at
+			// 1 beside the other puzzles' counts.
 			if(currDeltaHash == null || !currDeltaHash.ContainsKey(puzzleID))
 			{
-				currDeltaHash = new Hashtable();
+				if(currDeltaHash == null) currDeltaHash = new Hashtable();
 				currDeltaHash[puzzleID] = 1;
 			}
 			else
@@ -626,7 +628,7 @@ public class SmallGear : Gear
 			currDeltaHash = Game.instance.nornemexReporter.getLogVal("wo2", "mult_turn_for_level") as Hashtable;
 			if(currDeltaHash == null || !currDeltaHash.ContainsKey(puzzleID))
 			{
-				currDeltaHash = new Hashtable();
+				if(currDeltaHash == null) currDeltaHash = new Hashtable();
 				currDeltaHash[puzzleID] = 1;
 			}
 			else

@@ -93,4 +93,15 @@ public class PuzzleFlowTests
 			Assert.DoesNotContain("scene_node", show);
 		}
 	}
+
+	[Fact]
+	public void ExitWhileTheTrappedWuzzitStompsGoesBackToLevelSelect()
+	{
+		// Puzzle 4: 3 x 3 + 7 lands on the obstacle at 16; exit comes as soon as input is free,
+		// before the stomp ends.
+		_game.save(4, GameRun.won(1, 3, 1000, 3, 1));
+		string[] shows = _game.play("levelslot_4", "click ok_button; wait 1; " + PuzzleTests.wind("gear_one", 3) + "wait 5; "
+			+ PuzzleTests.wind("gear_four", 1) + "wait 1.3; click pause_button; wait 0.1; click exit_button; wait 4; show");
+		Assert.Contains("levelslot_4 [button]", shows[0]);
+	}
 }

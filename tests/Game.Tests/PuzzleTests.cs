@@ -77,6 +77,16 @@ public class PuzzleTests
 	}
 
 	[Fact]
+	public void AFullTurnOfTheLargeGearBringsThePointerBackToZero()
+	{
+		// 9 + 21 + 21 + 14 = 65 teeth clockwise, stopping on no item.
+		string[] shows = run("click ok_button; wait 1; " + wind("gear_one", 3) + "wait 5; " + wind("gear_four", 3) + "wait 8; "
+			+ wind("gear_four", 3) + "wait 8; " + wind("gear_four", 2) + "wait 8; show");
+		Assert.Contains("pointer_text \"0\"", shows[0]);
+		Assert.Contains("moves_text \"4\"", shows[0]);
+	}
+
+	[Fact]
 	public void HoldingAGearStillShowsTheToothNumbers()
 	{
 		string[] shows = run("click ok_button; wait 1; down gear_one_node/transform_root/bg; wait 1.5; show; move 40 0; show; "
