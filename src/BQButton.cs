@@ -73,14 +73,13 @@ public class BQButton : MonoBehaviour
 
     public bool buttonContainsTouch(float x, float y)
     {
-        // Screen corners are cached and rebuilt only when the world position moves by more than
-        // 0.001 on any axis, which saves camera projections on every touch.
-        if (_prevPosition.x > transform.position.x + 0.001 || _prevPosition.x < transform.position.x - 0.001 ||
+        // Screen corners are built on the first touch and rebuilt only when the world position
+        // moves by more than 0.001 on any axis, which saves camera projections on every touch.
+        if (_screenCorners == null ||
+            _prevPosition.x > transform.position.x + 0.001 || _prevPosition.x < transform.position.x - 0.001 ||
             _prevPosition.y > transform.position.y + 0.001 || _prevPosition.y < transform.position.y - 0.001 ||
             _prevPosition.z > transform.position.z + 0.001 || _prevPosition.z < transform.position.z - 0.001) {
             _prevPosition = new Vector3(transform.position.x, transform.position.y, transform.position.z);
-            // _prevPosition starts at zero, so a button placed exactly at the origin never fills
-            // the corners and the next lines would throw.
             _screenCorners = new Vector3[4];
             GetComponent<RectTransform>().GetWorldCorners(_screenCorners);
 

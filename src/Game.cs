@@ -304,9 +304,8 @@ public class Game : MonoBehaviour
 		if(foundIndex != -1) {
 			_backButtonListeners[foundPriority].RemoveAt(foundIndex);
 			
-			// Steps down one level only when the emptied list is at any priority, even if it was
-			// not the current one.
-			if(_backButtonListeners[foundPriority].Count == 0) {
+			// Steps down one level only when the emptied list is at the current priority.
+			if(foundPriority == _currBackBtnPri && _backButtonListeners[foundPriority].Count == 0) {
 				
 				// set priority back one level if the listed list is empty
 				if(_currBackBtnPri != BackButtonPriority.Normal) {

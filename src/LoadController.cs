@@ -44,10 +44,8 @@ public class LoadController : Controller
 
         public bool isDone { get { return index > endIndex; } }
         public float percent { get { 
-                int amount = endIndex - startIndex;
+                int amount = endIndex - startIndex + 1;
                 int progress = index - startIndex;
-                // amount is the span minus one. A one-item chain makes it 0, so the division gives
-                // NaN (0/0) or +Infinity, and Mathf.Min does not keep that in 0..1.
                 float p = Mathf.Min(1, (float)progress / (float)amount);
                 return p;
             }}

@@ -155,8 +155,8 @@ public class MainMenu : UIComponent
         }
 
         // Returning straight to stage select skips the menu UI. The null check stops a second exit
-        // listener from being added when the non-animated branch already added one. If the
-        // animated branch also ran, onMainMenuShown will still overwrite the field later.
+        // listener from being added when the non-animated branch already added one; if the
+        // animated branch also ran, onMainMenuShown keeps the one added here.
         if (_controller != null && _controller.autobackToLevelSelect)
         {
             if (_backButtonListener == null)
@@ -215,8 +215,11 @@ public class MainMenu : UIComponent
     /// </summary>
     private void onMainMenuShown()
     {
-        _backButtonListener = delegate(Utils.AnonFunction self) { showExitGamePopUp(); };
-        Game.instance.addBackButtonListener(_backButtonListener, Game.BackButtonPriority.Normal);
+        if (_backButtonListener == null)
+        {
+            _backButtonListener = delegate(Utils.AnonFunction self) { showExitGamePopUp(); };
+            Game.instance.addBackButtonListener(_backButtonListener, Game.BackButtonPriority.Normal);
+        }
     }
 
     /// <summary>
@@ -537,10 +540,10 @@ public class MainMenu : UIComponent
             resetLabel.name = "label";
             resetLabel.transform.localScale = new Vector3(1.3f, 1.3f, 1.0f);
 
-            // Expects player_data to exist here with musicOn and soundOn stored as "true" or
-            // "false" text.
-            bool musicMuted = !bool.Parse(playerData["musicOn"].ToString());
-            bool soundMuted = !bool.Parse(playerData["soundOn"].ToString());
+            // With no player_data yet the player is new and both are on; otherwise musicOn and
+            // soundOn are stored as "true" or "false" text.
+            bool musicMuted = playerData != null && !bool.Parse(playerData["musicOn"].ToString());
+            bool soundMuted = playerData != null && !bool.Parse(playerData["soundOn"].ToString());
 
             musicKnob.transform.localPosition = musicMuted ? offOffset : onOffset;
             soundKnob.transform.localPosition = soundMuted ? offOffset : onOffset;

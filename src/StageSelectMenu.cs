@@ -100,7 +100,7 @@ public class StageSelectMenu : UIComponent
 		                                              		new Vector2(0.5f, 0.5f),
 		                                              		new Vector2(199 * 0.25f, -161 * 0.25f));
 		_backButton.gameObject.name 					= "back_button";
-		_backButton.GetComponent<Button>().onClick.AddListener(delegate() { Game.instance.soundManager.playSound("Sounds/click_3.wav", SoundManager.PlayType.OneShot, SoundManager.SoundType.Sound, "click"); destroy(); } );
+		_backButton.GetComponent<Button>().onClick.AddListener(delegate() { Game.instance.soundManager.playSound("Sounds/click_3.wav", SoundManager.PlayType.OneShot, SoundManager.SoundType.Sound, "click"); if(_shown && !Game.instance.backButtonLocked) { destroy(); } } );
 		Game.instance.assetManager.setDownloadToButton( _backButton.GetComponent<Button>(), "Common/backbutton.png", new Rect(0, 0, 199, 161), new Vector2(0.5f, 0.5f) );
 
 		// cards

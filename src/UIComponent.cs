@@ -205,12 +205,12 @@ public class UIComponent : MonoBehaviour {
 		}
 
         if (includeChildren) {
-			// GetComponentsInChildren includes this object itself, so its own state is applied a
-			// second time. The ignore map is checked by GameObject.
+			// GetComponentsInChildren includes this object itself, which was grayed above and is
+			// skipped here. The ignore map is checked by GameObject.
 			Component[] myUIChildren = this.gameObject.GetComponentsInChildren (typeof(UIComponent));
 			for (int i = 0; i < myUIChildren.Length; i++) {
-				if ( (childrenToIgnore == null) || 
-					 ((childrenToIgnore != null) && !childrenToIgnore.ContainsKey(myUIChildren[i].gameObject)) ) {
+				if ( myUIChildren[i] != this && ((childrenToIgnore == null) || 
+					 ((childrenToIgnore != null) && !childrenToIgnore.ContainsKey(myUIChildren[i].gameObject))) ) {
 					(myUIChildren [i] as UIComponent).makeGrayScale (false);
 				}
 			}
@@ -272,6 +272,7 @@ public class UIComponent : MonoBehaviour {
 		_frameDelayTime = timeDelay;
 
 		_frameDelayTick = 0f;
+		_prevFrameTime = -1f;
 	}
 
 	public string absoluteNamePath {

@@ -388,10 +388,9 @@ public class UIManager : MonoBehaviour {
 		txtObj.GetComponent<Text>().color = new Color(0f, 0f, 0f, 1f);
 		txtObj.name = textObjName + "_shadow";
 
-		// The child is created with the same anchors as the parent, but its anchor base is
-		// computed from the canvas, not the parent. Its position is then relative to the parent
-		// object.
-		UIComponent txtShadow = createText(txtObj.gameObject, xAnchor, yAnchor, textString, font, fontSize, size, 
+		// The child has no anchors, so it sits at its offset from the parent whatever the
+		// parent's anchors are.
+		UIComponent txtShadow = createText(txtObj.gameObject, string.Empty, string.Empty, textString, font, fontSize, size, 
 		                                   new Vector2(-shadowOffset, shadowOffset));
 		txtShadow.name = textObjName;
 		
@@ -409,11 +408,11 @@ public class UIManager : MonoBehaviour {
 		inputText.targetGraphic = img;
 
 		//create child objects for each subcomponent
-		UIComponent textObj = createText(inputText.gameObject, xAnchor, yAnchor, string.Empty, font, fontSize, size, inputTextOffset);
+		UIComponent textObj = createText(inputText.gameObject, string.Empty, string.Empty, string.Empty, font, fontSize, size, inputTextOffset);
 		textObj.GetComponent<Text>().color = new Color(0f, 0f, 0f, 1f);
 		textObj.name = "text";
 
-		UIComponent placeholderObj = createText(inputText.gameObject, xAnchor, yAnchor, string.Empty, font, fontSize, size, inputTextOffset);
+		UIComponent placeholderObj = createText(inputText.gameObject, string.Empty, string.Empty, string.Empty, font, fontSize, size, inputTextOffset);
 		placeholderObj.GetComponent<Text>().color = new Color(0f, 0f, 0f, 1f);
 		placeholderObj.name = "placeholder";
 

@@ -142,15 +142,16 @@ public class Utils
 			return null; 
 		}
 
-		// 32 slots are filled from the right because an int has at most 32 digits, reached in
-		// radix 2. The unused leading spaces are cut off at the end.
-		System.Text.StringBuilder builder = new System.Text.StringBuilder("                                ");
-		int index = 32;
+		// 33 slots are filled from the right because an int has at most 32 digits, reached in
+		// radix 2, and a sign. The unused leading spaces are cut off at the end.
+		System.Text.StringBuilder builder = new System.Text.StringBuilder("                                 ");
+		int index = 33;
+		bool negative = number < 0;
 
 //		The loop keeps dividing by the radix untill the result is 0.
 		do 
 		{
-			int remainder = number % radix;
+			int remainder = System.Math.Abs(number % radix);
 			number /= radix;
 
 			// Check if it is necessary to insert a Letter/Number > 9 ('a' is 10 etc.).
@@ -165,8 +166,12 @@ public class Utils
 //				By getting the difference we can use our index and start at 10 any time we need a letter.
 				builder[--index] = (char)(remainder + 55);
 			}
-		} while (number > 0);
+		} while (number != 0);
 
+		if (negative)
+		{
+			builder[--index] = '-';
+		}
 		builder.Remove(0, index);
 
 		return builder.ToString();

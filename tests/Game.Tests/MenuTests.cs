@@ -77,6 +77,17 @@ public class MenuTests
 		Assert.Contains("soundOn\":\"False", save);
 	}
 
+	// With the GL save and no platform login, no player data is loaded yet.
+	[Fact]
+	public void SettingsOpenAndCloseBeforeAnyPlayerDataIsLoaded()
+	{
+		string output = new GameRun().run(Menu + "click settings_button; wait 1; show; key escape; wait 1; show", "--save Server_GL");
+		string[] s = GameRun.shows(output);
+		Assert.DoesNotContain("Exception", output);
+		Assert.Contains("reset_button [button]", s[0]);
+		Assert.DoesNotContain("settings_popup", s[1]);
+	}
+
 	[Fact]
 	public void CreditsOpenFromSettingsAndBackUnwindsOnePopUpAtATime()
 	{
@@ -106,16 +117,20 @@ public class MenuTests
 		Assert.DoesNotContain("Exception", string.Join("", s));
 	}
 
+	// Settings opened while the trophy room still slides away: back closes settings.
 	[Fact]
 	public void TrophyRoomCardsOpenTheirPopUpAndCloseThenBackLeave()
 	{
-		string output = withSave().run(Menu + "click trophy_button; wait 2; show; click trophycard_1/card_bg; wait 1; show; click trophy_popup/close_button; wait 1; key escape; wait 2; show");
+		string output = withSave().run(Menu + "click trophy_button; wait 2; show; click trophycard_1/card_bg; wait 1; show; click trophy_popup/close_button; wait 1; key escape; wait 2; show; "
+			+ "click trophy_button; wait 2; key escape; wait 0.4; click settings_button; wait 2; key escape; wait 1; show");
 		string[] s = GameRun.shows(output);
 		Assert.Equal(18, s[0].Split("card_bg [button]").Length - 1);
 		Assert.Equal(17, s[0].Split("lock_icon sprite=trophyroom_lockicon").Length - 1);
 		Assert.Contains("trophy_popup", s[1]);
 		Assert.Contains("play_button [button]", s[2]);
 		Assert.DoesNotContain("trophymenu", s[2]);
+		Assert.DoesNotContain("settings_popup", s[3]);
+		Assert.DoesNotContain("exitgame_popup", s[3]);
 	}
 
 	[Fact]
