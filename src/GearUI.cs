@@ -1347,8 +1347,9 @@ public class GearUI : UIComponent
         currentMoves.GetComponent<Text>().text = gameController.currentMoves.ToString();
 
         UIComponent bestMoves = GameObject.Find(_winPopUp.ui.absoluteNamePath + "/best_moves_text").GetComponent<UIComponent>();
-        // previousMoves of 0 means no earlier best, so the current count is shown as best.
-        bestMoves.GetComponent<Text>().text = (gameController.previousMoves == 0) ? gameController.currentMoves.ToString() : gameController.previousMoves.ToString();
+        // previousMoves of 0 means no earlier best, so the current count is shown as best, as it
+        // is when it beats the earlier best.
+        bestMoves.GetComponent<Text>().text = (gameController.previousMoves == 0 || gameController.currentMoves < gameController.previousMoves) ? gameController.currentMoves.ToString() : gameController.previousMoves.ToString();
 
         UIComponent replayButton = GameObject.Find(_winPopUp.ui.absoluteNamePath + "/replay_button").GetComponent<UIComponent>();
         UIComponent exitButton = GameObject.Find(_winPopUp.ui.absoluteNamePath + "/exit_button").GetComponent<UIComponent>();
