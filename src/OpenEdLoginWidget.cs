@@ -80,14 +80,10 @@ public class OpenEdLoginWidget : PlatformLoginWidget
 
 			// init has to finish before silentLogin, because the login is chained inside the init
 			// callback.
+			// The login and its failure both hide the widget.
+			Utils.AnonFunction onLoginDone = delegate(Utils.AnonFunction selftwo){ hide(); };
 			Game.instance.openEdClient.init( delegate(Utils.AnonFunction self) { 
-				Game.instance.openEdClient.silentLogin( usernameToAttempt,
-				                                     	delegate(Utils.AnonFunction selftwo){ 
-																hide(); 
-				                                      	},
-				                                     	delegate(Utils.AnonFunction selftwo){ 
-																hide(); 
-				                                      	} );
+				Game.instance.openEdClient.silentLogin( usernameToAttempt, onLoginDone, onLoginDone );
 			});
 		}
 	}

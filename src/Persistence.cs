@@ -181,10 +181,7 @@ public class Persistence : MonoBehaviour
 													                                       delegate(Utils.AnonFunction self){ Debug.Log("Persistence - GL saveGameData failed!"); } );
 													break;
 												case SaveOption.Server_BP:
-													if(Utils.doesJsonContainsKey(_persistence, dataKey) == true)
-													{
-														_persistence[dataKey].Clear();
-													}
+													deleteData(dataKey);
 													if(Game.instance.bpClient.loggedin == true)
 													{
 														Game.instance.bpClient.updatePlayerSession( _persistence.ToJson(), delegate(object reply){ Debug.Log("Persistence - BP saveGameData success!"); } );
