@@ -1,7 +1,7 @@
 using System.IO;
 using Xunit;
 
-// The menu jobs (issue 5), each run through the start as a player runs it.
+// The menu jobs, each run through the start as a player runs it.
 public class MenuTests
 {
 	const string Menu = "wait 5; ";
