@@ -162,10 +162,10 @@ public class GearUI : UIComponent
             int bestMoves = 0;
             if (Utils.doesJsonContainsKey(stageData, levelKey))
             {
-                JsonData levelData2 = stageData[levelKey];
+                JsonData levelEntry = stageData[levelKey];
 
-                bestScore = int.Parse(levelData2["score"].ToString());
-                bestMoves = int.Parse(levelData2["moves"].ToString());
+                bestScore = int.Parse(levelEntry["score"].ToString());
+                bestMoves = int.Parse(levelEntry["moves"].ToString());
             }
 
             showPausePopUp(bestScore, bestMoves);
