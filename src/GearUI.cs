@@ -898,8 +898,8 @@ public class GearUI : UIComponent
         for(int i = 0; i < keyCount; i++)
         { 
 			Vector2 offset = new Vector2(28*i, 0.0f);
-			UIComponent flyingKey = Game.instance.uiManager.createImageFromDownload(infoKeyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
-			flyingKey.name = "key_" + i.ToString();
+			UIComponent key = Game.instance.uiManager.createImageFromDownload(infoKeyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
+			key.name = "key_" + i.ToString();
         }
     }
 
@@ -1149,8 +1149,8 @@ public class GearUI : UIComponent
         for (int i = 0; i < keyCount; i++)
         { 
 			Vector2 offset = new Vector2(28*i, 0.0f);
-			UIComponent flyingKey = Game.instance.uiManager.createImageFromDownload(infoKeyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
-			flyingKey.name = "key_" + i.ToString();
+			UIComponent key = Game.instance.uiManager.createImageFromDownload(infoKeyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
+			key.name = "key_" + i.ToString();
         }
 
         // Points progress
