@@ -1143,13 +1143,13 @@ public class GearUI : UIComponent
         _winSlideNode.transform.SetParent(scrollView.transform);
 
         // Key progress
-        UIComponent infoKeyNode = Game.instance.uiManager.createEmptyUIObject(_winSlideNode.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(-134, -4));
-        infoKeyNode.name = "key_node";
+        UIComponent keyNode = Game.instance.uiManager.createEmptyUIObject(_winSlideNode.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(-134, -4));
+        keyNode.name = "key_node";
 
         for (int i = 0; i < keyCount; i++)
         { 
 			Vector2 offset = new Vector2(28*i, 0.0f);
-			UIComponent key = Game.instance.uiManager.createImageFromDownload(infoKeyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
+			UIComponent key = Game.instance.uiManager.createImageFromDownload(keyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
 			key.name = "key_" + i.ToString();
         }
 
