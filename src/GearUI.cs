@@ -844,11 +844,11 @@ public class GearUI : UIComponent
         infoItems.name = "info_stats";
         infoItems.GetComponent<Image>().enabled = false;
 
-        UIComponent faded_divider = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 60), null);
-        faded_divider.name = "faded_divider_one";
+        UIComponent fadedDividerOne = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 60), null);
+        fadedDividerOne.name = "faded_divider_one";
 
-        UIComponent faded_divider_one = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 129), null);
-        faded_divider_one.name = "faded_divider_two";
+        UIComponent fadedDividerTwo = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 129), null);
+        fadedDividerTwo.name = "faded_divider_two";
 
         // Star nodes
         int[]      starCounts = new int[3] { 1, 2, 3 };
