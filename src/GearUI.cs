@@ -840,9 +840,9 @@ public class GearUI : UIComponent
         infoExplanation.name = "info_explanation";
 
         // Items in puzzle
-        UIComponent infoItems = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "PuzzleUI/info_statsbase.png", new Rect(0, 0, 673, 220), new Vector2(336.5f, 110), new Vector2(0.50f, 0.50f), new Vector2(0, -72), null);
-        infoItems.name = "info_stats";
-        infoItems.GetComponent<Image>().enabled = false;
+        UIComponent infoStats = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "PuzzleUI/info_statsbase.png", new Rect(0, 0, 673, 220), new Vector2(336.5f, 110), new Vector2(0.50f, 0.50f), new Vector2(0, -72), null);
+        infoStats.name = "info_stats";
+        infoStats.GetComponent<Image>().enabled = false;
 
         UIComponent fadedDividerOne = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 60), null);
         fadedDividerOne.name = "faded_divider_one";
