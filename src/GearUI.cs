@@ -907,13 +907,13 @@ public class GearUI : UIComponent
     {
         // Declared first so onPopUpHiding can remove the back listener assigned below; the closure
         // captures the variable, not its current null value.
-        Utils.AnonFunction infoBBL = null;
+        Utils.AnonFunction infoBackBtnListener = null;
         Utils.AnonFunction onPopUpHiding = delegate(Utils.AnonFunction self) 
         { 
             Game.instance.backButtonLocked = false;
 
-            Game.instance.removeBackButtonListener(infoBBL);
-            infoBBL = null;
+            Game.instance.removeBackButtonListener(infoBackBtnListener);
+            infoBackBtnListener = null;
 
             if (onHidden != null)
                 onHidden(onHidden);
@@ -933,14 +933,14 @@ public class GearUI : UIComponent
             hideInfoPopUp(onPopUpHiding);
         });
 
-        infoBBL = delegate(Utils.AnonFunction self)
+        infoBackBtnListener = delegate(Utils.AnonFunction self)
         {
             Game.instance.backButtonLocked = true;
             gameController.showTapEffect(infoOKBtn.transform.position);
             Game.instance.soundManager.playSound("Sounds/cancel_1.wav", SoundManager.PlayType.OneShot, SoundManager.SoundType.Sound, "click");
             hideInfoPopUp(onPopUpHiding);
         };
-        Game.instance.addBackButtonListener(infoBBL, Game.BackButtonPriority.High);
+        Game.instance.addBackButtonListener(infoBackBtnListener, Game.BackButtonPriority.High);
         Game.instance.backButtonLocked = true;
 
         iTweenHandler handler = _infoPopUp.ui.GetComponent<iTweenHandler>();
