@@ -529,9 +529,9 @@ public class GearUI : UIComponent
         // Active before the lookups: GameObject.Find sees active objects only.
         _trophyPopUp.ui.gameObject.SetActive(true);
         // Swap new image
-        GameObject go = GameObject.Find(_trophyPopUp.ui.absoluteNamePath + "/trophy_img");
-        if (go != null)
-            GameObject.Destroy(go);
+        GameObject oldTrophyImage = GameObject.Find(_trophyPopUp.ui.absoluteNamePath + "/trophy_img");
+        if (oldTrophyImage != null)
+            GameObject.Destroy(oldTrophyImage);
 
         // assetSize is a two-element [width, height] array in the quest data; the image is shown
         // at half size.
