@@ -162,10 +162,10 @@ public class GearUI : UIComponent
             int bestMoves = 0;
             if (Utils.doesJsonContainsKey(stageData, levelKey))
             {
-                JsonData levelData2 = stageData[levelKey];
+                JsonData levelEntry = stageData[levelKey];
 
-                bestScore = int.Parse(levelData2["score"].ToString());
-                bestMoves = int.Parse(levelData2["moves"].ToString());
+                bestScore = int.Parse(levelEntry["score"].ToString());
+                bestMoves = int.Parse(levelEntry["moves"].ToString());
             }
 
             showPausePopUp(bestScore, bestMoves);
@@ -529,9 +529,9 @@ public class GearUI : UIComponent
         // Active before the lookups: GameObject.Find sees active objects only.
         _trophyPopUp.ui.gameObject.SetActive(true);
         // Swap new image
-        GameObject go = GameObject.Find(_trophyPopUp.ui.absoluteNamePath + "/trophy_img");
-        if (go != null)
-            GameObject.Destroy(go);
+        GameObject oldTrophyImage = GameObject.Find(_trophyPopUp.ui.absoluteNamePath + "/trophy_img");
+        if (oldTrophyImage != null)
+            GameObject.Destroy(oldTrophyImage);
 
         // assetSize is a two-element [width, height] array in the quest data; the image is shown
         // at half size.
@@ -840,15 +840,15 @@ public class GearUI : UIComponent
         infoExplanation.name = "info_explanation";
 
         // Items in puzzle
-        UIComponent infoItems = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "PuzzleUI/info_statsbase.png", new Rect(0, 0, 673, 220), new Vector2(336.5f, 110), new Vector2(0.50f, 0.50f), new Vector2(0, -72), null);
-        infoItems.name = "info_stats";
-        infoItems.GetComponent<Image>().enabled = false;
+        UIComponent infoStats = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "PuzzleUI/info_statsbase.png", new Rect(0, 0, 673, 220), new Vector2(336.5f, 110), new Vector2(0.50f, 0.50f), new Vector2(0, -72), null);
+        infoStats.name = "info_stats";
+        infoStats.GetComponent<Image>().enabled = false;
 
-        UIComponent faded_divider = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 60), null);
-        faded_divider.name = "faded_divider_one";
+        UIComponent fadedDividerOne = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 60), null);
+        fadedDividerOne.name = "faded_divider_one";
 
-        UIComponent faded_divider_one = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 129), null);
-        faded_divider_one.name = "faded_divider_two";
+        UIComponent fadedDividerTwo = Game.instance.uiManager.createImageFromDownload(_infoPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider_faded.png", new Rect(0, 0, 643, 8), new Vector2(321.5f, 4), new Vector2(0.50f, 0.50f), new Vector2(0, 129), null);
+        fadedDividerTwo.name = "faded_divider_two";
 
         // Star nodes
         int[]      starCounts = new int[3] { 1, 2, 3 };
@@ -898,8 +898,8 @@ public class GearUI : UIComponent
         for(int i = 0; i < keyCount; i++)
         { 
 			Vector2 offset = new Vector2(28*i, 0.0f);
-			UIComponent flyingKey = Game.instance.uiManager.createImageFromDownload(infoKeyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
-			flyingKey.name = "key_" + i.ToString();
+			UIComponent key = Game.instance.uiManager.createImageFromDownload(infoKeyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
+			key.name = "key_" + i.ToString();
         }
     }
 
@@ -907,13 +907,13 @@ public class GearUI : UIComponent
     {
         // Declared first so onPopUpHiding can remove the back listener assigned below; the closure
         // captures the variable, not its current null value.
-        Utils.AnonFunction infoBBL = null;
+        Utils.AnonFunction infoBackBtnListener = null;
         Utils.AnonFunction onPopUpHiding = delegate(Utils.AnonFunction self) 
         { 
             Game.instance.backButtonLocked = false;
 
-            Game.instance.removeBackButtonListener(infoBBL);
-            infoBBL = null;
+            Game.instance.removeBackButtonListener(infoBackBtnListener);
+            infoBackBtnListener = null;
 
             if (onHidden != null)
                 onHidden(onHidden);
@@ -933,14 +933,14 @@ public class GearUI : UIComponent
             hideInfoPopUp(onPopUpHiding);
         });
 
-        infoBBL = delegate(Utils.AnonFunction self)
+        infoBackBtnListener = delegate(Utils.AnonFunction self)
         {
             Game.instance.backButtonLocked = true;
             gameController.showTapEffect(infoOKBtn.transform.position);
             Game.instance.soundManager.playSound("Sounds/cancel_1.wav", SoundManager.PlayType.OneShot, SoundManager.SoundType.Sound, "click");
             hideInfoPopUp(onPopUpHiding);
         };
-        Game.instance.addBackButtonListener(infoBBL, Game.BackButtonPriority.High);
+        Game.instance.addBackButtonListener(infoBackBtnListener, Game.BackButtonPriority.High);
         Game.instance.backButtonLocked = true;
 
         iTweenHandler handler = _infoPopUp.ui.GetComponent<iTweenHandler>();
@@ -1143,14 +1143,14 @@ public class GearUI : UIComponent
         _winSlideNode.transform.SetParent(scrollView.transform);
 
         // Key progress
-        UIComponent infoKeyNode = Game.instance.uiManager.createEmptyUIObject(_winSlideNode.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(-134, -4));
-        infoKeyNode.name = "key_node";
+        UIComponent keyNode = Game.instance.uiManager.createEmptyUIObject(_winSlideNode.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(-134, -4));
+        keyNode.name = "key_node";
 
         for (int i = 0; i < keyCount; i++)
         { 
 			Vector2 offset = new Vector2(28*i, 0.0f);
-			UIComponent flyingKey = Game.instance.uiManager.createImageFromDownload(infoKeyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
-			flyingKey.name = "key_" + i.ToString();
+			UIComponent key = Game.instance.uiManager.createImageFromDownload(keyNode.gameObject, string.Empty, string.Empty, "Puzzle/key.png", new Rect(0, 0, 40, 84), new Vector2(28, 58.8f), new Vector2(0.50f, 0.50f), offset, null);
+			key.name = "key_" + i.ToString();
         }
 
         // Points progress
