@@ -138,8 +138,8 @@ public class GameController : Controller
 		string levelID = initProps["level_id"] as string;
 		
 		_allPuzzleData = Game.instance.assetManager.getJsonData(Game.instance.skuProfile.gameDataURI);
-		_puzzleData = (JsonData)_allPuzzleData[stageID];
-		_levelData = (JsonData)_puzzleData["levels"][int.Parse(levelID)];
+		_puzzleData = _allPuzzleData[stageID];
+		_levelData = _puzzleData["levels"][int.Parse(levelID)];
 
 		QuestManager.QuestListener l = (eventType, quest) => 
 		{
@@ -896,7 +896,7 @@ public class GameController : Controller
 		for (int i = 0; i < stageIDs.Length; i++)
 		{
 			string stageID = stageIDs[i];
-			JsonData oneStageData = (JsonData)allPuzzleData[stageID];
+			JsonData oneStageData = allPuzzleData[stageID];
 			if (int.Parse(oneStageData["starUnlockCount"].ToString()) <= Utils.getTotalForAllStages("stars") && !hash.ContainsKey(stageID))
 			{
 				hash[stageID] = Utils.Hash("unlockedLevel", "1", "0", Utils.Hash("score", "0", "stars", "0", "moves", "0"));
@@ -975,8 +975,8 @@ public class GameController : Controller
 		Game.instance.currentStageID = _lastUnlockedStageID;
 		Game.instance.currentLevelID = _lastUnlockedLevelID;
 		
-		_puzzleData = (JsonData)_allPuzzleData[Game.instance.currentStageID];
-		_levelData = (JsonData)_puzzleData["levels"][int.Parse(Game.instance.currentLevelID)];
+		_puzzleData = _allPuzzleData[Game.instance.currentStageID];
+		_levelData = _puzzleData["levels"][int.Parse(Game.instance.currentLevelID)];
 		
 		loadPuzzle(Game.instance.currentStageID, Game.instance.currentLevelID);
 		
