@@ -141,7 +141,7 @@ public class GameController : Controller
 		_puzzleData = _allPuzzleData[stageID];
 		_levelData = _puzzleData["levels"][int.Parse(levelID)];
 
-		QuestManager.QuestListener l = (eventType, quest) => 
+		QuestManager.QuestListener listener = (eventType, quest) => 
 		{
 			if (eventType == "complete")
 			{
@@ -154,8 +154,8 @@ public class GameController : Controller
 		// This controller serves every level, so its listener is added once.
 		if (_questListener == null)
 		{
-			_questListener = l;
-			Game.instance.questManager.addListener(l);
+			_questListener = listener;
+			Game.instance.questManager.addListener(listener);
 		}
 
 		loadPuzzle(stageID, levelID);
@@ -262,7 +262,7 @@ public class GameController : Controller
 		
 		// Gathering all gear items
 		JsonData gearItems = largeGear["gearItems"];
-		List<GearItem> items2 = new List<GearItem>();
+		List<GearItem> largeGearItems = new List<GearItem>();
 		
 		for (int i = 0; i < gearItems.Count; i++)
 		{
@@ -279,11 +279,11 @@ public class GameController : Controller
 
 			gi.imageSize = new Vector2(float.Parse(items[id]["imgSize"][0].ToString()), float.Parse(items[id]["imgSize"][1].ToString()));
 			gi.tooth = tooth;
-			items2.Add(gi);
+			largeGearItems.Add(gi);
 		}
 		
 		// adding them to the gear's placeholder table
-		largeGearTable["gear_items"] = items2;
+		largeGearTable["gear_items"] = largeGearItems;
 
 		// SMALL GEAR FROM DATA    
 
@@ -456,10 +456,10 @@ public class GameController : Controller
 		
 		//
 		// POINTER TRIANGLE
-		string pointerPath = _puzzleData["pointerItemID"].ToString();
-		string pointerTriPath = items[pointerPath]["imgPath"].ToString();
-		Vector2 pointerTriImageSize = new Vector2(float.Parse(items[pointerPath]["imgSize"][0].ToString()), 
-			float.Parse(items[pointerPath]["imgSize"][1].ToString()));
+		string pointerItemID = _puzzleData["pointerItemID"].ToString();
+		string pointerTriPath = items[pointerItemID]["imgPath"].ToString();
+		Vector2 pointerTriImageSize = new Vector2(float.Parse(items[pointerItemID]["imgSize"][0].ToString()), 
+			float.Parse(items[pointerItemID]["imgSize"][1].ToString()));
 		
 		//
 		// POINTER TRIANGLE NODE
@@ -794,9 +794,9 @@ public class GameController : Controller
 	
 	public void recordPuzzleStats()
 	{
-		Hashtable hashi = Game.instance.persistence.getDataAsHashtable("level_data");
+		Hashtable allLevelData = Game.instance.persistence.getDataAsHashtable("level_data");
 		
-		Hashtable stageData = hashi[Game.instance.currentStageID] as Hashtable;
+		Hashtable stageData = allLevelData[Game.instance.currentStageID] as Hashtable;
 		string saveDataLevelID = Game.instance.persistence.convertLevelIDForPersistence(Game.instance.currentLevelID);
 
 		Hashtable levelData = stageData[saveDataLevelID] as Hashtable;
@@ -822,7 +822,7 @@ public class GameController : Controller
 		if (starsForCurrentMoves > previousStars) levelData["stars"] = starsForCurrentMoves.ToString();
 		if (previousMoves == 0 || currentMoves < previousMoves) levelData["moves"] = currentMoves.ToString();
 
-		Game.instance.persistence.saveDataToServer("level_data", hashi);
+		Game.instance.persistence.saveDataToServer("level_data", allLevelData);
 
 		Hashtable playerData = Game.instance.persistence.getDataAsHashtable("player_data");
 		bool needsFTUE = bool.Parse(playerData["needsFTUE"].ToString());
