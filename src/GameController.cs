@@ -169,7 +169,7 @@ public class GameController : Controller
 		
 		// The tutorial runs on the first-time flow or on stage_1 levels 0 to 2. Every other level
 		// shows the goals popup right away.
-		if (needsFTUE || ((int.Parse(levelID) <= 2) && Game.instance.currentStageID == "stage_1"))
+		if (needsFTUE || ((int.Parse(levelID) <= Game.Constants.MaxTutorialLevel) && Game.instance.currentStageID == "stage_1"))
 		{
 			setupTutorial(needsFTUE);
 		}
@@ -987,7 +987,7 @@ public class GameController : Controller
 		Hashtable playerData = Game.instance.persistence.getDataAsHashtable("player_data");
 		bool needsFTUE = bool.Parse(playerData["needsFTUE"].ToString());
 		
-		if (needsFTUE || ((int.Parse(_lastUnlockedLevelID) <= 2) && Game.instance.currentStageID == "stage_1"))
+		if (needsFTUE || ((int.Parse(_lastUnlockedLevelID) <= Game.Constants.MaxTutorialLevel) && Game.instance.currentStageID == "stage_1"))
 		{
 			setupTutorial(needsFTUE);
 		}
@@ -1403,7 +1403,7 @@ public class GameController : Controller
 			int twoStarUpperLimit = int.Parse(starRates["twoStars"].ToString());
 			int threeStarUpperLimit = int.Parse(starRates["threeStars"].ToString());
 			
-			int stars = 3;
+			int stars = Game.Constants.MaxStarRating;
 			
 			if (currentMoves > twoStarUpperLimit)
 			{
