@@ -575,8 +575,7 @@ public class GameController : Controller
 		if (inFTUE)
 		{
 			// Popup explaining the toothed rocker to the player
-            GameObject sceneObject = _sceneNode.gameObject;
-			Utils.createTutorialGoalsPopUp(sceneObject, "ftue_popup_one", setupTutorialGearOne, "");
+			Utils.createTutorialGoalsPopUp(_sceneNode.gameObject, "ftue_popup_one", setupTutorialGearOne, "");
 		}
 		else
 		{
