@@ -125,7 +125,7 @@ public class LargeGear : Gear
         {
             this.gearItems = buildProps["gear_items"] as List<GearItem>;
 
-            float rotationDelta = 360.0f/65.0f;
+            float rotationDelta = QueuedToothRot.rotationDelta;
 
             Vector2 initialVector = new Vector2(0f, 1f);
 
@@ -344,7 +344,7 @@ public class LargeGear : Gear
     {
         // The % keeps the sign of the input, so negative angles give negative teeth and are
         // wrapped by the next step.
-        int newTooth = Mathf.RoundToInt((rotation % 360.0f) / (360.0f / 65.0f)) % 65;
+        int newTooth = Mathf.RoundToInt((rotation % 360.0f) / QueuedToothRot.rotationDelta) % 65;
 
         if (newTooth < 0)
         {
