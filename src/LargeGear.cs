@@ -139,13 +139,13 @@ public class LargeGear : Gear
                 var rotVector = Utils.rotateVectorByDegrees(initialVector, deg);
                 // Radii from the gear centre: items at 140, highlight at 170, gold pin at 210.
                 // Each is rotated by the same angle so it faces outward.
-                var vectorForTeethHighlight = 140f * rotVector;
-                var vectorForItem = 170f * rotVector;
+                var vectorForItem = 140f * rotVector;
+                var vectorForTeethHighlight = 170f * rotVector;
                 var vectorForTeethMarker = 210f * rotVector;
                 var vectorForTeethText = 140f * rotVector;
 
                 var teethHighlight = Game.instance.uiManager.createImageFromDownload(this._transformRoot.gameObject, string.Empty, string.Empty, "Puzzle/target_Highlight.png",
-                    new Rect(0, 0, 113, 236), new Vector2(56.5f, 118f), new Vector2(0.5f, 0.5f), vectorForItem, gameController.onPuzzleAssetLoaded);
+                    new Rect(0, 0, 113, 236), new Vector2(56.5f, 118f), new Vector2(0.5f, 0.5f), vectorForTeethHighlight, gameController.onPuzzleAssetLoaded);
                 teethHighlight.name = gearItem.id + "_" + gearItem.tooth + "_highlight";
                 teethHighlight.transform.Rotate(new Vector3(0.0f, 0.0f, deg));
                 this._transformRoot.addAsImmediateChild(teethHighlight);
@@ -153,7 +153,7 @@ public class LargeGear : Gear
 
                 var imgScale = (gearItem.type == "bonus") ? 0.18f : 0.50f;
                 gearItem.instance = Game.instance.uiManager.createImageFromDownload(this._transformRoot.gameObject, string.Empty, string.Empty, gearItem.imagePath,
-                    new Rect(0, 0, gearItem.imageSize.x, gearItem.imageSize.y), new Vector2(gearItem.imageSize.x * imgScale, gearItem.imageSize.y * imgScale), new Vector2(0.5f, 0.5f), vectorForTeethHighlight, gameController.onPuzzleAssetLoaded);
+                    new Rect(0, 0, gearItem.imageSize.x, gearItem.imageSize.y), new Vector2(gearItem.imageSize.x * imgScale, gearItem.imageSize.y * imgScale), new Vector2(0.5f, 0.5f), vectorForItem, gameController.onPuzzleAssetLoaded);
                 gearItem.instance.name = gearItem.id + "_" + gearItem.tooth;
                 gearItem.instance.transform.Rotate(new Vector3(0.0f, 0.0f, deg));
                 this._transformRoot.addAsImmediateChild(gearItem.instance);
