@@ -244,7 +244,7 @@ public class LargeGear : Gear
             {
                 // The head is removed before setupNextRotate, because that method reads the next
                 // entry at index 0.
-                QueuedToothRot obj = this._queuedRotations[0];
+                QueuedToothRot finishedRot = this._queuedRotations[0];
                 this._queuedRotations.RemoveAt(0);
                 if (this._queuedRotations.Count > 0)
                 {
@@ -252,11 +252,11 @@ public class LargeGear : Gear
                 }
                 // Only the final tooth of a move updates the pointer text and checks for items, so
                 // teeth passed in between are never collected.
-                if (obj.isLastTooth)
+                if (finishedRot.isLastTooth)
                 {
                     int newTooth = this.getToothFromRotation(this._transformRoot.transform.localEulerAngles.z);
                     this.pointerText.GetComponent<UnityEngine.UI.Text>().text = newTooth.ToString();
-                    this.onToothAtPointer(newTooth, obj.rotInvoker);
+                    this.onToothAtPointer(newTooth, finishedRot.rotInvoker);
                 }
             }
         }
