@@ -126,20 +126,20 @@ public class Wuzzit : MonoBehaviour {
 	private string getBody(int levelID)
 	{
 		string[] bodies = new string[]{ "normal", "skinny", "chubby"};
-		int num = levelID % 7 + 2;
-		// This subtraction loop acts as a modulo for non-negative num.
-		while (num >= bodies.Length)
-			num -= bodies.Length;
-		return bodies [num];
+		int bodyIndex = levelID % 7 + 2;
+		// This subtraction loop acts as a modulo for non-negative bodyIndex.
+		while (bodyIndex >= bodies.Length)
+			bodyIndex -= bodies.Length;
+		return bodies [bodyIndex];
 	}
 
 	private string getHeadVariation(int levelID, int stageID)
 	{
 		string[] headVars = new string[]{ "h1", "h2", "h3", "h4", "h5" };
-		int num = levelID % 5 + stageID + 2;
-		while (num >= headVars.Length)
-			num -= headVars.Length;
-		return headVars [num];
+		int headIndex = levelID % 5 + stageID + 2;
+		while (headIndex >= headVars.Length)
+			headIndex -= headVars.Length;
+		return headVars [headIndex];
 	}
 
 	private int getColorIndex(int levelID)
