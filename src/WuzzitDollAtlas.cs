@@ -115,17 +115,17 @@ public class WuzzitDollAtlas : MonoBehaviour {
 		_dollCatalog.Add(atlasAnimationName, new Dictionary<string, WuzzitDollParts> ());
 
 		// One head dictionary is shared by all three body types. Unassigned head arrays stay null.
-		Dictionary<string, Sprite[]> dict = new Dictionary<string, Sprite[]> ();
+		Dictionary<string, Sprite[]> headsByColor = new Dictionary<string, Sprite[]> ();
 
-		dict.Add ("white", whiteHeads);
-		dict.Add ("green", greenHeads);
-		dict.Add ("pink", pinkHeads);
-		dict.Add ("orange", orangeHeads);
-		dict.Add ("blue", blueHeads);
+		headsByColor.Add ("white", whiteHeads);
+		headsByColor.Add ("green", greenHeads);
+		headsByColor.Add ("pink", pinkHeads);
+		headsByColor.Add ("orange", orangeHeads);
+		headsByColor.Add ("blue", blueHeads);
 
-		_dollCatalog [atlasAnimationName].Add ("skinny", new WuzzitDollParts(skinnyLArm, skinnyRArm, skinnyLLeg, skinnyRLeg, skinnyBody, dict, skinnyRig));
-		_dollCatalog [atlasAnimationName].Add ("normal", new WuzzitDollParts(normalLArm, normalRArm, normalLLeg, normalRLeg, normalBody, dict, normalRig));
-		_dollCatalog [atlasAnimationName].Add ("chubby", new WuzzitDollParts(chubbyLArm, chubbyRArm, chubbyLLeg, chubbyRLeg, chubbyBody, dict, chubbyRig));
+		_dollCatalog [atlasAnimationName].Add ("skinny", new WuzzitDollParts(skinnyLArm, skinnyRArm, skinnyLLeg, skinnyRLeg, skinnyBody, headsByColor, skinnyRig));
+		_dollCatalog [atlasAnimationName].Add ("normal", new WuzzitDollParts(normalLArm, normalRArm, normalLLeg, normalRLeg, normalBody, headsByColor, normalRig));
+		_dollCatalog [atlasAnimationName].Add ("chubby", new WuzzitDollParts(chubbyLArm, chubbyRArm, chubbyLLeg, chubbyRLeg, chubbyBody, headsByColor, chubbyRig));
 	}
 	
 	void Start () {
