@@ -138,10 +138,10 @@ public class GameController : Controller
 		string levelID = initProps["level_id"] as string;
 		
 		_allPuzzleData = Game.instance.assetManager.getJsonData(Game.instance.skuProfile.gameDataURI);
-		_puzzleData = (JsonData)_allPuzzleData[stageID];
-		_levelData = (JsonData)_puzzleData["levels"][int.Parse(levelID)];
+		_puzzleData = _allPuzzleData[stageID];
+		_levelData = _puzzleData["levels"][int.Parse(levelID)];
 
-		QuestManager.QuestListener l = (eventType, quest) => 
+		QuestManager.QuestListener listener = (eventType, quest) => 
 		{
 			if (eventType == "complete")
 			{
@@ -154,8 +154,8 @@ public class GameController : Controller
 		// This controller serves every level, so its listener is added once.
 		if (_questListener == null)
 		{
-			_questListener = l;
-			Game.instance.questManager.addListener(l);
+			_questListener = listener;
+			Game.instance.questManager.addListener(listener);
 		}
 
 		loadPuzzle(stageID, levelID);
@@ -169,7 +169,7 @@ public class GameController : Controller
 		
 		// The tutorial runs on the first-time flow or on stage_1 levels 0 to 2. Every other level
 		// shows the goals popup right away.
-		if (needsFTUE || ((int.Parse(levelID) <= 2) && Game.instance.currentStageID == "stage_1"))
+		if (needsFTUE || ((int.Parse(levelID) <= Game.Constants.MaxTutorialLevel) && Game.instance.currentStageID == "stage_1"))
 		{
 			setupTutorial(needsFTUE);
 		}
@@ -262,7 +262,7 @@ public class GameController : Controller
 		
 		// Gathering all gear items
 		JsonData gearItems = largeGear["gearItems"];
-		List<GearItem> items2 = new List<GearItem>();
+		List<GearItem> largeGearItems = new List<GearItem>();
 		
 		for (int i = 0; i < gearItems.Count; i++)
 		{
@@ -279,11 +279,11 @@ public class GameController : Controller
 
 			gi.imageSize = new Vector2(float.Parse(items[id]["imgSize"][0].ToString()), float.Parse(items[id]["imgSize"][1].ToString()));
 			gi.tooth = tooth;
-			items2.Add(gi);
+			largeGearItems.Add(gi);
 		}
 		
 		// adding them to the gear's placeholder table
-		largeGearTable["gear_items"] = items2;
+		largeGearTable["gear_items"] = largeGearItems;
 
 		// SMALL GEAR FROM DATA    
 
@@ -456,10 +456,10 @@ public class GameController : Controller
 		
 		//
 		// POINTER TRIANGLE
-		string pointerPath = _puzzleData["pointerItemID"].ToString();
-		string pointerTriPath = items[pointerPath]["imgPath"].ToString();
-		Vector2 pointerTriImageSize = new Vector2(float.Parse(items[pointerPath]["imgSize"][0].ToString()), 
-			float.Parse(items[pointerPath]["imgSize"][1].ToString()));
+		string pointerItemID = _puzzleData["pointerItemID"].ToString();
+		string pointerTriPath = items[pointerItemID]["imgPath"].ToString();
+		Vector2 pointerTriImageSize = new Vector2(float.Parse(items[pointerItemID]["imgSize"][0].ToString()), 
+			float.Parse(items[pointerItemID]["imgSize"][1].ToString()));
 		
 		//
 		// POINTER TRIANGLE NODE
@@ -575,8 +575,7 @@ public class GameController : Controller
 		if (inFTUE)
 		{
 			// Popup explaining the toothed rocker to the player
-            GameObject sceneObject = _sceneNode.gameObject;
-			Utils.createTutorialGoalsPopUp(sceneObject, "ftue_popup_one", setupTutorialGearOne, "");
+			Utils.createTutorialGoalsPopUp(_sceneNode.gameObject, "ftue_popup_one", setupTutorialGearOne, "");
 		}
 		else
 		{
@@ -794,9 +793,9 @@ public class GameController : Controller
 	
 	public void recordPuzzleStats()
 	{
-		Hashtable hashi = Game.instance.persistence.getDataAsHashtable("level_data");
+		Hashtable allLevelData = Game.instance.persistence.getDataAsHashtable("level_data");
 		
-		Hashtable stageData = hashi[Game.instance.currentStageID] as Hashtable;
+		Hashtable stageData = allLevelData[Game.instance.currentStageID] as Hashtable;
 		string saveDataLevelID = Game.instance.persistence.convertLevelIDForPersistence(Game.instance.currentLevelID);
 
 		Hashtable levelData = stageData[saveDataLevelID] as Hashtable;
@@ -822,7 +821,7 @@ public class GameController : Controller
 		if (starsForCurrentMoves > previousStars) levelData["stars"] = starsForCurrentMoves.ToString();
 		if (previousMoves == 0 || currentMoves < previousMoves) levelData["moves"] = currentMoves.ToString();
 
-		Game.instance.persistence.saveDataToServer("level_data", hashi);
+		Game.instance.persistence.saveDataToServer("level_data", allLevelData);
 
 		Hashtable playerData = Game.instance.persistence.getDataAsHashtable("player_data");
 		bool needsFTUE = bool.Parse(playerData["needsFTUE"].ToString());
@@ -896,7 +895,7 @@ public class GameController : Controller
 		for (int i = 0; i < stageIDs.Length; i++)
 		{
 			string stageID = stageIDs[i];
-			JsonData oneStageData = (JsonData)allPuzzleData[stageID];
+			JsonData oneStageData = allPuzzleData[stageID];
 			if (int.Parse(oneStageData["starUnlockCount"].ToString()) <= Utils.getTotalForAllStages("stars") && !hash.ContainsKey(stageID))
 			{
 				hash[stageID] = Utils.Hash("unlockedLevel", "1", "0", Utils.Hash("score", "0", "stars", "0", "moves", "0"));
@@ -975,8 +974,8 @@ public class GameController : Controller
 		Game.instance.currentStageID = _lastUnlockedStageID;
 		Game.instance.currentLevelID = _lastUnlockedLevelID;
 		
-		_puzzleData = (JsonData)_allPuzzleData[Game.instance.currentStageID];
-		_levelData = (JsonData)_puzzleData["levels"][int.Parse(Game.instance.currentLevelID)];
+		_puzzleData = _allPuzzleData[Game.instance.currentStageID];
+		_levelData = _puzzleData["levels"][int.Parse(Game.instance.currentLevelID)];
 		
 		loadPuzzle(Game.instance.currentStageID, Game.instance.currentLevelID);
 		
@@ -987,7 +986,7 @@ public class GameController : Controller
 		Hashtable playerData = Game.instance.persistence.getDataAsHashtable("player_data");
 		bool needsFTUE = bool.Parse(playerData["needsFTUE"].ToString());
 		
-		if (needsFTUE || ((int.Parse(_lastUnlockedLevelID) <= 2) && Game.instance.currentStageID == "stage_1"))
+		if (needsFTUE || ((int.Parse(_lastUnlockedLevelID) <= Game.Constants.MaxTutorialLevel) && Game.instance.currentStageID == "stage_1"))
 		{
 			setupTutorial(needsFTUE);
 		}
@@ -1403,7 +1402,7 @@ public class GameController : Controller
 			int twoStarUpperLimit = int.Parse(starRates["twoStars"].ToString());
 			int threeStarUpperLimit = int.Parse(starRates["threeStars"].ToString());
 			
-			int stars = 3;
+			int stars = Game.Constants.MaxStarRating;
 			
 			if (currentMoves > twoStarUpperLimit)
 			{

@@ -125,7 +125,7 @@ public class LargeGear : Gear
         {
             this.gearItems = buildProps["gear_items"] as List<GearItem>;
 
-            float rotationDelta = 360.0f/65.0f;
+            float rotationDelta = QueuedToothRot.rotationDelta;
 
             Vector2 initialVector = new Vector2(0f, 1f);
 
@@ -139,13 +139,13 @@ public class LargeGear : Gear
                 var rotVector = Utils.rotateVectorByDegrees(initialVector, deg);
                 // Radii from the gear centre: items at 140, highlight at 170, gold pin at 210.
                 // Each is rotated by the same angle so it faces outward.
-                var vectorForTeethHighlight = 140f * rotVector;
-                var vectorForItem = 170f * rotVector;
+                var vectorForItem = 140f * rotVector;
+                var vectorForTeethHighlight = 170f * rotVector;
                 var vectorForTeethMarker = 210f * rotVector;
                 var vectorForTeethText = 140f * rotVector;
 
                 var teethHighlight = Game.instance.uiManager.createImageFromDownload(this._transformRoot.gameObject, string.Empty, string.Empty, "Puzzle/target_Highlight.png",
-                    new Rect(0, 0, 113, 236), new Vector2(56.5f, 118f), new Vector2(0.5f, 0.5f), vectorForItem, gameController.onPuzzleAssetLoaded);
+                    new Rect(0, 0, 113, 236), new Vector2(56.5f, 118f), new Vector2(0.5f, 0.5f), vectorForTeethHighlight, gameController.onPuzzleAssetLoaded);
                 teethHighlight.name = gearItem.id + "_" + gearItem.tooth + "_highlight";
                 teethHighlight.transform.Rotate(new Vector3(0.0f, 0.0f, deg));
                 this._transformRoot.addAsImmediateChild(teethHighlight);
@@ -153,7 +153,7 @@ public class LargeGear : Gear
 
                 var imgScale = (gearItem.type == "bonus") ? 0.18f : 0.50f;
                 gearItem.instance = Game.instance.uiManager.createImageFromDownload(this._transformRoot.gameObject, string.Empty, string.Empty, gearItem.imagePath,
-                    new Rect(0, 0, gearItem.imageSize.x, gearItem.imageSize.y), new Vector2(gearItem.imageSize.x * imgScale, gearItem.imageSize.y * imgScale), new Vector2(0.5f, 0.5f), vectorForTeethHighlight, gameController.onPuzzleAssetLoaded);
+                    new Rect(0, 0, gearItem.imageSize.x, gearItem.imageSize.y), new Vector2(gearItem.imageSize.x * imgScale, gearItem.imageSize.y * imgScale), new Vector2(0.5f, 0.5f), vectorForItem, gameController.onPuzzleAssetLoaded);
                 gearItem.instance.name = gearItem.id + "_" + gearItem.tooth;
                 gearItem.instance.transform.Rotate(new Vector3(0.0f, 0.0f, deg));
                 this._transformRoot.addAsImmediateChild(gearItem.instance);
@@ -244,7 +244,7 @@ public class LargeGear : Gear
             {
                 // The head is removed before setupNextRotate, because that method reads the next
                 // entry at index 0.
-                QueuedToothRot obj = this._queuedRotations[0];
+                QueuedToothRot finishedRot = this._queuedRotations[0];
                 this._queuedRotations.RemoveAt(0);
                 if (this._queuedRotations.Count > 0)
                 {
@@ -252,11 +252,11 @@ public class LargeGear : Gear
                 }
                 // Only the final tooth of a move updates the pointer text and checks for items, so
                 // teeth passed in between are never collected.
-                if (obj.isLastTooth)
+                if (finishedRot.isLastTooth)
                 {
                     int newTooth = this.getToothFromRotation(this._transformRoot.transform.localEulerAngles.z);
                     this.pointerText.GetComponent<UnityEngine.UI.Text>().text = newTooth.ToString();
-                    this.onToothAtPointer(newTooth, obj.rotInvoker);
+                    this.onToothAtPointer(newTooth, finishedRot.rotInvoker);
                 }
             }
         }
@@ -344,7 +344,7 @@ public class LargeGear : Gear
     {
         // The % keeps the sign of the input, so negative angles give negative teeth and are
         // wrapped by the next step.
-        int newTooth = Mathf.RoundToInt((rotation % 360.0f) / (360.0f / 65.0f)) % 65;
+        int newTooth = Mathf.RoundToInt((rotation % 360.0f) / QueuedToothRot.rotationDelta) % 65;
 
         if (newTooth < 0)
         {
