@@ -448,7 +448,7 @@ public class SmallGear : Gear
 				// tooth time can be reached.
 				_rotationTick = _rotationTime;
 			}
-			float normT = (float)_rotationTick / (float)_rotationTime;
+			float normT = _rotationTick / _rotationTime;
 			// Positive Z rotates counter-clockwise in Unity, so a clockwise spin uses a negative
 			// angle.
 			_transformRoot.transform.localEulerAngles = new Vector3(0.0f, 0.0f, 360.0f * normT * (_rotDir == "clockwise" ? -1.0f : 1.0f));
@@ -1244,7 +1244,7 @@ public class SmallGear : Gear
 			Vector2 worldScreenToPoint = Camera.main.WorldToScreenPoint(this.gameObject.transform.position);
 			// Atan2 gives -180 to 180 degrees, measured counter-clockwise from +X in screen space.
 			// It is mapped to 0 to 360 below.
-			float angleRad = (float)Mathf.Atan2(_currPressPos.y - worldScreenToPoint.y, _currPressPos.x - worldScreenToPoint.x);
+			float angleRad = Mathf.Atan2(_currPressPos.y - worldScreenToPoint.y, _currPressPos.x - worldScreenToPoint.x);
 			float angleDeg = angleRad * Mathf.Rad2Deg;
 			if(angleDeg < 0.0f)
 			{
