@@ -185,14 +185,14 @@ public class SmallGear : Gear
 
 			// The tooth count label sits 13 units below the gear center, under _controllerRoot, so
 			// it does not spin with _transformRoot.
-			Vector3 tooltipPos = new Vector3(_root.gameObject.transform.localPosition.x,
+			Vector3 toothLabelPos = new Vector3(_root.gameObject.transform.localPosition.x,
 				_root.gameObject.transform.localPosition.y - 13.0f,
 				_root.gameObject.transform.localPosition.z);
 			
 			_toothCountText = Game.instance.uiManager.createText(_controllerRoot, "center", 
 			                                                     "center", toothCount.ToString(), 
 			                                                     Game.instance.uiManager.helveticaFontPrefab, 60,
-			                                                     new Vector2(70.0f, 70.0f), tooltipPos);
+			                                                     new Vector2(70.0f, 70.0f), toothLabelPos);
 			_toothCountText.GetComponent<Text>().verticalOverflow = VerticalWrapMode.Overflow;
 			_toothCountText.GetComponent<Text>().alignment = TextAnchor.MiddleCenter;
 			_toothCountText.GetComponent<Text>().color = new Color(0.0f, 0.0f, 0.0f, 1.0f);
