@@ -231,7 +231,7 @@ public class SmallGear : Gear
 			_blurBG.transform.SetAsFirstSibling();
 			_blurBG.transform.localScale = new Vector3(1.1f, 1.1f, 1.0f);
 			_blurBG.name = "blur_bg";
-			iTweenHandler.iTweenCallback secondFadeCallback = (GameObject tweenObject) =>
+			iTweenHandler.iTweenCallback blurBGFadeCallback = (GameObject tweenObject) =>
 			{
 				iTween.FadeTo(tweenObject, iTween.Hash("alpha", tweenObject.GetComponent<Image>().color.a < 1.0f ? 
 					1.0f : 0.7f, "easeType", "linear", "loopType", "none", 
@@ -240,8 +240,8 @@ public class SmallGear : Gear
 			};
 			
 			iTweenHandler blurBGHandler = _blurBG.gameObject.AddComponent (typeof(iTweenHandler)) as iTweenHandler;
-			blurBGHandler.fadeDoneCallback = secondFadeCallback;
-			secondFadeCallback(blurBGHandler.gameObject); // Start it!
+			blurBGHandler.fadeDoneCallback = blurBGFadeCallback;
+			blurBGFadeCallback(blurBGHandler.gameObject); // Start it!
 
 			// The gear face is a GearButton, which turns pointer drags into wind counts and calls
 			// back into this gear.
