@@ -720,7 +720,7 @@ public class SmallGear : Gear
 				_root.gameObject.transform.localPosition.y + 155.0f,
 			    _root.gameObject.transform.localPosition.z);
 			
-			AssetManager.onAssetLoaded arrowCallback = delegate(GameObject assetObj)
+			AssetManager.onAssetLoaded tooltipBGCallback = delegate(GameObject assetObj)
 			{
 				assetObj.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 				gameController.onPuzzleAssetLoaded(assetObj);
@@ -742,7 +742,7 @@ public class SmallGear : Gear
 				         255.0f, 301.0f),
 				new Vector2(127.5f, 
 				            150.5f), 
-				new Vector2(0.5f, 0.5f), Vector2.zero, arrowCallback);
+				new Vector2(0.5f, 0.5f), Vector2.zero, tooltipBGCallback);
 			_rotationToolTipBG.gameObject.AddComponent(typeof(iTweenHandler));
 			_rotationToolTipBG.name = _root.name + "_rotation_tooltip";
 			_rotationToolTipBG.GetComponent<RectTransform>().SetSiblingIndex(GameController.SmallGearToolTipLayer);
