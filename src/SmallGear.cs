@@ -360,7 +360,7 @@ public class SmallGear : Gear
 			
 			// The turn sound is killed shortly before its clip would end. Example: a 2.0 s clip
 			// paused after 0.7 s is killed 2.0 - 0.7 - 0.05 = 1.25 s after unpause.
-			Utils.AnonFunction characterSoundFunc = delegate (Utils.AnonFunction self)
+			Utils.AnonFunction killTurnSoundFunc = delegate (Utils.AnonFunction self)
 			{
 				if(_turnSound != null)
 				{
@@ -369,8 +369,8 @@ public class SmallGear : Gear
 				}
 			};
 			
-			float charSoundTime = _turnSound.GetComponent<AudioSource>().clip.length;
-			_turnSoundCallback = Utils.callFunctionAfterTime(charSoundTime - _turnSoundPausePlayback - 0.05f, characterSoundFunc);
+			float turnSoundLength = _turnSound.GetComponent<AudioSource>().clip.length;
+			_turnSoundCallback = Utils.callFunctionAfterTime(turnSoundLength - _turnSoundPausePlayback - 0.05f, killTurnSoundFunc);
 			// The start time moves on by the pause, so a later pause measures only the time played.
 			_turnSoundTime = Time.realtimeSinceStartup - _turnSoundPausePlayback;
 		} 
