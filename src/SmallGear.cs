@@ -455,11 +455,11 @@ public class SmallGear : Gear
 			
 			// Check if our gear hits the big gear's teeth
 			
-			bool shouldBeCounterClockwise = (_rotDir == "clockwise" && _buildDirection == "clockwise") || 
+			bool spinMatchesBuildDir = (_rotDir == "clockwise" && _buildDirection == "clockwise") || 
 				(_rotDir == "counter-clockwise" && _buildDirection == "counter-clockwise");
 			// The delay applies only when the spin direction matches the build direction.
 			// Otherwise the tooth checks start right away.
-			float rotateOffset = shouldBeCounterClockwise ? _counterRotWaitTime : 0.0f;
+			float rotateOffset = spinMatchesBuildDir ? _counterRotWaitTime : 0.0f;
 			if(_rotationTick >= rotateOffset)
 			{
 				for(int i = 0; i < _toothTimes.Length; i++)
