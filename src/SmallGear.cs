@@ -168,10 +168,10 @@ public class SmallGear : Gear
 				// This runs only on the last tooth, once every tooth time is known.
 				if(i == (toothCount - 1))
 				{
-					float prevDegreeForSecond = 0.0f;
+					float toothTimeGap = 0.0f;
 					if(i > 0)
 					{
-						prevDegreeForSecond = _toothTimes[i] - _toothTimes[i - 1];
+						toothTimeGap = _toothTimes[i] - _toothTimes[i - 1];
 					}
 
 					float firstQuarterAngle = 360.0f - _toothTimes[i];
@@ -179,7 +179,7 @@ public class SmallGear : Gear
 					// the teeth were built. Example with 4 teeth: times are 0, 0.045, 0.090 and
 					// 0.135. 360 - 0.135 = 359.865, then 359.865 / 360 * 1.3 ≈ 1.2995, and 1.2995
 					// - 0.045 * 4 ≈ 1.119 s.
-					_counterRotWaitTime = firstQuarterAngle / 360.0f * _totalRotateTime - (prevDegreeForSecond * toothCount);
+					_counterRotWaitTime = firstQuarterAngle / 360.0f * _totalRotateTime - (toothTimeGap * toothCount);
 				}
 			}
 
