@@ -1142,9 +1142,9 @@ public class SmallGear : Gear
 					_prevSectorIndex = _sectorIndex;
 					_sectorIndex = getSectorIndexFromAngle(getCurrentWindAngle());
 
-					Vector2 offsetDT = _currPressPos - _startPressPos;
+					Vector2 pressOffset = _currPressPos - _startPressPos;
 					// Moving less than 10 pixels from the press point counts as holding still.
-					if(offsetDT.sqrMagnitude < 100.0f)
+					if(pressOffset.sqrMagnitude < 100.0f)
 					{
 						if(!_isHeldDown)
 						{
@@ -1241,10 +1241,10 @@ public class SmallGear : Gear
 		private float getCurrentWindAngle()
 		{
 			_currPressPos = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-			Vector2 worldScreenToPoint = Camera.main.WorldToScreenPoint(this.gameObject.transform.position);
+			Vector2 centerPos = Camera.main.WorldToScreenPoint(this.gameObject.transform.position);
 			// Atan2 gives -180 to 180 degrees, measured counter-clockwise from +X in screen space.
 			// It is mapped to 0 to 360 below.
-			float angleRad = Mathf.Atan2(_currPressPos.y - worldScreenToPoint.y, _currPressPos.x - worldScreenToPoint.x);
+			float angleRad = Mathf.Atan2(_currPressPos.y - centerPos.y, _currPressPos.x - centerPos.x);
 			float angleDeg = angleRad * Mathf.Rad2Deg;
 			if(angleDeg < 0.0f)
 			{
