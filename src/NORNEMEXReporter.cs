@@ -21,10 +21,9 @@ public class NORNEMEXReporter
 
     private Hashtable constructAllReporterParams(Hashtable reportParams, Hashtable logParams)
     {
-        Hashtable data = Utils.Hash(
+        return Utils.Hash(
                                 "reportParams", reportParams,
                                 "logParams", logParams);
-        return data;
     }
 
     public void initialize()
@@ -136,8 +135,7 @@ public class NORNEMEXReporter
         if(allReports == null) {
             return;
         }
-        foreach (string key in allReports.Keys) {
-            string reportKey = key;
+        foreach (string reportKey in allReports.Keys) {
             // Saved keys unknown to this reporter are ignored on load.
             if(_reporters.ContainsKey(reportKey)) {
                 Hashtable reportParams = allReports[reportKey] as Hashtable;
@@ -157,8 +155,7 @@ public class NORNEMEXReporter
         if(allReports == null) {
             allReports = new Hashtable();
         }
-        foreach(string key in _reporters.Keys) {
-            string reportKey = key;
+        foreach(string reportKey in _reporters.Keys) {
             Hashtable reportData = _reporters[reportKey] as Hashtable;
             // Each reportParams table is written through JSON to store a separate copy, so later
             // tracking does not change the saved snapshot.
