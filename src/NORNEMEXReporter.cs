@@ -480,7 +480,7 @@ public class NORNEMEXReporter
     private void watchout_four_Report()
     {
         Hashtable reportData = (_reporters["wo4"] as Hashtable)["reportParams"] as Hashtable;
-        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data") as Hashtable;
+        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data");
         Hashtable stageData = jsonLevelData.ContainsKey("stage_2") ? jsonLevelData["stage_2"] as Hashtable : null;
         int prevLevel = int.Parse(reportData["watchout_counter"].ToString());
         if (stageData != null) {
@@ -599,7 +599,7 @@ public class NORNEMEXReporter
     private void shoutout_seven_Report()
     {
         Hashtable logParams = (_reporters["so7"] as Hashtable)["logParams"] as Hashtable;
-        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data") as Hashtable;
+        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data");
         // These log values must be set before reporting; a missing key throws when ToString is
         // called on null.
         string stageID = logParams["current_stage_id"].ToString();
@@ -759,7 +759,7 @@ public class NORNEMEXReporter
     private void doLevelCompleteShoutOut(string soID, string soMsg, string stageID, string levelID)
     {
         Hashtable reportData = (_reporters[soID] as Hashtable)["reportParams"] as Hashtable;
-        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data") as Hashtable;
+        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data");
         Hashtable stage = jsonLevelData.ContainsKey(stageID) ? (Hashtable)jsonLevelData[stageID] : null;
         int prevSOCounter = int.Parse(reportData["shoutout_counter"].ToString());
         if (stage != null && stage.ContainsKey(levelID)) {
