@@ -308,12 +308,12 @@ public class NORNEMEXReporter
         Hashtable reportData = (_reporters["wo1"] as Hashtable)["reportParams"] as Hashtable;
         // A key that was never tracked counts as zero use, so a fresh player with no rotations can
         // still trigger WO1.
-        bool noMultiplicationUse = (!reportData.ContainsKey("negative_rot_count") || int.Parse(reportData["negative_rot_count"].ToString()) == 0)
+        bool noNegativeRotationUse = (!reportData.ContainsKey("negative_rot_count") || int.Parse(reportData["negative_rot_count"].ToString()) == 0)
                                  && (!reportData.ContainsKey("mult_negative_rot_count") || int.Parse(reportData["mult_negative_rot_count"].ToString()) == 0);
         // Counters may be loaded from the server as strings or set here as strings, so every read
         // parses through ToString.
         int prevLevel = int.Parse(reportData["watchout_counter"].ToString());
-        if (noMultiplicationUse) {
+        if (noNegativeRotationUse) {
             if (completeLevelCount >= 9) {
                 reportData["watchout_counter"] = "1";
             }
@@ -426,9 +426,9 @@ public class NORNEMEXReporter
         threeStarCount /= 3; //We need to do this, because it counts the total for each star (so if 3 levels with 3 stars, we get 9)
         // The flag is true when the student has at least five three-star levels from level 15 on;
         // the watch-out only advances when it is false.
-        bool noMultiplicationUse = threeStarCount >= 5;
+        bool showsStrategicThinking = threeStarCount >= 5;
         int prevLevel = int.Parse(reportData["watchout_counter"].ToString());
-        if (! noMultiplicationUse) {
+        if (! showsStrategicThinking) {
             if (completeLevelCount >= 25) {
                 reportData["watchout_counter"] = "1";
             }
