@@ -611,8 +611,8 @@ public class NORNEMEXReporter
             JsonData includedLocalFileData = Game.instance.assetManager.getJsonData("Data/puzzledata.json");
             // The level index from the log is one-based, like the save's level keys; the bundled
             // puzzle data's levels array is zero-based.
-            JsonData allLevelData = includedLocalFileData[stageID]["levels"][int.Parse(levelID) - 1];
-            int threeStarRate = int.Parse(allLevelData["starRates"]["threeStars"].ToString());
+            JsonData levelData = includedLocalFileData[stageID]["levels"][int.Parse(levelID) - 1];
+            int threeStarRate = int.Parse(levelData["starRates"]["threeStars"].ToString());
             // Strictly fewer moves than the three-star target is needed; matching the target
             // exactly does not count.
             if(currentMoveCount < threeStarRate) //THE PLAYER HAS ACHIEVED MORE THAN 3 STARS!!!
