@@ -21,10 +21,9 @@ public class NORNEMEXReporter
 
     private Hashtable constructAllReporterParams(Hashtable reportParams, Hashtable logParams)
     {
-        Hashtable data = Utils.Hash(
+        return Utils.Hash(
                                 "reportParams", reportParams,
                                 "logParams", logParams);
-        return data;
     }
 
     public void initialize()
@@ -136,8 +135,7 @@ public class NORNEMEXReporter
         if(allReports == null) {
             return;
         }
-        foreach (string key in allReports.Keys) {
-            string reportKey = key;
+        foreach (string reportKey in allReports.Keys) {
             // Saved keys unknown to this reporter are ignored on load.
             if(_reporters.ContainsKey(reportKey)) {
                 Hashtable reportParams = allReports[reportKey] as Hashtable;
@@ -157,8 +155,7 @@ public class NORNEMEXReporter
         if(allReports == null) {
             allReports = new Hashtable();
         }
-        foreach(string key in _reporters.Keys) {
-            string reportKey = key;
+        foreach(string reportKey in _reporters.Keys) {
             Hashtable reportData = _reporters[reportKey] as Hashtable;
             // Each reportParams table is written through JSON to store a separate copy, so later
             // tracking does not change the saved snapshot.
@@ -311,12 +308,12 @@ public class NORNEMEXReporter
         Hashtable reportData = (_reporters["wo1"] as Hashtable)["reportParams"] as Hashtable;
         // A key that was never tracked counts as zero use, so a fresh player with no rotations can
         // still trigger WO1.
-        bool noMultiplicationUse = (!reportData.ContainsKey("negative_rot_count") || int.Parse(reportData["negative_rot_count"].ToString()) == 0)
+        bool noNegativeRotationUse = (!reportData.ContainsKey("negative_rot_count") || int.Parse(reportData["negative_rot_count"].ToString()) == 0)
                                  && (!reportData.ContainsKey("mult_negative_rot_count") || int.Parse(reportData["mult_negative_rot_count"].ToString()) == 0);
         // Counters may be loaded from the server as strings or set here as strings, so every read
         // parses through ToString.
         int prevLevel = int.Parse(reportData["watchout_counter"].ToString());
-        if (noMultiplicationUse) {
+        if (noNegativeRotationUse) {
             if (completeLevelCount >= 9) {
                 reportData["watchout_counter"] = "1";
             }
@@ -429,9 +426,9 @@ public class NORNEMEXReporter
         threeStarCount /= 3; //We need to do this, because it counts the total for each star (so if 3 levels with 3 stars, we get 9)
         // The flag is true when the student has at least five three-star levels from level 15 on;
         // the watch-out only advances when it is false.
-        bool noMultiplicationUse = threeStarCount >= 5;
+        bool showsStrategicThinking = threeStarCount >= 5;
         int prevLevel = int.Parse(reportData["watchout_counter"].ToString());
-        if (! noMultiplicationUse) {
+        if (! showsStrategicThinking) {
             if (completeLevelCount >= 25) {
                 reportData["watchout_counter"] = "1";
             }
@@ -483,7 +480,7 @@ public class NORNEMEXReporter
     private void watchout_four_Report()
     {
         Hashtable reportData = (_reporters["wo4"] as Hashtable)["reportParams"] as Hashtable;
-        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data") as Hashtable;
+        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data");
         Hashtable stageData = jsonLevelData.ContainsKey("stage_2") ? jsonLevelData["stage_2"] as Hashtable : null;
         int prevLevel = int.Parse(reportData["watchout_counter"].ToString());
         if (stageData != null) {
@@ -602,7 +599,7 @@ public class NORNEMEXReporter
     private void shoutout_seven_Report()
     {
         Hashtable logParams = (_reporters["so7"] as Hashtable)["logParams"] as Hashtable;
-        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data") as Hashtable;
+        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data");
         // These log values must be set before reporting; a missing key throws when ToString is
         // called on null.
         string stageID = logParams["current_stage_id"].ToString();
@@ -614,8 +611,8 @@ public class NORNEMEXReporter
             JsonData includedLocalFileData = Game.instance.assetManager.getJsonData("Data/puzzledata.json");
             // The level index from the log is one-based, like the save's level keys; the bundled
             // puzzle data's levels array is zero-based.
-            JsonData allLevelData = includedLocalFileData[stageID]["levels"][int.Parse(levelID) - 1];
-            int threeStarRate = int.Parse(allLevelData["starRates"]["threeStars"].ToString());
+            JsonData levelData = includedLocalFileData[stageID]["levels"][int.Parse(levelID) - 1];
+            int threeStarRate = int.Parse(levelData["starRates"]["threeStars"].ToString());
             // Strictly fewer moves than the three-star target is needed; matching the target
             // exactly does not count.
             if(currentMoveCount < threeStarRate) //THE PLAYER HAS ACHIEVED MORE THAN 3 STARS!!!
@@ -762,7 +759,7 @@ public class NORNEMEXReporter
     private void doLevelCompleteShoutOut(string soID, string soMsg, string stageID, string levelID)
     {
         Hashtable reportData = (_reporters[soID] as Hashtable)["reportParams"] as Hashtable;
-        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data") as Hashtable;
+        Hashtable jsonLevelData = Game.instance.persistence.getDataAsHashtable("level_data");
         Hashtable stage = jsonLevelData.ContainsKey(stageID) ? (Hashtable)jsonLevelData[stageID] : null;
         int prevSOCounter = int.Parse(reportData["shoutout_counter"].ToString());
         if (stage != null && stage.ContainsKey(levelID)) {

@@ -168,10 +168,10 @@ public class SmallGear : Gear
 				// This runs only on the last tooth, once every tooth time is known.
 				if(i == (toothCount - 1))
 				{
-					float prevDegreeForSecond = 0.0f;
+					float toothTimeGap = 0.0f;
 					if(i > 0)
 					{
-						prevDegreeForSecond = _toothTimes[i] - _toothTimes[i - 1];
+						toothTimeGap = _toothTimes[i] - _toothTimes[i - 1];
 					}
 
 					float firstQuarterAngle = 360.0f - _toothTimes[i];
@@ -179,20 +179,20 @@ public class SmallGear : Gear
 					// the teeth were built. Example with 4 teeth: times are 0, 0.045, 0.090 and
 					// 0.135. 360 - 0.135 = 359.865, then 359.865 / 360 * 1.3 ≈ 1.2995, and 1.2995
 					// - 0.045 * 4 ≈ 1.119 s.
-					_counterRotWaitTime = firstQuarterAngle / 360.0f * _totalRotateTime - (prevDegreeForSecond * toothCount);
+					_counterRotWaitTime = firstQuarterAngle / 360.0f * _totalRotateTime - (toothTimeGap * toothCount);
 				}
 			}
 
 			// The tooth count label sits 13 units below the gear center, under _controllerRoot, so
 			// it does not spin with _transformRoot.
-			Vector3 tooltipPos = new Vector3(_root.gameObject.transform.localPosition.x,
+			Vector3 toothLabelPos = new Vector3(_root.gameObject.transform.localPosition.x,
 				_root.gameObject.transform.localPosition.y - 13.0f,
 				_root.gameObject.transform.localPosition.z);
 			
 			_toothCountText = Game.instance.uiManager.createText(_controllerRoot, "center", 
 			                                                     "center", toothCount.ToString(), 
 			                                                     Game.instance.uiManager.helveticaFontPrefab, 60,
-			                                                     new Vector2(70.0f, 70.0f), tooltipPos);
+			                                                     new Vector2(70.0f, 70.0f), toothLabelPos);
 			_toothCountText.GetComponent<Text>().verticalOverflow = VerticalWrapMode.Overflow;
 			_toothCountText.GetComponent<Text>().alignment = TextAnchor.MiddleCenter;
 			_toothCountText.GetComponent<Text>().color = new Color(0.0f, 0.0f, 0.0f, 1.0f);
@@ -231,7 +231,7 @@ public class SmallGear : Gear
 			_blurBG.transform.SetAsFirstSibling();
 			_blurBG.transform.localScale = new Vector3(1.1f, 1.1f, 1.0f);
 			_blurBG.name = "blur_bg";
-			iTweenHandler.iTweenCallback secondFadeCallback = (GameObject tweenObject) =>
+			iTweenHandler.iTweenCallback blurBGFadeCallback = (GameObject tweenObject) =>
 			{
 				iTween.FadeTo(tweenObject, iTween.Hash("alpha", tweenObject.GetComponent<Image>().color.a < 1.0f ? 
 					1.0f : 0.7f, "easeType", "linear", "loopType", "none", 
@@ -240,8 +240,8 @@ public class SmallGear : Gear
 			};
 			
 			iTweenHandler blurBGHandler = _blurBG.gameObject.AddComponent (typeof(iTweenHandler)) as iTweenHandler;
-			blurBGHandler.fadeDoneCallback = secondFadeCallback;
-			secondFadeCallback(blurBGHandler.gameObject); // Start it!
+			blurBGHandler.fadeDoneCallback = blurBGFadeCallback;
+			blurBGFadeCallback(blurBGHandler.gameObject); // Start it!
 
 			// The gear face is a GearButton, which turns pointer drags into wind counts and calls
 			// back into this gear.
@@ -360,7 +360,7 @@ public class SmallGear : Gear
 			
 			// The turn sound is killed shortly before its clip would end. Example: a 2.0 s clip
 			// paused after 0.7 s is killed 2.0 - 0.7 - 0.05 = 1.25 s after unpause.
-			Utils.AnonFunction characterSoundFunc = delegate (Utils.AnonFunction self)
+			Utils.AnonFunction killTurnSoundFunc = delegate (Utils.AnonFunction self)
 			{
 				if(_turnSound != null)
 				{
@@ -369,8 +369,8 @@ public class SmallGear : Gear
 				}
 			};
 			
-			float charSoundTime = _turnSound.GetComponent<AudioSource>().clip.length;
-			_turnSoundCallback = Utils.callFunctionAfterTime(charSoundTime - _turnSoundPausePlayback - 0.05f, characterSoundFunc);
+			float turnSoundLength = _turnSound.GetComponent<AudioSource>().clip.length;
+			_turnSoundCallback = Utils.callFunctionAfterTime(turnSoundLength - _turnSoundPausePlayback - 0.05f, killTurnSoundFunc);
 			// The start time moves on by the pause, so a later pause measures only the time played.
 			_turnSoundTime = Time.realtimeSinceStartup - _turnSoundPausePlayback;
 		} 
@@ -448,18 +448,18 @@ public class SmallGear : Gear
 				// tooth time can be reached.
 				_rotationTick = _rotationTime;
 			}
-			float normT = (float)_rotationTick / (float)_rotationTime;
+			float normT = _rotationTick / _rotationTime;
 			// Positive Z rotates counter-clockwise in Unity, so a clockwise spin uses a negative
 			// angle.
 			_transformRoot.transform.localEulerAngles = new Vector3(0.0f, 0.0f, 360.0f * normT * (_rotDir == "clockwise" ? -1.0f : 1.0f));
 			
 			// Check if our gear hits the big gear's teeth
 			
-			bool shouldBeCounterClockwise = (_rotDir == "clockwise" && _buildDirection == "clockwise") || 
+			bool spinMatchesBuildDir = (_rotDir == "clockwise" && _buildDirection == "clockwise") || 
 				(_rotDir == "counter-clockwise" && _buildDirection == "counter-clockwise");
 			// The delay applies only when the spin direction matches the build direction.
 			// Otherwise the tooth checks start right away.
-			float rotateOffset = shouldBeCounterClockwise ? _counterRotWaitTime : 0.0f;
+			float rotateOffset = spinMatchesBuildDir ? _counterRotWaitTime : 0.0f;
 			if(_rotationTick >= rotateOffset)
 			{
 				for(int i = 0; i < _toothTimes.Length; i++)
@@ -720,7 +720,7 @@ public class SmallGear : Gear
 				_root.gameObject.transform.localPosition.y + 155.0f,
 			    _root.gameObject.transform.localPosition.z);
 			
-			AssetManager.onAssetLoaded arrowCallback = delegate(GameObject assetObj)
+			AssetManager.onAssetLoaded tooltipBGCallback = delegate(GameObject assetObj)
 			{
 				assetObj.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 				gameController.onPuzzleAssetLoaded(assetObj);
@@ -742,7 +742,7 @@ public class SmallGear : Gear
 				         255.0f, 301.0f),
 				new Vector2(127.5f, 
 				            150.5f), 
-				new Vector2(0.5f, 0.5f), Vector2.zero, arrowCallback);
+				new Vector2(0.5f, 0.5f), Vector2.zero, tooltipBGCallback);
 			_rotationToolTipBG.gameObject.AddComponent(typeof(iTweenHandler));
 			_rotationToolTipBG.name = _root.name + "_rotation_tooltip";
 			_rotationToolTipBG.GetComponent<RectTransform>().SetSiblingIndex(GameController.SmallGearToolTipLayer);
@@ -1142,9 +1142,9 @@ public class SmallGear : Gear
 					_prevSectorIndex = _sectorIndex;
 					_sectorIndex = getSectorIndexFromAngle(getCurrentWindAngle());
 
-					Vector2 offsetDT = _currPressPos - _startPressPos;
+					Vector2 pressOffset = _currPressPos - _startPressPos;
 					// Moving less than 10 pixels from the press point counts as holding still.
-					if(offsetDT.sqrMagnitude < 100.0f)
+					if(pressOffset.sqrMagnitude < 100.0f)
 					{
 						if(!_isHeldDown)
 						{
@@ -1241,10 +1241,10 @@ public class SmallGear : Gear
 		private float getCurrentWindAngle()
 		{
 			_currPressPos = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-			Vector2 worldScreenToPoint = Camera.main.WorldToScreenPoint(this.gameObject.transform.position);
+			Vector2 centerPos = Camera.main.WorldToScreenPoint(this.gameObject.transform.position);
 			// Atan2 gives -180 to 180 degrees, measured counter-clockwise from +X in screen space.
 			// It is mapped to 0 to 360 below.
-			float angleRad = (float)Mathf.Atan2(_currPressPos.y - worldScreenToPoint.y, _currPressPos.x - worldScreenToPoint.x);
+			float angleRad = Mathf.Atan2(_currPressPos.y - centerPos.y, _currPressPos.x - centerPos.x);
 			float angleDeg = angleRad * Mathf.Rad2Deg;
 			if(angleDeg < 0.0f)
 			{
