@@ -22,7 +22,7 @@ public class ScrollViewPager: UIComponent  {
 
 		_scrollviewNode = scrollviewNode;
 
-		_pagers = new UIComponent[ 3 ];
+		_pagers = new UIComponent[ _pagerCount ];
 
 		for( int i = 0; i < ScrollViewPager._pagerCount; i++ ) {
 		
