@@ -145,45 +145,43 @@ public class TrophyMenu : UIComponent
 
         addAsImmediateChild(pagerNode as UIComponent);
 
-        // The names don't match how they are used. numRows counts cards across each page (the
-        // index loop moves along x), and numColumns counts pages side by side horizontally.
+        int numPages = 3;
         int numColumns = 3;
-        int numRows = 3;
-        int numPages = 2;
+        int numRows = 2;
 
-        int rowGap = 10;
-        int columnGap = 20;
+        int columnGap = 10;
+        int rowGap = 20;
         int pageGap = 25;
 
-        // rowGap is added to the width and columnGap to the height. Each cell is 181 x 251.
-        int cardWidth = (int)(171f + rowGap);
-        int cardHeight = (int)(231f + columnGap);
+        // columnGap is added to the width and rowGap to the height. Each cell is 181 x 251.
+        int cardWidth = (int)(171f + columnGap);
+        int cardHeight = (int)(231f + rowGap);
 
         // Example: 181 * 3 + 25 = 568 units per page horizontally.
-        int pageWidth = (cardWidth * numRows) + pageGap;
+        int pageWidth = (cardWidth * numColumns) + pageGap;
 
         Vector2 gridStartPos = new Vector2(0f, 120f);
         // Example: -(568 * 2.5 * 0.5) = -710. This shifts the grid left so the strip of pages sits
         // around the scroll node's centre.
-        float scrollStartX = -(pageWidth * ((float)(numColumns) - 0.5f) * 0.5f);
+        float scrollStartX = -(pageWidth * (numPages - 0.5f) * 0.5f);
 
         _allTrophyCards = new List<UIComponent>();
 
-        for(int column = 0; column < numColumns; ++column)
+        for(int page = 0; page < numPages; ++page)
         {
-            for(int page = 0; page < numPages; ++page)
+            for(int row = 0; row < numRows; ++row)
             {
-                for(int index = 0; index < numRows; ++index)
+                for(int column = 0; column < numColumns; ++column)
                 {
-                    // Example: index 1, page 1, column 2 gives 1 + 3 + 12 = 16. Each horizontal
+                    // Example: column 1, row 1, page 2 gives 1 + 3 + 12 = 16. Each horizontal
                     // page takes 6 consecutive ids, its top row first and then its second row.
-                    int dataIndex = index + (page * numRows) + (column * (numRows * numPages));
+                    int dataIndex = column + (row * numColumns) + (page * (numColumns * numRows));
 
                     UIComponent empty = Game.instance.uiManager.createEmptyUIObject(customScrollView.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(0.5f, 0.5f));
                     // x advances per card and per page, and y steps down one card height for the
-                    // second row. Only two rows exist because numPages is 2.
-                    empty.transform.localPosition = new Vector3(scrollStartX + (cardWidth * index) + (pageWidth * column),
-                                                  (-1f * cardHeight) * page,
+                    // second row. Only two rows exist because numRows is 2.
+                    empty.transform.localPosition = new Vector3(scrollStartX + (cardWidth * column) + (pageWidth * page),
+                                                  (-1f * cardHeight) * row,
                                                   0f);
                     
                     string dataID = _dataIndices[dataIndex];
@@ -199,7 +197,7 @@ public class TrophyMenu : UIComponent
 
         // Content width is one page more than the 3 pages actually used (568 * 4 = 2272). This
         // extra width changes how far the view can scroll.
-        customScrollView.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (float)(pageWidth * (numColumns + 1)));
+        customScrollView.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, pageWidth * (numPages + 1));
         customScrollView.transform.localPosition = new Vector3(gridStartPos.x, gridStartPos.y);
 
         //Create in correct draw order, because later effects will move the objects out of canvas draw order
