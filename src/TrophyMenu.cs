@@ -28,7 +28,7 @@ public class TrophyMenu : UIComponent
 
     JsonData _collectibleData;
 
-    string[] _dataIndices;
+    string[] _dataIDs;
 
     Utils.AnonFunction _onDeviceBackPressed;
     Utils.AnonFunction _hidePopupFromBackButton;
@@ -39,10 +39,10 @@ public class TrophyMenu : UIComponent
 
         _collectibleData = Game.instance.assetManager.getJsonData("Data/trophydata.json");
 
-        // Sets the grid slot order. Slot n shows the quest with id _dataIndices[n]. The layout
+        // Sets the grid slot order. Slot n shows the quest with id _dataIDs[n]. The layout
         // loop reads 3*2*3 = 18 slots, so this array must hold at least 18 ids or the loop goes
         // out of range.
-        _dataIndices = new string[]
+        _dataIDs = new string[]
         {
             "save_first_wuzzit",
             "have_25_stars",
@@ -137,11 +137,11 @@ public class TrophyMenu : UIComponent
         _cardScrollView.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, Game.instance.uiManager.screenRect.width);
         addAsImmediateChild(_cardScrollView.GetComponent<UIComponent>());
 
-        Image customScrollView = getChild(this.gameObject.name + "/card_scrollview/scrollview_node", typeof(Image)) as Image;
+        Image scrollviewNode = getChild(this.gameObject.name + "/card_scrollview/scrollview_node", typeof(Image)) as Image;
 
         UIComponent pagerNode = Game.instance.uiManager.createCustomUI(this.gameObject, "center", "bottom", string.Empty, new Rect(), Vector2.zero, new Vector2(0.5f, 0.5f), new Vector2(-40f, 20f), typeof(ScrollViewPager));
         pagerNode.gameObject.name = "trophy_pager";
-        pagerNode.GetComponent<ScrollViewPager>().setupFromScrollView(customScrollView.gameObject);
+        pagerNode.GetComponent<ScrollViewPager>().setupFromScrollView(scrollviewNode.gameObject);
 
         addAsImmediateChild(pagerNode as UIComponent);
 
@@ -177,28 +177,28 @@ public class TrophyMenu : UIComponent
                     // page takes 6 consecutive ids, its top row first and then its second row.
                     int dataIndex = column + (row * numColumns) + (page * (numColumns * numRows));
 
-                    UIComponent empty = Game.instance.uiManager.createEmptyUIObject(customScrollView.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(0.5f, 0.5f));
+                    UIComponent trophyCard = Game.instance.uiManager.createEmptyUIObject(scrollviewNode.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(0.5f, 0.5f));
                     // x advances per card and per page, and y steps down one card height for the
                     // second row. Only two rows exist because numRows is 2.
-                    empty.transform.localPosition = new Vector3(scrollStartX + (cardWidth * column) + (pageWidth * page),
+                    trophyCard.transform.localPosition = new Vector3(scrollStartX + (cardWidth * column) + (pageWidth * page),
                                                   (-1f * cardHeight) * row,
                                                   0f);
                     
-                    string dataID = _dataIndices[dataIndex];
-                    empty.gameObject.name = "trophycard_" + dataIndex;
+                    string dataID = _dataIDs[dataIndex];
+                    trophyCard.gameObject.name = "trophycard_" + dataIndex;
 
                     //Cards part of scrollview
-                    updateTrophyCard(empty, dataID);
+                    updateTrophyCard(trophyCard, dataID);
 
-                    _allTrophyCards.Add(empty);
+                    _allTrophyCards.Add(trophyCard);
                 }
             }
         }
 
         // Content width is one page more than the 3 pages actually used (568 * 4 = 2272). This
         // extra width changes how far the view can scroll.
-        customScrollView.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, pageWidth * (numPages + 1));
-        customScrollView.transform.localPosition = new Vector3(gridStartPos.x, gridStartPos.y);
+        scrollviewNode.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, pageWidth * (numPages + 1));
+        scrollviewNode.transform.localPosition = new Vector3(gridStartPos.x, gridStartPos.y);
 
         //Create in correct draw order, because later effects will move the objects out of canvas draw order
         _popupNode = Game.instance.uiManager.createEmptyUIObject(this.gameObject, string.Empty, string.Empty, Vector2.zero, Vector2.zero);
@@ -274,7 +274,7 @@ public class TrophyMenu : UIComponent
 
     void updateTrophyCard(UIComponent trophyCard, string dataID)
     {
-        // The cast assumes every id in _dataIndices resolves to a quest. A missing quest fails on
+        // The cast assumes every id in _dataIDs resolves to a quest. A missing quest fails on
         // the data lookups below.
         QuestManager.Quest cardQuest = (QuestManager.Quest)Game.instance.questManager.getQuest(dataID);
 
@@ -490,12 +490,12 @@ public class TrophyMenu : UIComponent
         _trophyPopUp.ui.transform.SetAsLastSibling();
         _trophyPopUp.closeButton.transform.SetAsLastSibling();
 
-        iTweenHandler it = _trophyPopUp.ui.gameObject.GetComponent<iTweenHandler>();
-        it.moveDoneCallback = delegate(GameObject tweenObject)
+        iTweenHandler popUpHandler = _trophyPopUp.ui.gameObject.GetComponent<iTweenHandler>();
+        popUpHandler.moveDoneCallback = delegate(GameObject tweenObject)
         {
             Game.instance.backButtonLocked = false;
         };
-        iTween.MoveTo(_trophyPopUp.ui.gameObject, iTween.Hash("y", 0f, "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", it.gameObject, "oncomplete", "onMoveDone"));
+        iTween.MoveTo(_trophyPopUp.ui.gameObject, iTween.Hash("y", 0f, "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", popUpHandler.gameObject, "oncomplete", "onMoveDone"));
     }
 
     void hideTrophyPopUp()
@@ -512,15 +512,15 @@ public class TrophyMenu : UIComponent
         restoreImmediateChildrenOrder();
 
         //Hide the popup!
-        iTweenHandler it = _trophyShade.gameObject.GetComponent<iTweenHandler>();
-        it.fadeDoneCallback = delegate(GameObject tweenObject)
+        iTweenHandler shadeHandler = _trophyShade.gameObject.GetComponent<iTweenHandler>();
+        shadeHandler.fadeDoneCallback = delegate(GameObject tweenObject)
         {
             tweenObject.SetActive(false);
         };
         iTween.FadeTo(_trophyShade.gameObject, iTween.Hash("alpha", 0f, "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", _trophyShade.gameObject, "oncomplete", "onFadeDone"));
 
-        iTweenHandler it2 = _trophyPopUp.ui.gameObject.GetComponent<iTweenHandler>();
-        it2.moveDoneCallback = delegate (GameObject tweenObject)
+        iTweenHandler popUpHandler = _trophyPopUp.ui.gameObject.GetComponent<iTweenHandler>();
+        popUpHandler.moveDoneCallback = delegate (GameObject tweenObject)
         {
             Game.instance.backButtonLocked = false;
             _trophyPopUp.ui.gameObject.SetActive(false);
@@ -528,6 +528,6 @@ public class TrophyMenu : UIComponent
 
         // The pop-up exits downward but re-enters from above, because showTrophyPopUp resets it to
         // the top before sliding.
-        iTween.MoveTo(_trophyPopUp.ui.gameObject, iTween.Hash("y", -(Game.instance.uiManager.screenRect.height * 0.5f + _trophyPopUp.height * 0.5f), "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", it2.gameObject, "oncomplete", "onMoveDone"));
+        iTween.MoveTo(_trophyPopUp.ui.gameObject, iTween.Hash("y", -(Game.instance.uiManager.screenRect.height * 0.5f + _trophyPopUp.height * 0.5f), "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", popUpHandler.gameObject, "oncomplete", "onMoveDone"));
     }
 }
