@@ -143,7 +143,7 @@ public class TrophyMenu : UIComponent
         pagerNode.gameObject.name = "trophy_pager";
         pagerNode.GetComponent<ScrollViewPager>().setupFromScrollView(scrollviewNode.gameObject);
 
-        addAsImmediateChild(pagerNode as UIComponent);
+        addAsImmediateChild(pagerNode);
 
         int numPages = 3;
         int numColumns = 3;
@@ -274,9 +274,9 @@ public class TrophyMenu : UIComponent
 
     void updateTrophyCard(UIComponent trophyCard, string dataID)
     {
-        // The cast assumes every id in _dataIDs resolves to a quest. A missing quest fails on
+        // This assumes every id in _dataIDs resolves to a quest. A missing quest fails on
         // the data lookups below.
-        QuestManager.Quest cardQuest = (QuestManager.Quest)Game.instance.questManager.getQuest(dataID);
+        QuestManager.Quest cardQuest = Game.instance.questManager.getQuest(dataID);
 
         UIComponent cardBG = Game.instance.uiManager.createButtonFromDownload(trophyCard.gameObject, string.Empty, string.Empty, "TrophyMenu/trophyroom_box.png", new Rect(0f, 0f, 342f, 462f), new Vector2(342f * 0.5f, 462f * 0.5f), new Vector2(0f, 1f), Vector2.zero, null);
         // cardQuest is captured per card, so each click opens the pop-up for its own quest.
