@@ -48,39 +48,39 @@ public class LevelSelectMenu : UIComponent
 
 		JsonData levelData = Game.instance.persistence.getData("level_data");
 		JsonData stageData = levelData[stageID];
-		int unlockedStage = int.Parse(stageData["unlockedLevel"].ToString());
+		int unlockedLevel = int.Parse(stageData["unlockedLevel"].ToString());
 
 		// make 25 level slots
 		for(int i = 0; i < yMax; i++)
 		{
 			for(int j = 0; j < xMax; j++)
 			{
-				UIComponent retVal = null;
+				UIComponent levelSlot = null;
 				// Levels are numbered from 1 in row-major order: row 2, column 3 gives 2*5 + 3 + 1
 				// = 14.
 				int levelNum = i * xMax + j + 1;
 				// Levels numbered above the stage's unlockedLevel get a plain image with no click
 				// handler.
-				if(levelNum > unlockedStage)
+				if(levelNum > unlockedLevel)
 				{
-					retVal = Game.instance.uiManager.createImageFromDownload(gameObject, UIManager.ScreenSide.None, UIManager.ScreenSide.None, "LevelSelect/levelbase_locked.png", new Rect(0, 0, 220, 220), new Vector2(110, 110), new Vector2(0.5f, 0.5f), new Vector2(0, 0));
-					retVal.name = "levelslot_" + levelNum.ToString();
-					retVal.transform.localPosition = new Vector3(startPoint.x + (117 * j), startPoint.y + (-120 * i), 0);
-					retVal.transform.localScale = new Vector3(0.9f, 0.9f, 1);
-					_levelSelectSlots.Add(retVal);
+					levelSlot = Game.instance.uiManager.createImageFromDownload(gameObject, UIManager.ScreenSide.None, UIManager.ScreenSide.None, "LevelSelect/levelbase_locked.png", new Rect(0, 0, 220, 220), new Vector2(110, 110), new Vector2(0.5f, 0.5f), new Vector2(0, 0));
+					levelSlot.name = "levelslot_" + levelNum.ToString();
+					levelSlot.transform.localPosition = new Vector3(startPoint.x + (117 * j), startPoint.y + (-120 * i), 0);
+					levelSlot.transform.localScale = new Vector3(0.9f, 0.9f, 1);
+					_levelSelectSlots.Add(levelSlot);
 				}
 				else {
-					retVal = Game.instance.uiManager.createButton(gameObject, UIManager.ScreenSide.None, UIManager.ScreenSide.None, string.Empty, new Rect(0, 0, 220, 220), new Vector2(110, 110), new Vector2(0.5f, 0.5f), new Vector2(0, 0));
-					Game.instance.assetManager.setDownloadToButton(retVal.GetComponent<Button>(), "LevelSelect/levelbase.png", new Rect(0, 0, 220, 220), new Vector2(0.5f, 0.5f));
-					retVal.name = "levelslot_" + levelNum.ToString();
-					retVal.transform.localPosition = new Vector3(startPoint.x + (117 * j), startPoint.y + (-120 * i), 0);
-					retVal.transform.localScale = new Vector3(0.9f, 0.9f, 1);
-					_levelSelectSlots.Add(retVal);
+					levelSlot = Game.instance.uiManager.createButton(gameObject, UIManager.ScreenSide.None, UIManager.ScreenSide.None, string.Empty, new Rect(0, 0, 220, 220), new Vector2(110, 110), new Vector2(0.5f, 0.5f), new Vector2(0, 0));
+					Game.instance.assetManager.setDownloadToButton(levelSlot.GetComponent<Button>(), "LevelSelect/levelbase.png", new Rect(0, 0, 220, 220), new Vector2(0.5f, 0.5f));
+					levelSlot.name = "levelslot_" + levelNum.ToString();
+					levelSlot.transform.localPosition = new Vector3(startPoint.x + (117 * j), startPoint.y + (-120 * i), 0);
+					levelSlot.transform.localScale = new Vector3(0.9f, 0.9f, 1);
+					_levelSelectSlots.Add(levelSlot);
 					// levelNum is declared inside the loop, so each closure keeps its own value.
 					// The stored ID is zero-based, so level 1 becomes "0".
-					retVal.GetComponent<Button>().onClick.AddListener(() => { Game.instance.soundManager.playSound("Sounds/click_4.wav", SoundManager.PlayType.OneShot, SoundManager.SoundType.Sound, "click"); this._gotoLevelID = (levelNum - 1).ToString(); this.destroy();});
+					levelSlot.GetComponent<Button>().onClick.AddListener(() => { Game.instance.soundManager.playSound("Sounds/click_4.wav", SoundManager.PlayType.OneShot, SoundManager.SoundType.Sound, "click"); this._gotoLevelID = (levelNum - 1).ToString(); this.destroy();});
 
-					UIManager.ShadowedText shadowedText = Game.instance.uiManager.createShadowedText("level_num_text", retVal.gameObject, string.Empty, string.Empty, levelNum.ToString(), Game.instance.uiManager.obelixProFontPrefab, 30, new Vector2(50, 50), new Vector2(0f, 42));
+					UIManager.ShadowedText shadowedText = Game.instance.uiManager.createShadowedText("level_num_text", levelSlot.gameObject, string.Empty, string.Empty, levelNum.ToString(), Game.instance.uiManager.obelixProFontPrefab, 30, new Vector2(50, 50), new Vector2(0f, 42));
 					shadowedText.text.GetComponent<Text>().verticalOverflow = VerticalWrapMode.Overflow;
 					shadowedText.text.GetComponent<Text>().alignment = TextAnchor.MiddleCenter;
 					shadowedText.shadow.GetComponent<Text>().verticalOverflow = VerticalWrapMode.Overflow;
@@ -110,7 +110,7 @@ public class LevelSelectMenu : UIComponent
 						starCount = (Utils.doesJsonContainsKey(levelDataForLevel, "stars")) ? int.Parse(levelDataForLevel["stars"].ToString()) : 0;
 					}
 
-					UIComponent starSprite = Game.instance.uiManager.createImageFromDownload(retVal.gameObject, UIManager.ScreenSide.None, UIManager.ScreenSide.None, "LevelSelect/stars_" + starCount.ToString() + ".png", new Rect(0, 0, 190, 85), new Vector2(95, 42.5f), new Vector2(0.5f, 0.5f), new Vector2(0, -17));
+					UIComponent starSprite = Game.instance.uiManager.createImageFromDownload(levelSlot.gameObject, UIManager.ScreenSide.None, UIManager.ScreenSide.None, "LevelSelect/stars_" + starCount.ToString() + ".png", new Rect(0, 0, 190, 85), new Vector2(95, 42.5f), new Vector2(0.5f, 0.5f), new Vector2(0, -17));
 					starSprite.name = "stars";
 				}
 				// Locked or not, slot 1 gets the first-time sparkles whenever the player still
@@ -118,7 +118,7 @@ public class LevelSelectMenu : UIComponent
 				if(levelNum == 1 && requestingFTUE)
 				{
 					_ftueSparkles = Game.instance.particleFactory.createParticlesFromPrefab(gameObject, "particle_ftue_2");
-					_firstLevelSlot = retVal;
+					_firstLevelSlot = levelSlot;
 					_ftueSparkles.transform.position = _firstLevelSlot.transform.position;
 					// Sets world position first so it matches the slot, then forces local z to -2.
 					_ftueSparkles.transform.localPosition = new Vector3(_ftueSparkles.transform.localPosition.x, _ftueSparkles.transform.localPosition.y, -2);
@@ -127,8 +127,8 @@ public class LevelSelectMenu : UIComponent
 		}
 
 		// slide in go
-		iTweenHandler ith = gameObject.AddComponent(typeof(iTweenHandler)) as iTweenHandler;
-		ith.moveDoneCallback = delegate (GameObject tweenObject) 
+		iTweenHandler handler = gameObject.AddComponent(typeof(iTweenHandler)) as iTweenHandler;
+		handler.moveDoneCallback = delegate (GameObject tweenObject) 
 		{
 			// Only after the slide-in ends does the hardware back button take effect.
 			this._shown = true;
@@ -139,7 +139,7 @@ public class LevelSelectMenu : UIComponent
 			"loopType", "none", 
 			"time", 0.5f, 
 			"islocal", true, 
-			"oncompletetarget", ith.gameObject, 
+			"oncompletetarget", handler.gameObject, 
 			"oncomplete", "onMoveDone"));
 
 		// hook in back-button
