@@ -220,7 +220,7 @@ public class LevelSelectMenu : UIComponent
 		if(_gotoLevelID != null)
 		{
 			// currentLevelID is set before the controller is told, so the level can read it.
-			Game.instance.currentLevelID = _gotoLevelID;;
+			Game.instance.currentLevelID = _gotoLevelID;
 			this._controller.onLevelSelectHidden(_gotoStageID, _gotoLevelID);
 		}
 		else
