@@ -386,24 +386,24 @@ public class StageSelectMenu : UIComponent
 			lockedTextOne.name = "locked_text_one";
 			
 			Color lockedTextColor = new Color();
-			string lockedTextAmount = string.Empty;
+			string lockedStageName = string.Empty;
 			// Only stages 2 and 3 have names here; stage_1 leaves the name empty and the colour at
 			// its default, which matches stage 1 never being locked.
 			switch(stageID)
 			{
 			case "stage_2":			
-				lockedTextAmount	= "INVENTION ROOM";
+				lockedStageName	= "INVENTION ROOM";
 				lockedTextColor		= new Color(225f/255f, 171f/255f, 23f/255f);
 				break;
 			case "stage_3":			
-				lockedTextAmount	= "FUTURE TECH LAB";
+				lockedStageName	= "FUTURE TECH LAB";
 				lockedTextColor		= new Color(216f/255f, 63f/255f, 223f/255f);
 				break;
 			}
 			
 			UIManager.ShadowedText lockedTextTwo = Game.instance.uiManager.createShadowedText(
 				"locked_text_two", _stageLockedPopUp.ui.gameObject, "center", "center",
-				lockedTextAmount,
+				lockedStageName,
 				Game.instance.uiManager.obelixProFontPrefab,
 				35,
 				new Vector2(400, 100),
