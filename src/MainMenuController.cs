@@ -153,18 +153,18 @@ public class MainMenuController : Controller
 		// These objects stay out of the grayscale: the popup, its UIComponent children and the new
 		// shade. The ContainsKey check is needed because GetComponentsInChildren also returns the
 		// popup itself, and Dictionary.Add throws on a duplicate key.
-		Dictionary<GameObject, bool> attrDict = new Dictionary<GameObject, bool>();
-		attrDict.Add(popup.gameObject, true);
-		attrDict.Add(_mainmenuShade.gameObject, true);
+		Dictionary<GameObject, bool> childrenToIgnore = new Dictionary<GameObject, bool>();
+		childrenToIgnore.Add(popup.gameObject, true);
+		childrenToIgnore.Add(_mainmenuShade.gameObject, true);
 		UIComponent[] kids = popup.gameObject.GetComponentsInChildren<UIComponent>();
 		for(int i=0; i<kids.Length; i++)
 		{
-			if(attrDict.ContainsKey(kids[i].gameObject) == false)
+			if(childrenToIgnore.ContainsKey(kids[i].gameObject) == false)
 			{
-				attrDict.Add(kids[i].gameObject, true);
+				childrenToIgnore.Add(kids[i].gameObject, true);
 			}
 		}
-		Game.instance.uiManager.mainmenu.makeGrayScale(true, attrDict);
+		Game.instance.uiManager.mainmenu.makeGrayScale(true, childrenToIgnore);
 		Game.instance.uiManager.mainmenu.reverseMyImmediateChildrenOrder(false);
 		// Moving the popup to last sibling makes it draw above the shade and the reordered menu.
 		popup.transform.SetAsLastSibling();
@@ -178,17 +178,17 @@ public class MainMenuController : Controller
 
 		// The exclusion set must match the one used in onPopUpShow, minus the shade that was just
 		// destroyed, so the revert touches the same objects.
-		Dictionary<GameObject, bool> attrDict = new Dictionary<GameObject, bool>();
-		attrDict.Add(popup.gameObject, true);
+		Dictionary<GameObject, bool> childrenToIgnore = new Dictionary<GameObject, bool>();
+		childrenToIgnore.Add(popup.gameObject, true);
 		UIComponent[] kids = popup.gameObject.GetComponentsInChildren<UIComponent>();
 		for(int i=0; i<kids.Length; i++)
 		{
-			if(attrDict.ContainsKey(kids[i].gameObject) == false)
+			if(childrenToIgnore.ContainsKey(kids[i].gameObject) == false)
 			{
-				attrDict.Add(kids[i].gameObject, true);
+				childrenToIgnore.Add(kids[i].gameObject, true);
 			}
 		}
-		Game.instance.uiManager.mainmenu.revertGrayScale(true, attrDict);
+		Game.instance.uiManager.mainmenu.revertGrayScale(true, childrenToIgnore);
 		Game.instance.uiManager.mainmenu.restoreImmediateChildrenOrder();
 	}
 
