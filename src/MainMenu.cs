@@ -863,7 +863,7 @@ public class MainMenu : UIComponent
 
             // The confirmation's close path, used by back, close and OK. It brings back the
             // settings pop-up that showResetGamePopUp hid.
-            Utils.AnonFunction didResetBBLL = delegate(Utils.AnonFunction self)
+            Utils.AnonFunction didResetBBL = delegate(Utils.AnonFunction self)
             {
                 Game.instance.removeBackButtonListener(self);
 
@@ -892,13 +892,13 @@ public class MainMenu : UIComponent
                 );
             };
 
-            Game.instance.addBackButtonListener(didResetBBLL, Game.BackButtonPriority.High);
+            Game.instance.addBackButtonListener(didResetBBL, Game.BackButtonPriority.High);
 
             Game.instance.backButtonLocked = true;
 
             _gameDidResetPopUp.addCloseButton(delegate()
             {
-                didResetBBLL(didResetBBLL);
+                didResetBBL(didResetBBL);
             });
 
             UIComponent baseDivider = Game.instance.uiManager.createImageFromDownload(_gameDidResetPopUp.ui.gameObject, string.Empty, string.Empty, "Common/base_divider.png", new Rect(0, 0, 782, 549), new Vector2(391.0f, 274.5f), new Vector2(0.5f, 0.5f), new Vector2(0, -11));
@@ -908,7 +908,7 @@ public class MainMenu : UIComponent
             okButton.name = "ok_button";
             okButton.GetComponent<Button>().onClick.AddListener(delegate
             {
-                didResetBBLL(didResetBBLL);
+                didResetBBL(didResetBBL);
             });
 
             okButton.transform.localScale = new Vector3(0.8f, 0.8f, 1.0f);
