@@ -1007,23 +1007,23 @@ public class MainMenu : UIComponent
             bottomDivider.name = "faded_divider_two";
 
             //empty node
-            UIComponent uiNode = Game.instance.uiManager.createEmptyUIObject(_creditsPopUp.ui.gameObject, string.Empty, string.Empty, new Vector2(350.0f, 1600.0f), new Vector2(0, -566));
-            uiNode.name = "credits_text_node";
+            UIComponent creditsTextNode = Game.instance.uiManager.createEmptyUIObject(_creditsPopUp.ui.gameObject, string.Empty, string.Empty, new Vector2(350.0f, 1600.0f), new Vector2(0, -566));
+            creditsTextNode.name = "credits_text_node";
 
             //credits scrollview
-            UIComponent creditsPopUp_scrollview = Game.instance.uiManager.createScrollView(_creditsPopUp.ui.gameObject, uiNode.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(0, 4.5f));
+            UIComponent creditsPopUp_scrollview = Game.instance.uiManager.createScrollView(_creditsPopUp.ui.gameObject, creditsTextNode.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(0, 4.5f));
             creditsPopUp_scrollview.name = "credits_scrollview";
             creditsPopUp_scrollview.GetComponent<Mask>().showMaskGraphic = false;
             creditsPopUp_scrollview.GetComponent<ScrollRect>().horizontal = false;
             creditsPopUp_scrollview.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 360.0f);
             creditsPopUp_scrollview.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 462.0f);
-            uiNode.transform.SetParent(creditsPopUp_scrollview.transform);
+            creditsTextNode.transform.SetParent(creditsPopUp_scrollview.transform);
 
             // The credits are three text layers of the same size laid on top of each other, each a
             // different colour: headings, role labels and names. Rows line up only because of the
             // exact number of newlines in each layer. Adding or removing a line in one layer means
             // changing the padding in the others.
-            UIComponent layer1Text = Game.instance.uiManager.createText(uiNode.gameObject, string.Empty, string.Empty, string.Empty, Game.instance.uiManager.obelixProFontPrefab, 20, new Vector2(350, 1600), new Vector2(0, 0));
+            UIComponent layer1Text = Game.instance.uiManager.createText(creditsTextNode.gameObject, string.Empty, string.Empty, string.Empty, Game.instance.uiManager.obelixProFontPrefab, 20, new Vector2(350, 1600), new Vector2(0, 0));
             layer1Text.GetComponent<Text>().verticalOverflow = VerticalWrapMode.Overflow;
             layer1Text.GetComponent<Text>().alignment = TextAnchor.UpperCenter;
             layer1Text.GetComponent<Text>().color = new Color(35.0f / 255.0f, 39.0f / 255.0f, 35.0f / 255.0f);
@@ -1038,7 +1038,7 @@ public class MainMenu : UIComponent
             layer1Text.GetComponent<Text>().text += "Copperleaf Interactive:";
             layer1Text.GetComponent<Text>().text += "\n" + "-----------------------";
 
-            UIComponent layer2Text = Game.instance.uiManager.createText(uiNode.gameObject, string.Empty, string.Empty, string.Empty, Game.instance.uiManager.obelixProFontPrefab, 20, new Vector2(350, 1600), new Vector2(0, 0));
+            UIComponent layer2Text = Game.instance.uiManager.createText(creditsTextNode.gameObject, string.Empty, string.Empty, string.Empty, Game.instance.uiManager.obelixProFontPrefab, 20, new Vector2(350, 1600), new Vector2(0, 0));
             layer2Text.GetComponent<Text>().verticalOverflow = VerticalWrapMode.Overflow;
             layer2Text.GetComponent<Text>().alignment = TextAnchor.UpperCenter;
             layer2Text.GetComponent<Text>().color = new Color(163.0f / 255.0f, 218.0f / 255.0f, 63.0f / 255.0f);
@@ -1069,7 +1069,7 @@ public class MainMenu : UIComponent
             layer2Text.GetComponent<Text>().text += "\n" + "\n" + "\n" + "\n" + "\n";
             layer2Text.GetComponent<Text>().text += "PRODUCER:";
 
-            UIComponent layer3Text = Game.instance.uiManager.createText(uiNode.gameObject, string.Empty, string.Empty, string.Empty, Game.instance.uiManager.obelixProFontPrefab, 20, new Vector2(350, 1600), new Vector2(0, 0));
+            UIComponent layer3Text = Game.instance.uiManager.createText(creditsTextNode.gameObject, string.Empty, string.Empty, string.Empty, Game.instance.uiManager.obelixProFontPrefab, 20, new Vector2(350, 1600), new Vector2(0, 0));
             layer3Text.GetComponent<Text>().alignment = TextAnchor.UpperCenter;
             layer3Text.GetComponent<Text>().verticalOverflow = VerticalWrapMode.Overflow;
             layer3Text.gameObject.AddComponent(typeof(IgnoreMouseClicks));
@@ -1106,7 +1106,7 @@ public class MainMenu : UIComponent
 
             // The logo at the bottom of the credits is drawn at 30% of its texture size: 784 x 405
             // becomes 235.2 x 121.5.
-            UIComponent titleLogo = Game.instance.uiManager.createImageFromDownload(uiNode.gameObject, string.Empty, string.Empty, "MainMenu/mainmenu_title.png", new Rect(0, 0, 784, 405), new Vector2(784 * 0.3f, 405 * 0.3f), new Vector2(0.5f, 0.5f), new Vector2(0, -679));
+            UIComponent titleLogo = Game.instance.uiManager.createImageFromDownload(creditsTextNode.gameObject, string.Empty, string.Empty, "MainMenu/mainmenu_title.png", new Rect(0, 0, 784, 405), new Vector2(784 * 0.3f, 405 * 0.3f), new Vector2(0.5f, 0.5f), new Vector2(0, -679));
             titleLogo.name = "credit_title";
 
             //callback for when tween is done
