@@ -465,7 +465,7 @@ public class MainMenu : UIComponent
 
             _settingsPopUp = Game.instance.uiManager.popupFactory.createCommonPopUp(310.0f, "settings_popup", gameObject, "center", "center", new Vector2(0.5f, 0.5f), Vector2.zero);
 
-            Utils.AnonFunction settingsCloseHandler = addCloseHandlersToSettings();
+            addCloseHandlersToSettings();
 
             //lock back button while popup is in motion
             Game.instance.backButtonLocked = true;
