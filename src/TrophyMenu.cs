@@ -28,7 +28,7 @@ public class TrophyMenu : UIComponent
 
     JsonData _collectibleData;
 
-    string[] _dataIndices;
+    string[] _dataIDs;
 
     Utils.AnonFunction _onDeviceBackPressed;
     Utils.AnonFunction _hidePopupFromBackButton;
@@ -39,10 +39,10 @@ public class TrophyMenu : UIComponent
 
         _collectibleData = Game.instance.assetManager.getJsonData("Data/trophydata.json");
 
-        // Sets the grid slot order. Slot n shows the quest with id _dataIndices[n]. The layout
+        // Sets the grid slot order. Slot n shows the quest with id _dataIDs[n]. The layout
         // loop reads 3*2*3 = 18 slots, so this array must hold at least 18 ids or the loop goes
         // out of range.
-        _dataIndices = new string[]
+        _dataIDs = new string[]
         {
             "save_first_wuzzit",
             "have_25_stars",
@@ -137,70 +137,68 @@ public class TrophyMenu : UIComponent
         _cardScrollView.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, Game.instance.uiManager.screenRect.width);
         addAsImmediateChild(_cardScrollView.GetComponent<UIComponent>());
 
-        Image customScrollView = getChild(this.gameObject.name + "/card_scrollview/scrollview_node", typeof(Image)) as Image;
+        Image scrollviewNode = getChild(this.gameObject.name + "/card_scrollview/scrollview_node", typeof(Image)) as Image;
 
         UIComponent pagerNode = Game.instance.uiManager.createCustomUI(this.gameObject, "center", "bottom", string.Empty, new Rect(), Vector2.zero, new Vector2(0.5f, 0.5f), new Vector2(-40f, 20f), typeof(ScrollViewPager));
         pagerNode.gameObject.name = "trophy_pager";
-        pagerNode.GetComponent<ScrollViewPager>().setupFromScrollView(customScrollView.gameObject);
+        pagerNode.GetComponent<ScrollViewPager>().setupFromScrollView(scrollviewNode.gameObject);
 
-        addAsImmediateChild(pagerNode as UIComponent);
+        addAsImmediateChild(pagerNode);
 
-        // The names don't match how they are used. numRows counts cards across each page (the
-        // index loop moves along x), and numColumns counts pages side by side horizontally.
+        int numPages = 3;
         int numColumns = 3;
-        int numRows = 3;
-        int numPages = 2;
+        int numRows = 2;
 
-        int rowGap = 10;
-        int columnGap = 20;
+        int columnGap = 10;
+        int rowGap = 20;
         int pageGap = 25;
 
-        // rowGap is added to the width and columnGap to the height. Each cell is 181 x 251.
-        int cardWidth = (int)(171f + rowGap);
-        int cardHeight = (int)(231f + columnGap);
+        // columnGap is added to the width and rowGap to the height. Each cell is 181 x 251.
+        int cardWidth = (int)(171f + columnGap);
+        int cardHeight = (int)(231f + rowGap);
 
         // Example: 181 * 3 + 25 = 568 units per page horizontally.
-        int pageWidth = (cardWidth * numRows) + pageGap;
+        int pageWidth = (cardWidth * numColumns) + pageGap;
 
         Vector2 gridStartPos = new Vector2(0f, 120f);
         // Example: -(568 * 2.5 * 0.5) = -710. This shifts the grid left so the strip of pages sits
         // around the scroll node's centre.
-        float scrollStartX = -(pageWidth * ((float)(numColumns) - 0.5f) * 0.5f);
+        float scrollStartX = -(pageWidth * (numPages - 0.5f) * 0.5f);
 
         _allTrophyCards = new List<UIComponent>();
 
-        for(int column = 0; column < numColumns; ++column)
+        for(int page = 0; page < numPages; ++page)
         {
-            for(int page = 0; page < numPages; ++page)
+            for(int row = 0; row < numRows; ++row)
             {
-                for(int index = 0; index < numRows; ++index)
+                for(int column = 0; column < numColumns; ++column)
                 {
-                    // Example: index 1, page 1, column 2 gives 1 + 3 + 12 = 16. Each horizontal
+                    // Example: column 1, row 1, page 2 gives 1 + 3 + 12 = 16. Each horizontal
                     // page takes 6 consecutive ids, its top row first and then its second row.
-                    int dataIndex = index + (page * numRows) + (column * (numRows * numPages));
+                    int dataIndex = column + (row * numColumns) + (page * (numColumns * numRows));
 
-                    UIComponent empty = Game.instance.uiManager.createEmptyUIObject(customScrollView.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(0.5f, 0.5f));
+                    UIComponent trophyCard = Game.instance.uiManager.createEmptyUIObject(scrollviewNode.gameObject, string.Empty, string.Empty, Vector2.zero, new Vector2(0.5f, 0.5f));
                     // x advances per card and per page, and y steps down one card height for the
-                    // second row. Only two rows exist because numPages is 2.
-                    empty.transform.localPosition = new Vector3(scrollStartX + (cardWidth * index) + (pageWidth * column),
-                                                  (-1f * cardHeight) * page,
+                    // second row. Only two rows exist because numRows is 2.
+                    trophyCard.transform.localPosition = new Vector3(scrollStartX + (cardWidth * column) + (pageWidth * page),
+                                                  (-1f * cardHeight) * row,
                                                   0f);
                     
-                    string dataID = _dataIndices[dataIndex];
-                    empty.gameObject.name = "trophycard_" + dataIndex;
+                    string dataID = _dataIDs[dataIndex];
+                    trophyCard.gameObject.name = "trophycard_" + dataIndex;
 
                     //Cards part of scrollview
-                    updateTrophyCard(empty, dataID);
+                    updateTrophyCard(trophyCard, dataID);
 
-                    _allTrophyCards.Add(empty);
+                    _allTrophyCards.Add(trophyCard);
                 }
             }
         }
 
         // Content width is one page more than the 3 pages actually used (568 * 4 = 2272). This
         // extra width changes how far the view can scroll.
-        customScrollView.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (float)(pageWidth * (numColumns + 1)));
-        customScrollView.transform.localPosition = new Vector3(gridStartPos.x, gridStartPos.y);
+        scrollviewNode.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, pageWidth * (numPages + 1));
+        scrollviewNode.transform.localPosition = new Vector3(gridStartPos.x, gridStartPos.y);
 
         //Create in correct draw order, because later effects will move the objects out of canvas draw order
         _popupNode = Game.instance.uiManager.createEmptyUIObject(this.gameObject, string.Empty, string.Empty, Vector2.zero, Vector2.zero);
@@ -276,9 +274,9 @@ public class TrophyMenu : UIComponent
 
     void updateTrophyCard(UIComponent trophyCard, string dataID)
     {
-        // The cast assumes every id in _dataIndices resolves to a quest. A missing quest fails on
+        // This assumes every id in _dataIDs resolves to a quest. A missing quest fails on
         // the data lookups below.
-        QuestManager.Quest cardQuest = (QuestManager.Quest)Game.instance.questManager.getQuest(dataID);
+        QuestManager.Quest cardQuest = Game.instance.questManager.getQuest(dataID);
 
         UIComponent cardBG = Game.instance.uiManager.createButtonFromDownload(trophyCard.gameObject, string.Empty, string.Empty, "TrophyMenu/trophyroom_box.png", new Rect(0f, 0f, 342f, 462f), new Vector2(342f * 0.5f, 462f * 0.5f), new Vector2(0f, 1f), Vector2.zero, null);
         // cardQuest is captured per card, so each click opens the pop-up for its own quest.
@@ -492,12 +490,12 @@ public class TrophyMenu : UIComponent
         _trophyPopUp.ui.transform.SetAsLastSibling();
         _trophyPopUp.closeButton.transform.SetAsLastSibling();
 
-        iTweenHandler it = _trophyPopUp.ui.gameObject.GetComponent<iTweenHandler>();
-        it.moveDoneCallback = delegate(GameObject tweenObject)
+        iTweenHandler popUpHandler = _trophyPopUp.ui.gameObject.GetComponent<iTweenHandler>();
+        popUpHandler.moveDoneCallback = delegate(GameObject tweenObject)
         {
             Game.instance.backButtonLocked = false;
         };
-        iTween.MoveTo(_trophyPopUp.ui.gameObject, iTween.Hash("y", 0f, "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", it.gameObject, "oncomplete", "onMoveDone"));
+        iTween.MoveTo(_trophyPopUp.ui.gameObject, iTween.Hash("y", 0f, "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", popUpHandler.gameObject, "oncomplete", "onMoveDone"));
     }
 
     void hideTrophyPopUp()
@@ -514,15 +512,15 @@ public class TrophyMenu : UIComponent
         restoreImmediateChildrenOrder();
 
         //Hide the popup!
-        iTweenHandler it = _trophyShade.gameObject.GetComponent<iTweenHandler>();
-        it.fadeDoneCallback = delegate(GameObject tweenObject)
+        iTweenHandler shadeHandler = _trophyShade.gameObject.GetComponent<iTweenHandler>();
+        shadeHandler.fadeDoneCallback = delegate(GameObject tweenObject)
         {
             tweenObject.SetActive(false);
         };
         iTween.FadeTo(_trophyShade.gameObject, iTween.Hash("alpha", 0f, "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", _trophyShade.gameObject, "oncomplete", "onFadeDone"));
 
-        iTweenHandler it2 = _trophyPopUp.ui.gameObject.GetComponent<iTweenHandler>();
-        it2.moveDoneCallback = delegate (GameObject tweenObject)
+        iTweenHandler popUpHandler = _trophyPopUp.ui.gameObject.GetComponent<iTweenHandler>();
+        popUpHandler.moveDoneCallback = delegate (GameObject tweenObject)
         {
             Game.instance.backButtonLocked = false;
             _trophyPopUp.ui.gameObject.SetActive(false);
@@ -530,6 +528,6 @@ public class TrophyMenu : UIComponent
 
         // The pop-up exits downward but re-enters from above, because showTrophyPopUp resets it to
         // the top before sliding.
-        iTween.MoveTo(_trophyPopUp.ui.gameObject, iTween.Hash("y", -(Game.instance.uiManager.screenRect.height * 0.5f + _trophyPopUp.height * 0.5f), "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", it2.gameObject, "oncomplete", "onMoveDone"));
+        iTween.MoveTo(_trophyPopUp.ui.gameObject, iTween.Hash("y", -(Game.instance.uiManager.screenRect.height * 0.5f + _trophyPopUp.height * 0.5f), "easeType", "easeOutQuint", "loopType", "none", "time", 0.5f, "islocal", true, "oncompletetarget", popUpHandler.gameObject, "oncomplete", "onMoveDone"));
     }
 }
