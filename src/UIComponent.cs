@@ -250,8 +250,7 @@ public class UIComponent : MonoBehaviour {
 		// GameObject.Find searches the whole scene by name, not just this object's children.
 		GameObject targetObject = GameObject.Find (gameObjectName);
 		if (targetObject != null) {
-			Component component = targetObject.GetComponent (componentType);
-			return component;
+			return targetObject.GetComponent (componentType);
 		}
 
 		return null;
