@@ -384,18 +384,18 @@ public class UIManager : MonoBehaviour {
 		// The object created first is black and named as the shadow. The second one is its child,
 		// sits 2 units left and up, and carries the real name. Child graphics draw after their
 		// parent, so the second object appears on top.
-		UIComponent txtObj = createText(parent, xAnchor, yAnchor, textString, font, fontSize, size, offset);
-		txtObj.GetComponent<Text>().color = new Color(0f, 0f, 0f, 1f);
-		txtObj.name = textObjName + "_shadow";
+		UIComponent shadowObj = createText(parent, xAnchor, yAnchor, textString, font, fontSize, size, offset);
+		shadowObj.GetComponent<Text>().color = new Color(0f, 0f, 0f, 1f);
+		shadowObj.name = textObjName + "_shadow";
 
 		// The child has no anchors, so it sits at its offset from the parent whatever the
 		// parent's anchors are.
-		UIComponent txtShadow = createText(txtObj.gameObject, string.Empty, string.Empty, textString, font, fontSize, size, 
+		UIComponent textObj = createText(shadowObj.gameObject, string.Empty, string.Empty, textString, font, fontSize, size, 
 		                                   new Vector2(-shadowOffset, shadowOffset));
-		txtShadow.name = textObjName;
+		textObj.name = textObjName;
 		
 		// The struct's shadow field holds the black parent, and its text field holds the child.
-		return new ShadowedText(txtObj, txtShadow);
+		return new ShadowedText(shadowObj, textObj);
 	}
 
 	public UIComponent createInputText(GameObject parent, string xAnchor, string yAnchor, Font font, int fontSize, Vector2 inputTextOffset, Vector2 size, Vector2 offset) {
