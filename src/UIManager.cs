@@ -260,7 +260,7 @@ public class UIManager : MonoBehaviour {
 		UIComponent[] components = GetComponentsInChildren<UIComponent>(true);
 		for(int i = 0; i < components.Length; ++i) {
 
-			Vector2 basePosititon = Vector2.zero;
+			Vector2 basePosition = Vector2.zero;
 			UIComponent component = components[i];
 			// Components with an empty or unknown anchor pair are skipped and keep their current
 			// position.
@@ -269,12 +269,12 @@ public class UIManager : MonoBehaviour {
 			   _anchors.ContainsKey(component.xAnchor) &&
 			   _anchors[component.xAnchor].ContainsKey(component.yAnchor)) {
 
-				basePosititon = _anchors[component.xAnchor][component.yAnchor]();
+				basePosition = _anchors[component.xAnchor][component.yAnchor]();
 			
 				// The z value is kept so that the order of overlapping elements is not changed by
 				// repositioning.
-				component.transform.localPosition = new Vector3(basePosititon.x + component.offset.x,
-				                                                basePosititon.y + component.offset.y, 
+				component.transform.localPosition = new Vector3(basePosition.x + component.offset.x,
+				                                                basePosition.y + component.offset.y, 
 				                                                component.transform.localPosition.z);
 			}
 		}
