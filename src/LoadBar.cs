@@ -58,13 +58,13 @@ public class LoadBar : UIComponent
 			{
 				// The same handler takes both scale tweens, so its callback is swapped before the
 				// second tween starts.
-				handler.scaleDoneCallback = delegate (GameObject tweenObjectTwo)
+				handler.scaleDoneCallback = delegate (GameObject scaledBackObject)
 				{
 					Utils.callFunctionAfterTime(0.5f, delegate (Utils.AnonFunction self) 
 					{
-						handler.moveDoneCallback = delegate (GameObject tweenObjectFour)
+						handler.moveDoneCallback = delegate (GameObject movedObject)
 						{
-							Game.instance.uiManager.fadeUI(this._loadbarBG, 0.5f, 0, 1, delegate (GameObject tweenObjectThree)
+							Game.instance.uiManager.fadeUI(this._loadbarBG, 0.5f, 0, 1, delegate (GameObject fadedObject)
 							{
 								if(onReadyForLoad != null)
 									onReadyForLoad(onReadyForLoad);
