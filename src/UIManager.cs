@@ -260,7 +260,7 @@ public class UIManager : MonoBehaviour {
 		UIComponent[] components = GetComponentsInChildren<UIComponent>(true);
 		for(int i = 0; i < components.Length; ++i) {
 
-			Vector2 basePosititon = Vector2.zero;
+			Vector2 basePosition = Vector2.zero;
 			UIComponent component = components[i];
 			// Components with an empty or unknown anchor pair are skipped and keep their current
 			// position.
@@ -269,12 +269,12 @@ public class UIManager : MonoBehaviour {
 			   _anchors.ContainsKey(component.xAnchor) &&
 			   _anchors[component.xAnchor].ContainsKey(component.yAnchor)) {
 
-				basePosititon = _anchors[component.xAnchor][component.yAnchor]();
+				basePosition = _anchors[component.xAnchor][component.yAnchor]();
 			
 				// The z value is kept so that the order of overlapping elements is not changed by
 				// repositioning.
-				component.transform.localPosition = new Vector3(basePosititon.x + component.offset.x,
-				                                                basePosititon.y + component.offset.y, 
+				component.transform.localPosition = new Vector3(basePosition.x + component.offset.x,
+				                                                basePosition.y + component.offset.y, 
 				                                                component.transform.localPosition.z);
 			}
 		}
@@ -384,18 +384,18 @@ public class UIManager : MonoBehaviour {
 		// The object created first is black and named as the shadow. The second one is its child,
 		// sits 2 units left and up, and carries the real name. Child graphics draw after their
 		// parent, so the second object appears on top.
-		UIComponent txtObj = createText(parent, xAnchor, yAnchor, textString, font, fontSize, size, offset);
-		txtObj.GetComponent<Text>().color = new Color(0f, 0f, 0f, 1f);
-		txtObj.name = textObjName + "_shadow";
+		UIComponent shadowObj = createText(parent, xAnchor, yAnchor, textString, font, fontSize, size, offset);
+		shadowObj.GetComponent<Text>().color = new Color(0f, 0f, 0f, 1f);
+		shadowObj.name = textObjName + "_shadow";
 
 		// The child has no anchors, so it sits at its offset from the parent whatever the
 		// parent's anchors are.
-		UIComponent txtShadow = createText(txtObj.gameObject, string.Empty, string.Empty, textString, font, fontSize, size, 
+		UIComponent textObj = createText(shadowObj.gameObject, string.Empty, string.Empty, textString, font, fontSize, size, 
 		                                   new Vector2(-shadowOffset, shadowOffset));
-		txtShadow.name = textObjName;
+		textObj.name = textObjName;
 		
 		// The struct's shadow field holds the black parent, and its text field holds the child.
-		return new ShadowedText(txtObj, txtShadow);
+		return new ShadowedText(shadowObj, textObj);
 	}
 
 	public UIComponent createInputText(GameObject parent, string xAnchor, string yAnchor, Font font, int fontSize, Vector2 inputTextOffset, Vector2 size, Vector2 offset) {
