@@ -289,11 +289,11 @@ public class Persistence : MonoBehaviour
 												// playerData must have "musicOn" and "soundOn" as
 												// "true" or "false"; any other value makes
 												// bool.Parse throw.
-												bool musicOn = !bool.Parse( playerData["musicOn"].ToString() );
-												bool soundOn = !bool.Parse( playerData["soundOn"].ToString() );									
+												bool musicMuted = !bool.Parse( playerData["musicOn"].ToString() );
+												bool soundMuted = !bool.Parse( playerData["soundOn"].ToString() );									
 
-												Game.instance.soundManager.musicVolume = musicOn ? 0.0f : 1.0f;
-												Game.instance.soundManager.soundVolume = soundOn ? 0.0f : 1.0f;
+												Game.instance.soundManager.musicVolume = musicMuted ? 0.0f : 1.0f;
+												Game.instance.soundManager.soundVolume = soundMuted ? 0.0f : 1.0f;
 												Game.instance.soundManager.liveUpdateSoundVolumes();
 											}
 	
