@@ -247,14 +247,14 @@ public class Persistence : MonoBehaviour
 								 				// The tree round-trips through JSON text into a
 								 				// Hashtable, so the caller gets a detached copy and
 								 				// edits to it do not touch _persistence.
-								 				System.Collections.Hashtable stageData = JSON.JsonDecode( dataToConvert.ToJson(), ref success) as System.Collections.Hashtable;
+								 				System.Collections.Hashtable converted = JSON.JsonDecode( dataToConvert.ToJson(), ref success) as System.Collections.Hashtable;
 												
 												if(success == false)
 												{																	
 													return null;
 												}
 
-												return stageData;
+												return converted;
 											}
 	
 	// after getting data!
