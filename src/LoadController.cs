@@ -46,8 +46,7 @@ public class LoadController : Controller
         public float percent { get { 
                 int amount = endIndex - startIndex + 1;
                 int progress = index - startIndex;
-                float p = Mathf.Min(1, (float)progress / (float)amount);
-                return p;
+                return Mathf.Min(1, (float)progress / amount);
             }}
     }
 
@@ -68,8 +67,7 @@ public class LoadController : Controller
     {
         get 
         {
-            string path = "AssetBundles/wuzzit_animation_package_spine.unity3d";
-            return path;
+            return "AssetBundles/wuzzit_animation_package_spine.unity3d";
         }
     }
 
