@@ -234,16 +234,16 @@ public class LoadController : Controller
 
 				// The cache steps need all bundles present, so they run only after every download
 				// has completed.
-				AssetBundle bundle1 = Game.instance.assetManager.getAssetBundle("AssetBundles/data.unity3d");
-				Game.instance.assetManager.addJSONDataToCache(bundle1);
+				AssetBundle dataBundle = Game.instance.assetManager.getAssetBundle("AssetBundles/data.unity3d");
+				Game.instance.assetManager.addJSONDataToCache(dataBundle);
 
-				AssetBundle bundle2 = Game.instance.assetManager.getAssetBundle(this.soundBundlePath);
+				AssetBundle soundBundle = Game.instance.assetManager.getAssetBundle(this.soundBundlePath);
 
 				float startTime = Time.realtimeSinceStartup;
-				Game.instance.assetManager.addBundleSoundsToCache(bundle2);
+				Game.instance.assetManager.addBundleSoundsToCache(soundBundle);
 				// Unload(false) frees the bundle but keeps the assets already pulled into the
 				// cache.
-				bundle2.Unload(false);
+				soundBundle.Unload(false);
 				float fullTime = Time.realtimeSinceStartup - startTime;
 				Debug.Log("LoadController - Total sound caching time: " + fullTime.ToString() + " seconds.");
 
@@ -278,9 +278,9 @@ public class LoadController : Controller
 
 				// wuzzit
 				startTime = Time.realtimeSinceStartup;
-				AssetBundle bundle3 = Game.instance.assetManager.getAssetBundle(this.wuzzitBundlePath);
-				Game.instance.wuzzit.buildFromBundle(bundle3);
-				bundle3.Unload(false);
+				AssetBundle wuzzitBundle = Game.instance.assetManager.getAssetBundle(this.wuzzitBundlePath);
+				Game.instance.wuzzit.buildFromBundle(wuzzitBundle);
+				wuzzitBundle.Unload(false);
 				fullTime = Time.realtimeSinceStartup - startTime;
 				Debug.Log("LoadController - Total wuzzit build time: " + fullTime.ToString() + " seconds.");
 
