@@ -144,9 +144,8 @@ public class AssetManager : MonoBehaviour {
 		int endOfExt = url.LastIndexOf(".");
 		string ext = url.Substring(endOfExt, url.Length - endOfExt);
 		string filename = url.Substring(0, endOfExt);
-		string newFile = filename + "-lowres" + ext;
 
-		return newFile;
+		return filename + "-lowres" + ext;
 	}
 
 	public void addBundleSoundsToCache(AssetBundle bundle) {
@@ -279,7 +278,7 @@ public class AssetManager : MonoBehaviour {
 		textureURI = _spriteCache.ContainsKey(textureURI.ToLower()) ? textureURI.ToLower() : textureURI;
 		if (_spriteCache.ContainsKey(textureURI)) {
 			if (imageComp != null) {
-				imageComp.sprite = _spriteCache[textureURI] as Sprite;
+				imageComp.sprite = _spriteCache[textureURI];
 				imageComp.gameObject.SetActive(true);
 			}
 
@@ -304,7 +303,7 @@ public class AssetManager : MonoBehaviour {
 
 		//http://forum.unity3d.com/threads/dealing-with-objects-destroyed-while-in-coroutine.236996/
 		if (imageComp != null && !imageComp.IsDestroyed()) {
-			imageComp.sprite = _spriteCache[textureURI] as Sprite;
+			imageComp.sprite = _spriteCache[textureURI];
 			imageComp.gameObject.SetActive(true);
 
 			if (downloadCallback != null) {
