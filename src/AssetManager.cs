@@ -188,8 +188,8 @@ public class AssetManager : MonoBehaviour {
 			// builds.
 			string baseName		= currentAssetURL + assetNames[i].Substring(lastIndexOfSlash, assetNames[i].Length - lastIndexOfSlash);
 
-			UnityEngine.Object obj		= bundle.LoadAsset(assetNames[i]);
-			_jsonCache.Add(baseName, LitJson.JsonMapper.ToObject(obj.ToString()));
+			UnityEngine.Object jsonAsset	= bundle.LoadAsset(assetNames[i]);
+			_jsonCache.Add(baseName, LitJson.JsonMapper.ToObject(jsonAsset.ToString()));
 		}
 	}
 
