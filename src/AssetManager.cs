@@ -154,8 +154,8 @@ public class AssetManager : MonoBehaviour {
 		{
 			// IndexOf finds the first slash, not the last, so "assets/a/b.ogg" gives the key
 			// "a/b.ogg".
-			int lastIndexOfSlash	= assetNames[i].IndexOf("/") + 1;
-			string baseName		= assetNames[i].Substring(lastIndexOfSlash, assetNames[i].Length - lastIndexOfSlash);
+			int afterFirstSlash	= assetNames[i].IndexOf("/") + 1;
+			string baseName		= assetNames[i].Substring(afterFirstSlash, assetNames[i].Length - afterFirstSlash);
 			
 			// Dictionary.Add throws if a key repeats, so the same bundle can be added only once.
 			_audioCache.Add(baseName, bundle.LoadAsset(assetNames[i], typeof(AudioClip)) as AudioClip);
@@ -166,8 +166,8 @@ public class AssetManager : MonoBehaviour {
 		string[] assetNames = bundle.GetAllAssetNames();
 		for (int i = 0; i < assetNames.Length; i++)
 		{
-			int lastIndexOfSlash	= assetNames[i].IndexOf("/") + 1;
-			string baseName		= assetNames[i].Substring(lastIndexOfSlash, assetNames[i].Length - lastIndexOfSlash);
+			int afterFirstSlash	= assetNames[i].IndexOf("/") + 1;
+			string baseName		= assetNames[i].Substring(afterFirstSlash, assetNames[i].Length - afterFirstSlash);
 			
 			// Skips names already cached, so loading a bundle twice does not throw here, unlike
 			// the sound and JSON variants.
@@ -183,10 +183,10 @@ public class AssetManager : MonoBehaviour {
 		string[] assetNames = bundle.GetAllAssetNames();
 		for (int i = 0; i < assetNames.Length; i++)
 		{
-			int lastIndexOfSlash	= assetNames[i].IndexOf("/") + 1;
+			int afterFirstSlash	= assetNames[i].IndexOf("/") + 1;
 			// The JSON key carries the current URL prefix so it matches the keys that getJsonData
 			// builds.
-			string baseName		= currentAssetURL + assetNames[i].Substring(lastIndexOfSlash, assetNames[i].Length - lastIndexOfSlash);
+			string baseName		= currentAssetURL + assetNames[i].Substring(afterFirstSlash, assetNames[i].Length - afterFirstSlash);
 
 			UnityEngine.Object jsonAsset	= bundle.LoadAsset(assetNames[i]);
 			_jsonCache.Add(baseName, LitJson.JsonMapper.ToObject(jsonAsset.ToString()));
