@@ -62,7 +62,7 @@ public class SKUProfile : MonoBehaviour
 	{
 		if (_skuProfileTextures.ContainsKey(uri))
 		{
-			return (SKUProfileTexture) _skuProfileTextures[uri];
+			return _skuProfileTextures[uri];
 		}
 		
 		return null;
