@@ -126,7 +126,7 @@ public class Utils
 			return false;
 		if (data.IsObject == false)
 			return false;
-		IDictionary dictionary = (IDictionary)data;
+		IDictionary dictionary = data;
 		if (dictionary == null)
 			return false;
 		return dictionary.Contains (key);
