@@ -297,7 +297,7 @@ public class Utils
 					if (gearItems [j] ["id"].ToString () == "test_key")
 						score += 1000;
 				}
-				stageData [(i+1).ToString ()] = Hash ("score", score, "stars", 3, "moves", int.Parse(levelJsonData ["starRates"] ["threeStars"].ToString ()) );
+				stageData [(i+1).ToString ()] = Hash ("score", score, "stars", Game.Constants.MaxStarRating, "moves", int.Parse(levelJsonData ["starRates"] ["threeStars"].ToString ()) );
 			} else 
 			{
 				// These values are stored as strings while finished levels store ints. Readers
