@@ -157,7 +157,7 @@ public class RaldeRaClient : MonoBehaviour
         });
     }
 
-    public void createPlayerSession(string sessionJSON, Utils.AnonDataReplyFunction updateSuccess, Utils.AnonDataReplyFunction createFail = null)
+    public void createPlayerSession(string sessionJSON, Utils.AnonDataReplyFunction createSuccess, Utils.AnonDataReplyFunction createFail = null)
     {
         // Unlike updatePlayerSession, no encoding happens here. The caller must pass Base64
         // already.
@@ -172,7 +172,7 @@ public class RaldeRaClient : MonoBehaviour
                 _playerID       = jsonObj["EntryID"].ToString();
             }
 
-            if (updateSuccess != null) { updateSuccess(reply); }
+            if (createSuccess != null) { createSuccess(reply); }
         }, delegate(object reply) {
             Debug.LogError("createPlayerSession() ERROR: " + reply);
             if (createFail != null) { createFail(reply); }
