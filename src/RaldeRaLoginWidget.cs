@@ -16,12 +16,12 @@ public class RaldeRaLoginWidget : PlatformLoginWidget
 
         // The shadow copy is tinted and shifted up 31 px. Its child at offset (1, 2) is drawn over
         // it as the main logo.
-        UIComponent logoComp1           = Game.instance.uiManager.createImageFromDownload(gameObject, "", "", "MainMenu/raldera-logo.png", new Rect(0, 0, 250, 215), new Vector2(125f, 107.5f), new Vector2(0.5f, 0.5f), new Vector2(0, 0+31), null);
-        logoComp1.setMaterial(Game.instance.uiManager.bpLogoTinMat);
-        logoComp1.name                  = "bp_logo_shadow";
+        UIComponent logoShadow          = Game.instance.uiManager.createImageFromDownload(gameObject, "", "", "MainMenu/raldera-logo.png", new Rect(0, 0, 250, 215), new Vector2(125f, 107.5f), new Vector2(0.5f, 0.5f), new Vector2(0, 0+31), null);
+        logoShadow.setMaterial(Game.instance.uiManager.bpLogoTinMat);
+        logoShadow.name                 = "bp_logo_shadow";
 
-        UIComponent logoComp2           = Game.instance.uiManager.createImageFromDownload(logoComp1.gameObject, "", "", "MainMenu/raldera-logo.png", new Rect(0, 0, 250, 215), new Vector2(125f, 107.5f), new Vector2(0.5f, 0.5f), new Vector2(0+1, 0+2), null);
-        logoComp2.name                  = "bp_logo";
+        UIComponent logo                = Game.instance.uiManager.createImageFromDownload(logoShadow.gameObject, "", "", "MainMenu/raldera-logo.png", new Rect(0, 0, 250, 215), new Vector2(125f, 107.5f), new Vector2(0.5f, 0.5f), new Vector2(0+1, 0+2), null);
+        logo.name                       = "bp_logo";
 
         // Button pivot is half its 694x228 source size, and it sits 126.5 px below centre.
         UIComponent loginBtn            = Game.instance.uiManager.createButtonFromDownload(gameObject, "", "", "Settings/btn_large.png", new Rect(0, 0, 694, 228), new Vector2(347, 114), new Vector2(0.5f, 0.5f), new Vector2(0, 0-126.5f + 0), null);
