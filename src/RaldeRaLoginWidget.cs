@@ -30,13 +30,13 @@ public class RaldeRaLoginWidget : PlatformLoginWidget
             doLoginProcess();
         });
 
-        UIManager.ShadowedText logoutLabel  = Game.instance.uiManager.createShadowedText("label", loginBtn.gameObject, "", "", "LOG IN", Game.instance.uiManager.obelixProFontPrefab, 40, new Vector2(400, 80), new Vector2(0, 0));
-        logoutLabel.text.GetComponent<Text>().verticalOverflow  = VerticalWrapMode.Overflow;
-        logoutLabel.text.GetComponent<Text>().alignment         = TextAnchor.MiddleCenter;
-        logoutLabel.text.GetComponent<Text>().color             = new Color(1.0f, 1.0f, 1.0f, 1.0f);
-        logoutLabel.text.transform.localPosition = new Vector3(1f, 4f, 0);
-        logoutLabel.shadow.GetComponent<Text>().verticalOverflow  = VerticalWrapMode.Overflow;
-        logoutLabel.shadow.GetComponent<Text>().alignment         = TextAnchor.MiddleCenter;
+        UIManager.ShadowedText loginLabel   = Game.instance.uiManager.createShadowedText("label", loginBtn.gameObject, "", "", "LOG IN", Game.instance.uiManager.obelixProFontPrefab, 40, new Vector2(400, 80), new Vector2(0, 0));
+        loginLabel.text.GetComponent<Text>().verticalOverflow  = VerticalWrapMode.Overflow;
+        loginLabel.text.GetComponent<Text>().alignment         = TextAnchor.MiddleCenter;
+        loginLabel.text.GetComponent<Text>().color             = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+        loginLabel.text.transform.localPosition = new Vector3(1f, 4f, 0);
+        loginLabel.shadow.GetComponent<Text>().verticalOverflow  = VerticalWrapMode.Overflow;
+        loginLabel.shadow.GetComponent<Text>().alignment         = TextAnchor.MiddleCenter;
     }
 
     public void hide()
