@@ -79,7 +79,7 @@ public class RaldeRaClient : MonoBehaviour
             _loggedIn = false;
             if (onDataLoaded != null) { onDataLoaded(string.Empty); }
         };
-        isPlayerLoggedIn(delegate(Utils.AnonFunction isLoggedInReply) {
+        isPlayerLoggedIn(delegate(Utils.AnonFunction self) {
             // Logged-in status comes from whether the reply held an EntryID.
             _loggedIn = !string.IsNullOrEmpty(_playerID);
             Debug.Log("RaldeRaClient - is player logged in?: " + _loggedIn);
