@@ -26,7 +26,7 @@ public class Game : MonoBehaviour
 		/// <summary>
 		/// Particles sit on the layer just below UI, so PARTICLES is 9 while UI is 10.
 		/// </summary>
-		PARTICLES	= (int)GameLayers.UI - 1
+		PARTICLES	= UI - 1
 	}
 	
 	public enum IntegrationState {
