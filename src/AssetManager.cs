@@ -144,9 +144,8 @@ public class AssetManager : MonoBehaviour {
 		int endOfExt = url.LastIndexOf(".");
 		string ext = url.Substring(endOfExt, url.Length - endOfExt);
 		string filename = url.Substring(0, endOfExt);
-		string newFile = filename + "-lowres" + ext;
 
-		return newFile;
+		return filename + "-lowres" + ext;
 	}
 
 	public void addBundleSoundsToCache(AssetBundle bundle) {
@@ -155,8 +154,8 @@ public class AssetManager : MonoBehaviour {
 		{
 			// IndexOf finds the first slash, not the last, so "assets/a/b.ogg" gives the key
 			// "a/b.ogg".
-			int lastIndexOfSlash	= assetNames[i].IndexOf("/") + 1;
-			string baseName		= assetNames[i].Substring(lastIndexOfSlash, assetNames[i].Length - lastIndexOfSlash);
+			int afterFirstSlash	= assetNames[i].IndexOf("/") + 1;
+			string baseName		= assetNames[i].Substring(afterFirstSlash, assetNames[i].Length - afterFirstSlash);
 			
 			// Dictionary.Add throws if a key repeats, so the same bundle can be added only once.
 			_audioCache.Add(baseName, bundle.LoadAsset(assetNames[i], typeof(AudioClip)) as AudioClip);
@@ -167,8 +166,8 @@ public class AssetManager : MonoBehaviour {
 		string[] assetNames = bundle.GetAllAssetNames();
 		for (int i = 0; i < assetNames.Length; i++)
 		{
-			int lastIndexOfSlash	= assetNames[i].IndexOf("/") + 1;
-			string baseName		= assetNames[i].Substring(lastIndexOfSlash, assetNames[i].Length - lastIndexOfSlash);
+			int afterFirstSlash	= assetNames[i].IndexOf("/") + 1;
+			string baseName		= assetNames[i].Substring(afterFirstSlash, assetNames[i].Length - afterFirstSlash);
 			
 			// Skips names already cached, so loading a bundle twice does not throw here, unlike
 			// the sound and JSON variants.
@@ -184,13 +183,13 @@ public class AssetManager : MonoBehaviour {
 		string[] assetNames = bundle.GetAllAssetNames();
 		for (int i = 0; i < assetNames.Length; i++)
 		{
-			int lastIndexOfSlash	= assetNames[i].IndexOf("/") + 1;
+			int afterFirstSlash	= assetNames[i].IndexOf("/") + 1;
 			// The JSON key carries the current URL prefix so it matches the keys that getJsonData
 			// builds.
-			string baseName		= currentAssetURL + assetNames[i].Substring(lastIndexOfSlash, assetNames[i].Length - lastIndexOfSlash);
+			string baseName		= currentAssetURL + assetNames[i].Substring(afterFirstSlash, assetNames[i].Length - afterFirstSlash);
 
-			UnityEngine.Object obj		= bundle.LoadAsset(assetNames[i]);
-			_jsonCache.Add(baseName, LitJson.JsonMapper.ToObject(obj.ToString()));
+			UnityEngine.Object jsonAsset	= bundle.LoadAsset(assetNames[i]);
+			_jsonCache.Add(baseName, LitJson.JsonMapper.ToObject(jsonAsset.ToString()));
 		}
 	}
 
@@ -279,7 +278,7 @@ public class AssetManager : MonoBehaviour {
 		textureURI = _spriteCache.ContainsKey(textureURI.ToLower()) ? textureURI.ToLower() : textureURI;
 		if (_spriteCache.ContainsKey(textureURI)) {
 			if (imageComp != null) {
-				imageComp.sprite = _spriteCache[textureURI] as Sprite;
+				imageComp.sprite = _spriteCache[textureURI];
 				imageComp.gameObject.SetActive(true);
 			}
 
@@ -304,7 +303,7 @@ public class AssetManager : MonoBehaviour {
 
 		//http://forum.unity3d.com/threads/dealing-with-objects-destroyed-while-in-coroutine.236996/
 		if (imageComp != null && !imageComp.IsDestroyed()) {
-			imageComp.sprite = _spriteCache[textureURI] as Sprite;
+			imageComp.sprite = _spriteCache[textureURI];
 			imageComp.gameObject.SetActive(true);
 
 			if (downloadCallback != null) {
