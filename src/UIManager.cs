@@ -391,7 +391,7 @@ public class UIManager : MonoBehaviour {
 		// The child has no anchors, so it sits at its offset from the parent whatever the
 		// parent's anchors are.
 		UIComponent textObj = createText(shadowObj.gameObject, string.Empty, string.Empty, textString, font, fontSize, size, 
-		                                   new Vector2(-shadowOffset, shadowOffset));
+		                                 new Vector2(-shadowOffset, shadowOffset));
 		textObj.name = textObjName;
 		
 		// The struct's shadow field holds the black parent, and its text field holds the child.
